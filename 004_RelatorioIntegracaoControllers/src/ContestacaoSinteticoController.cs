@@ -1,0 +1,197 @@
+using Dashboard.Contexto.Data;
+using Dashboard.Dominio.Components;
+using Dashboard.Dominio.Interfaces;
+using Dashboard.Dominio.Servicos.Relatorios;
+using Dashboard.Dominio.ViewModel;
+using Infraestrutura.ElmahLog;
+using System;
+using System.Data.Entity;
+using System.Web;
+using System.Web.Configuration;
+using System.Web.Mvc;
+
+namespace RelatorioIntegracao.Controllers
+{
+    public class ContestacaoSinteticoController : Controller
+    {
+        public ActionResult Index(string id = "", int? width = new int?(), int? height = new int?(), string firebird = "", string mysql = "", string filtros = "",
+                                  string titulo = "", string fontColor = "", string backgroundColor = "", string Empresas = "", string Position = "", string requisicaointerna = "")
+        {
+            try
+            {
+                Filtro obj = new Filtro(filtros);
+
+                if (!string.IsNullOrEmpty(Empresas))
+                    obj.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
+
+                DbContext context;
+                ContextConfigService config = new ContextConfigService();
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    context = config.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    context = config.ConfigFirebird(firebird);
+                else
+                    context = new ContextEntity("ConnectionEntity");
+
+                ContestacaoSinteticoService service = new ContestacaoSinteticoService(context, obj);
+
+                IBaseViewModel data = service.GetParams();
+
+                Util.SetRequisicaoInterna = requisicaointerna.Trim().ToLower().Equals("1");
+                data.id = id;
+                data.width = width;
+                data.height = height;
+                data.firebird = firebird;
+                data.mysql = mysql;
+                data.filtros = filtros;
+                data.ServerAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna];
+                data.DashboardTitle = titulo;
+                data.FontColor = fontColor;
+                data.BackgroundColor = backgroundColor;
+                data.Title = "Contestação Sintético";
+                data.Empresas = HttpUtility.HtmlDecode(Empresas);
+                data.Position = Position;
+                data.Requisicao = Util.GetRequisicaoInterna;
+                data.ViewAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "ContestacaoSintetico/ExportPdf";
+                data.dados.Add("ViewAddressExcel", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "ContestacaoSintetico/ExportExcel");
+
+                data.dados.Add("ViewAddressData", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "ContestacaoSintetico/GetData");
+
+                return View("Params", data);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex);
+                return View("../Error/_404");
+            }
+        }
+
+        public ActionResult GetData(string id = "", int? width = new int?(), int? height = new int?(), string firebird = "", string mysql = "",
+                                   string titulo = "", string fontColor = "", string backgroundColor = "", string Empresas = "", string Position = "",
+                    string datainicio = "", string datafim = "", string empresasRelatorio = "", string tipoAvaliacao = "", string setores = "", string requisicao = "")
+        {
+            try
+            {
+                Filtro obj = new Filtro();
+
+                if (!string.IsNullOrEmpty(Empresas))
+                    obj.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
+
+                obj.AddFiltro("data", datainicio, datafim, "entre");
+                obj.AddFiltro("empresasRelatorio", empresasRelatorio, string.Empty, "lista");
+                obj.AddFiltro("tipoAvaliacao", tipoAvaliacao, string.Empty, "lista");
+                obj.AddFiltro("setores", setores, string.Empty, "lista");
+
+                string filtros = obj.ToString();
+
+                DbContext context;
+                ContextConfigService config = new ContextConfigService();
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    context = config.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    context = config.ConfigFirebird(firebird);
+                else
+                    context = new ContextEntity("ConnectionEntity");
+
+                ContestacaoSinteticoService service = new ContestacaoSinteticoService(context, obj);
+
+                service.setTotalWidth(width.Value);
+
+                var data = service.GetData(false);
+
+                if (data != null)
+                {
+                    data.id = id;
+                    data.width = width;
+                    data.height = height;
+                    data.firebird = firebird;
+                    data.mysql = mysql;
+                    data.filtros = filtros;
+                    data.ServerAddress = WebConfigurationManager.AppSettings[requisicao];
+                    data.DashboardTitle = titulo;
+                    data.FontColor = fontColor;
+                    data.BackgroundColor = backgroundColor;
+                    data.Title = "RPM x Tempo";
+                    data.Empresas = HttpUtility.HtmlDecode(Empresas);
+                    data.Position = Position;
+                    data.Requisicao = requisicao;
+                    data.ViewAddress = WebConfigurationManager.AppSettings[requisicao] + "ContestacaoSintetico/ExportPdf";
+                    data.ServerAddress = WebConfigurationManager.AppSettings[requisicao];
+                    data.dados.Add("ViewAddressExcel", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "ContestacaoSintetico/ExportExcel");
+
+                    return PartialView("Index", data);
+                }
+
+                return null;
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex);
+                return View("../Error/_404");
+            }
+        }
+
+        public JsonResult ExportExcel(string firebird = "", string mysql = "",
+            string datainicio = "", string datafim = "", string empresasRelatorio = "", string tipoAvaliacao = "", string setores = "", string requisicao = "", string Empresas = "", string login = "")
+        {
+            try
+            {
+                Filtro obj = new Filtro();
+
+                if (!string.IsNullOrEmpty(Empresas))
+                    obj.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
+
+                obj.AddFiltro("data", datainicio, datafim, "entre", "Período");
+                obj.AddFiltro("empresasRelatorio", empresasRelatorio, string.Empty, "lista");
+                obj.AddFiltro("tipoAvaliacao", tipoAvaliacao, string.Empty, "lista");
+                obj.AddFiltro("setores", setores, string.Empty, "lista");
+                obj.AddFiltro("login", login, string.Empty, "igual");
+
+                DbContext context;
+                ContextConfigService config = new ContextConfigService();
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    context = config.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    context = config.ConfigFirebird(firebird);
+                else
+                    context = new ContextEntity("ConnectionEntity");
+
+                ContestacaoSinteticoService service = new ContestacaoSinteticoService(context, obj);
+
+                return new JsonResult { Data = service.GenerateExcel(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex);
+                return null;
+            }
+        }
+
+        public JsonResult ExportPdf(string firebird = "", string mysql = "",
+                                   string datainicio = "", string datafim = "", string empresasRelatorio = "", string tipoAvaliacao = "", string setores = "", string requisicao = "", string Empresas = "", string login = "")
+        {
+            try
+            {
+                Filtro obj = new Filtro();
+
+                if (!string.IsNullOrEmpty(Empresas))
+                    obj.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
+
+                obj.AddFiltro("data", datainicio, datafim, "entre");
+                obj.AddFiltro("empresasRelatorio", empresasRelatorio, string.Empty, "lista");
+                obj.AddFiltro("tipoAvaliacao", tipoAvaliacao, string.Empty, "lista");
+                obj.AddFiltro("setores", setores, string.Empty, "lista");
+                obj.AddFiltro("login", login, string.Empty, "igual");
+
+                ContestacaoSinteticoService service = new ContestacaoSinteticoService(new ContextConfigService().ConfigMySql(mysql), obj);
+
+                return new JsonResult { Data = service.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex);
+                return null;
+            }
+        }
+    }
+}

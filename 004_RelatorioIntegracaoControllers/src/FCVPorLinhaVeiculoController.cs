@@ -1,0 +1,239 @@
+using System;
+using System.Web;
+using System.Web.Configuration;
+using System.Web.Mvc;
+using Dashboard.Contexto.Data;
+using Dashboard.Dominio.Components;
+using Dashboard.Dominio.Servicos.Relatorios;
+using Dashboard.Dominio.ViewModel;
+using Infraestrutura.ElmahLog;
+
+namespace RelatorioIntegracao.Controllers
+{   
+    public class FCVPorLinhaVeiculoController : Controller
+    {
+        public ActionResult Index(string id = "",int? width = null, int? height = null,string firebird = "", string mysql = "", string filtros = "",
+            string titulo = "", string fontColor = "", string backgroundColor = "", string Empresas = "", string Position = "", string requisicaointerna = "")
+        {
+            try
+            {
+                var filtro = new Filtro(filtros);
+                if (!string.IsNullOrEmpty(Empresas))
+                    filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista", "");
+
+                System.Data.Entity.DbContext contexto;
+                var ctx = new ContextConfigService();
+
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    contexto = ctx.ConfigMySql(mysql);
+                else
+                    if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    contexto = ctx.ConfigFirebird(firebird); 
+                else
+                        contexto = new ContextEntity("ConnectionEntity");
+                var fcvPorLinhaVeiculoService = new FCVPorLinhaVeiculoService(contexto, filtro);
+                var viewModel = fcvPorLinhaVeiculoService.GetParams();
+
+                Util.SetRequisicaoInterna = requisicaointerna.Trim().ToLower().Equals("1");
+
+                viewModel.id = id;
+                viewModel.width = width;
+                viewModel.height = height;
+                viewModel.firebird = firebird;
+                viewModel.mysql = mysql;
+                viewModel.filtros = filtros;
+                viewModel.ServerAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna];
+                viewModel.DashboardTitle = titulo;
+                viewModel.FontColor = fontColor;
+                viewModel.BackgroundColor = backgroundColor;
+                viewModel.Title = "Contestação Pontos Justificados";
+                viewModel.Empresas = HttpUtility.HtmlDecode(Empresas);
+                viewModel.Position = Position;
+                viewModel.Requisicao = Util.GetRequisicaoInterna;
+                viewModel.ViewAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "FCVPorLinhaVeiculo/ExportPdf";
+
+                viewModel.dados.Add("ViewAddressExcel", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "FCVPorLinhaVeiculo/ExportExcel");
+                viewModel.dados.Add("ViewAddressData", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "FCVPorLinhaVeiculo/GetData");
+                viewModel.dados.Add("ViewAddressLinhas", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "FCVPorLinhaVeiculo/GetLinhas");
+
+                return View("Params", viewModel);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex);
+                return View("../Error/_404");
+            }
+        }
+
+        public ActionResult GetData(string id = "",int? width = null, int? height = null, string firebird = "",string mysql = "", string titulo = "", string fontColor = "",
+            string backgroundColor = "", string Empresas = "",string Position = "",string datainicio = "", string datafim = "", string veiculos = "",string linhas = "",
+            string requisicao = "")
+        {
+            try
+            {
+                var filtros = new Filtro();
+                
+                if (!string.IsNullOrEmpty(Empresas))
+                    filtros.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista", "");
+
+                filtros.AddFiltro("data", datainicio, datafim, "entre", "");
+                filtros.AddFiltro("veiculos", veiculos, string.Empty, "lista", "");
+                filtros.AddFiltro("linhas", linhas, string.Empty, "lista", "");
+
+                string strfiltro = filtros.ToString();
+
+                System.Data.Entity.DbContext contexto;
+                var ctx = new ContextConfigService();
+
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    contexto = ctx.ConfigMySql(mysql);
+                else
+                    if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    contexto = ctx.ConfigFirebird(firebird);
+                    else
+                        contexto = new ContextEntity("ConnectionEntity");
+
+                var fcvPorLinhaVeiculoService = new FCVPorLinhaVeiculoService(contexto, filtros);
+                fcvPorLinhaVeiculoService.setTotalWidth(width.Value);
+
+                var dados = fcvPorLinhaVeiculoService.GetData(false);
+
+                if (dados != null)
+                {
+                    dados.id = id;
+                    dados.width = width;
+                    dados.height = height;
+                    dados.firebird = firebird;
+                    dados.mysql = mysql;
+                    dados.filtros = strfiltro;
+                    dados.ServerAddress = WebConfigurationManager.AppSettings[requisicao];
+                    dados.DashboardTitle = titulo;
+                    dados.FontColor = fontColor;
+                    dados.BackgroundColor = backgroundColor;
+                    dados.Title = "RPM x Tempo";
+                    dados.Empresas = HttpUtility.HtmlDecode(Empresas);
+                    dados.Position = Position;
+                    dados.Requisicao = requisicao;
+                    dados.ViewAddress = WebConfigurationManager.AppSettings[requisicao] + "FCVPorLinhaVeiculo/ExportPdf";
+                    dados.ServerAddress = WebConfigurationManager.AppSettings[requisicao];
+
+                    dados.dados.Add("ViewAddressExcel",
+                        WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "FCVPorLinhaVeiculo/ExportExcel");
+                    dados.dados.Add("ViewAddressData",
+                        WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "FCVPorLinhaVeiculo/GetData");
+                    dados.dados.Add("ViewAddressLinhas",
+                        WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "FCVPorLinhaVeiculo/GetLinhas");
+
+                    return PartialView("Index", dados);
+                }
+                else
+                    return null;
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex);
+                return View("../Error/_404");
+            }
+        }
+
+        public JsonResult ExportExcel(string firebird = "",string mysql = "", string datainicio = "",string datafim = "",string veiculos = "",string linhas = "", string requisicao = "", string Empresas = "")
+        {
+            try
+            {
+                var filtros = new Filtro();
+                
+                if (!string.IsNullOrEmpty(Empresas))
+                    filtros.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista", "");
+
+                filtros.AddFiltro("data", datainicio, datafim, "entre", "");
+                filtros.AddFiltro("veiculos", veiculos, string.Empty, "lista", "");
+                filtros.AddFiltro("linhas", linhas, string.Empty, "lista", "");
+
+                System.Data.Entity.DbContext contexto;
+                var ctx = new ContextConfigService();
+
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    contexto = ctx.ConfigMySql(mysql);
+                else
+                    if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    contexto = ctx.ConfigFirebird(firebird);
+                    else
+                        contexto = new ContextEntity("ConnectionEntity");
+
+                var fcvPorLinhaVeiculoService = new FCVPorLinhaVeiculoService(contexto, filtros);
+
+                return new JsonResult { Data = fcvPorLinhaVeiculoService.GenerateExcel(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex); 
+                return null;
+            }
+        }
+
+        public JsonResult ExportPdf(string firebird = "", string mysql = "", string datainicio = "", string datafim = "", string veiculos = "", string linhas = "",string requisicao = "",string Empresas = "")
+        {
+            try
+            {
+                var filtros = new Filtro();
+                
+                if (!string.IsNullOrEmpty(Empresas))
+                    filtros.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista", "");
+
+                filtros.AddFiltro("data", datainicio, datafim, "entre", "");
+                filtros.AddFiltro("veiculos", veiculos, string.Empty, "lista", "");
+                filtros.AddFiltro("linhas", linhas, string.Empty, "lista", "");
+
+                System.Data.Entity.DbContext contexto;
+                var ctx = new ContextConfigService();
+                contexto = ctx.ConfigMySql(mysql);
+                
+                var fcvPorLinhaVeiculoService = new FCVPorLinhaVeiculoService(contexto, filtros);
+                return new JsonResult { Data = fcvPorLinhaVeiculoService.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex); 
+                return null;
+            }
+        }
+
+        public JsonResult GetLinhas(string firebird = "",string mysql = "", string Empresas = "", string datainicio = "",string datafim = "",string veiculos = "", string linhas = "")
+        {
+
+            try
+            {
+                var filtros = new Filtro();
+                
+                if (!string.IsNullOrEmpty(Empresas))
+                    filtros.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista", "");
+
+                filtros.AddFiltro("data", datainicio, datafim, "entre", "");
+                filtros.AddFiltro("veiculos", veiculos, null, "lista", "");
+                filtros.AddFiltro("linhas", linhas, null, "lista", "");
+
+                System.Data.Entity.DbContext contexto;
+                var ctx = new ContextConfigService();
+
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    contexto = ctx.ConfigMySql(mysql);
+                else
+                    if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    contexto = ctx.ConfigFirebird(firebird);
+                    else
+                        contexto = new ContextEntity("ConnectionEntity");
+
+                var fcvPorVeiculoLinhaService = new FCVPorLinhaVeiculoService(contexto, filtros);
+
+                return Json(fcvPorVeiculoLinhaService.LoadLinhas(), JsonRequestBehavior.AllowGet);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex);
+                return null;
+            }
+        }
+    }
+
+
+}
