@@ -263,7 +263,6 @@ namespace Catalyst
                                         if (foreignValue != null)
                                             foreignValue.LoadRelations(relationNamesToLoad);
 
-                                        break;
                                        
                                 }
                             }
@@ -710,6 +709,7 @@ namespace Catalyst
             {
                 SetColumnValue(pair.Key.ToLower(), pair.Value);
             }
+            SetLoadState();
         }
 
         /// <summary>
