@@ -180,7 +180,6 @@ namespace SubSonic
                 TypeCode code = Type.GetTypeCode((Type)row["DataType"]);
                 table.Columns.Add(new TableColumn
                 {
-                    Table = table,
                     ColumnName = (string)row["ColumnName"],
                     DataType = code == TypeCode.Object ? ((Type)row["DataType"] == typeof(Guid) ? DbType.Guid : DbType.Binary) : (DbType)Enum.Parse(typeof(DbType), code.ToString()),
                     IsPrimaryKey = tableType == TableType.Table && true.Equals(row["IsKey"]),

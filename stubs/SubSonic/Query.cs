@@ -71,7 +71,7 @@ namespace SubSonic
             return this;
         }
 
-        public QueryCommand BuildSelectCommand()
+        QueryCommand buildSelectCommand()
         {
             QueryCommand command = new QueryCommand(null);
             List<string> conditions = new List<string>();
@@ -89,7 +89,7 @@ namespace SubSonic
 
         public IDataReader ExecuteReader()
         {
-            return table.Provider.ExecuteReader(BuildSelectCommand());
+            return table.Provider.ExecuteReader(buildSelectCommand());
         }
     }
 

@@ -42,7 +42,6 @@ namespace SubSonic.TableSchema
 
     public class TableColumn
     {
-        public Table Table { get; set; }
         public string ColumnName { get; set; }
         public DbType DataType { get; set; }
         public bool IsPrimaryKey { get; set; }
