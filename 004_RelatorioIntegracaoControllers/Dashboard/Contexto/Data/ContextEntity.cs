@@ -7,9 +7,11 @@ namespace Dashboard.Contexto.Data
     // built: repositories and services read through Database.Connection with plain ADO.NET.
     public class ContextEntity : DbContext
     {
+        // Under Mono, once a Firebird connection has been opened through a context, configuration sections read
+        // for the first time come back without the application's entries: read the provider factories first.
         static ContextEntity()
         {
-            System.Data.Entity.Database.SetInitializer<ContextEntity>(null);
+            DbProviderFactories.GetFactoryClasses();
         }
 
         public ContextEntity() : base("name=ConnectionEntity") { }

@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Web.Mvc;
+using Dashboard.Contexto.Data;
+using Dashboard.Dominio.Interfaces;
+using Dashboard.Dominio.Servicos.Relatorios;
+using Xunit;
+
+namespace RelatorioIntegracao.Tests
+{
+    // The databases that scripts/db.sh starts: how to reach them, and how to put rows in.
+    public static class Banco
+    {
+        public const string Endereco = "http://127.0.0.1:8080/RelatorioIntegracao/";
+        public const string MySql = "127.0.0.1,relatorio,root,";
+
+        public static string Firebird
+        {
+            get
+            {
+                var pasta = AppDomain.CurrentDomain.BaseDirectory;
+                while (!File.Exists(Path.Combine(pasta, "Program.sln"))) pasta = Path.GetDirectoryName(pasta.TrimEnd('/'));
+                return "127.0.0.1," + Path.Combine(pasta, "run", "firebird", "relatorio.fdb") + ",RELATORIO,relatorio";
+            }
+        }
+
+        // A context on "entity" (the default ContextEntity), "mysql" or "firebird".
+        public static DbContext Contexto(string banco)
+        {
+            if (banco == "mysql") return new ContextConfigService().ConfigMySql(MySql);
+            if (banco == "firebird") return new ContextConfigService().ConfigFirebird(Firebird);
+            return new ContextEntity("ConnectionEntity");
+        }
+
+        // Runs each statement with its values as @p0, @p1, ...
+        public static void Executar(DbContext contexto, params object[][] comandos)
+        {
+            var conexao = contexto.Database.Connection;
+            conexao.Open();
+            try
+            {
+                foreach (var comando in comandos)
+                    using (var cmd = conexao.CreateCommand())
+                    {
+                        cmd.CommandText = (string)comando[0];
+                        for (var i = 1; i < comando.Length; i++)
+                        {
+                            var p = cmd.CreateParameter();
+                            p.ParameterName = "@p" + (i - 1);
+                            p.Value = comando[i];
+                            cmd.Parameters.Add(p);
+                        }
+                        cmd.ExecuteNonQuery();
+                    }
+            }
+            finally
+            {
+                conexao.Close();
+            }
+        }
+
+        // The filtros text a dashboard sends: (campo, valor, tipo) triples.
+        public static string Filtros(params string[] campoValorTipo)
+        {
+            var itens = new List<string>();
+            for (var i = 0; i < campoValorTipo.Length; i += 3)
+                itens.Add("{\"campo\":\"" + campoValorTipo[i] + "\",\"valor\":\"" + campoValorTipo[i + 1] + "\",\"tipo\":\"" + campoValorTipo[i + 2] + "\"}");
+            return "[" + string.Join(",", itens) + "]";
+        }
+
+        // The rows of a report view as the page shows them (pt-BR), one "a|b|c" string a row.
+        public static string[] Linhas(ActionResult resultado, string vista = "Index")
+        {
+            var view = Assert.IsType<ViewResult>(resultado);
+            Assert.Equal(vista, view.ViewName);
+            var vm = Assert.IsAssignableFrom<IBaseViewModel>(view.Model);
+            CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("pt-BR");
+            return vm.Linhas.Select(l => string.Join("|", Services.Celulas(vm, l))).ToArray();
+        }
+    }
+}
