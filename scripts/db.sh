@@ -35,19 +35,15 @@ start_firebird() {
   if alive "$run/firebird.pid"; then return; fi
   mkdir -p "$fb" /run/firebird3.0
   chown firebird:firebird "$fb" /run/firebird3.0
+  # The server runs as firebird: it must be able to reach run/firebird.
+  d="$fb"; while ! setpriv --reuid=firebird --regid=firebird --init-groups test -x "$fb" && [ "$d" != / ]; do d=$(dirname "$d"); chmod o+x "$d"; done
   if [ ! -f "$fdb" ]; then
     # Embedded (no server running yet): make the user, then the database owned by it, then the tables.
-    setpriv --reuid=firebird --regid=firebird --init-groups isql-fb -q -user SYSDBA >"$run/firebird-create.log" 2>&1 <<SQL
-CREATE DATABASE '$fdb' PAGE_SIZE 8192 DEFAULT CHARACTER SET UTF8;
-CREATE OR ALTER USER RELATORIO PASSWORD 'relatorio' USING PLUGIN Srp;
-COMMIT;
-SQL
+    printf "CREATE DATABASE '%s' PAGE_SIZE 8192 DEFAULT CHARACTER SET UTF8;\nCREATE OR ALTER USER RELATORIO PASSWORD 'relatorio' USING PLUGIN Srp;\nCOMMIT;\n" "$fdb" |
+      setpriv --reuid=firebird --regid=firebird --init-groups isql-fb -q -user SYSDBA >"$run/firebird-create.log" 2>&1
     rm -f "$fdb"
-    setpriv --reuid=firebird --regid=firebird --init-groups isql-fb -q -user RELATORIO >>"$run/firebird-create.log" 2>&1 <<SQL
-CREATE DATABASE '$fdb' PAGE_SIZE 8192 DEFAULT CHARACTER SET UTF8;
-INPUT '$schema';
-COMMIT;
-SQL
+    { printf "CREATE DATABASE '%s' PAGE_SIZE 8192 DEFAULT CHARACTER SET UTF8;\n" "$fdb"; cat "$schema"; printf "\nCOMMIT;\n"; } |
+      setpriv --reuid=firebird --regid=firebird --init-groups isql-fb -q -user RELATORIO >>"$run/firebird-create.log" 2>&1
   fi
   setpriv --reuid=firebird --regid=firebird --init-groups /usr/sbin/firebird >"$run/firebird.log" 2>&1 &
   echo $! >"$run/firebird.pid"
