@@ -32,3 +32,13 @@ CREATE TABLE TfsProjetos (
     HORAS_TRABALHADAS DECIMAL(9,2) DEFAULT 0 NOT NULL,
     CONSTRAINT PK_TfsProjetos PRIMARY KEY (ID)
 );
+
+-- Reverse geocoding: each day's address requests by coordinates (PassageirosPorFCV and PontosDeParada GetAddress).
+CREATE TABLE RequisicoesGeocodeDiarias (
+    DIA DATE NOT NULL,
+    LATITUDE INTEGER NOT NULL,
+    LONGITUDE INTEGER NOT NULL,
+    ENDERECO VARCHAR(200) NOT NULL,
+    QUANTIDADE INTEGER DEFAULT 1 NOT NULL,
+    CONSTRAINT PK_RequisicoesGeocodeDiarias PRIMARY KEY (DIA, LATITUDE, LONGITUDE)
+);
