@@ -217,7 +217,7 @@ namespace RelatorioIntegracao.Controllers
                 var serviceConfig = new ContextConfigService();
                 var context = serviceConfig.ConfigMySql(mysql);
 
-                var report = new PontosDeHistoricoService(filtro, new Repository<ConfiguracaoMineracao>(context));
+                var report = new ConvocacoesService(context, filtro);
 
                 return new JsonResult { Data = report.GenerateExcel(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }
