@@ -19,7 +19,7 @@ start_mariadb() {
     mariadb-install-db --user=root --datadir="$my" --auth-root-authentication-method=normal --skip-test-db >"$run/mariadb-install.log" 2>&1
   fi
   mariadbd --no-defaults --user=root --datadir="$my" --bind-address=127.0.0.1 --port=3306 \
-    --socket="$my/mysql.sock" --character-set-server=utf8mb4 >"$run/mariadb.log" 2>&1 &
+    --socket="$my/mysql.sock" --character-set-server=utf8mb4 >"$run/mariadb.log" 2>&1 9>&- &
   echo $! >"$run/mariadb.pid"
   for _ in $(seq 60); do
     mariadb-admin --socket="$my/mysql.sock" -uroot ping >/dev/null 2>&1 && break
@@ -45,7 +45,7 @@ start_firebird() {
     { printf "CREATE DATABASE '%s' PAGE_SIZE 8192 DEFAULT CHARACTER SET UTF8;\n" "$fdb"; cat "$schema"; printf "\nCOMMIT;\n"; } |
       setpriv --reuid=firebird --regid=firebird --init-groups isql-fb -q -user RELATORIO >>"$run/firebird-create.log" 2>&1
   fi
-  setpriv --reuid=firebird --regid=firebird --init-groups /usr/sbin/firebird >"$run/firebird.log" 2>&1 &
+  setpriv --reuid=firebird --regid=firebird --init-groups /usr/sbin/firebird >"$run/firebird.log" 2>&1 9>&- &
   echo $! >"$run/firebird.pid"
   for _ in $(seq 60); do
     (exec 3<>/dev/tcp/127.0.0.1/3050) 2>/dev/null && break
@@ -62,6 +62,8 @@ stop_one() {
 }
 
 mkdir -p "$run"
+exec 9>"$run/db.lock"
+flock 9 # one start or stop at a time
 case "${1:-}" in
   start) start_mariadb; start_firebird ;;
   stop) stop_one firebird; stop_one mariadb ;;
