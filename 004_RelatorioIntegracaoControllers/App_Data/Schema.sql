@@ -41,6 +41,8 @@ CREATE TABLE RequisicoesGeocodeDiarias (
     ENDERECO VARCHAR(200) NOT NULL,
     QUANTIDADE INTEGER DEFAULT 1 NOT NULL,
     CONSTRAINT PK_RequisicoesGeocodeDiarias PRIMARY KEY (DIA, LATITUDE, LONGITUDE)
+);
+
 -- Telemetria (TacografoDigital, TelemetriaPorMinuto, Convocacoes, ResultadoGCEPT, Macros, TelemetriaPorHora).
 -- The tachograph's records: each spell of driving (SITUACAO 'DIRECAO') or standing, DURACAO in minutes (TacografoDigital).
 CREATE TABLE RegistrosTacografo (
