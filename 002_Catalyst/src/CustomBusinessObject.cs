@@ -74,7 +74,7 @@ namespace Catalyst
 					{
 						CustomMapping cMapping = (CustomMapping)mapping;
 						mapping.Value = cMapping.Loader();
-					mapping.IsLoaded = true;
+						mapping.IsLoaded = true;
 					}
 					else
 					{
