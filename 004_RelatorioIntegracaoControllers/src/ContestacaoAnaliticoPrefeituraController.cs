@@ -103,7 +103,7 @@ namespace RelatorioIntegracao.Controllers
                     model.DashboardTitle = titulo;
                     model.FontColor = fontColor;
                     model.BackgroundColor = backgroundColor;
-                    model.Title = "RPM x Tempo";
+                    model.Title = "Contestação Analítico";
                     model.Empresas = HttpUtility.HtmlDecode(Empresas);
                     model.Position = Position;
                     model.Requisicao = requisicao;

@@ -46,7 +46,7 @@ namespace RelatorioIntegracao.Controllers
                 model.DashboardTitle = titulo;
                 model.FontColor = fontColor;
                 model.BackgroundColor = backgroundColor;
-                model.Title = "Contestação Analítico";
+                model.Title = "Contestação Evolução Mensal";
                 model.Empresas = HttpUtility.HtmlDecode(Empresas);
                 model.Position = Position;
                 model.Requisicao = Util.GetRequisicaoInterna;
@@ -103,7 +103,7 @@ namespace RelatorioIntegracao.Controllers
                     model.DashboardTitle = titulo;
                     model.FontColor = fontColor;
                     model.BackgroundColor = backgroundColor;
-                    model.Title = "RPM x Tempo";
+                    model.Title = "Contestação Evolução Mensal";
                     model.Empresas = HttpUtility.HtmlDecode(Empresas);
                     model.Position = Position;
                     model.Requisicao = requisicao;

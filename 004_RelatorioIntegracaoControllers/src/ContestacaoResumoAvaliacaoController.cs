@@ -48,7 +48,7 @@ namespace RelatorioIntegracao.Controllers
                 data.DashboardTitle = titulo;
                 data.FontColor = fontColor;
                 data.BackgroundColor = backgroundColor;
-                data.Title = "Contestação Pontos Justificados";
+                data.Title = "Contestação Resumo Avaliação";
                 data.Empresas = HttpUtility.HtmlDecode(Empresas);
                 data.Position = Position;
                 data.Requisicao = Util.GetRequisicaoInterna;
@@ -110,7 +110,7 @@ namespace RelatorioIntegracao.Controllers
                     data.DashboardTitle = titulo;
                     data.FontColor = fontColor;
                     data.BackgroundColor = backgroundColor;
-                    data.Title = "RPM x Tempo";
+                    data.Title = "Contestação Resumo Avaliação";
                     data.Empresas = HttpUtility.HtmlDecode(Empresas);
                     data.Position = Position;
                     data.Requisicao = requisicao;

@@ -111,7 +111,7 @@ namespace RelatorioIntegracao.Controllers
                     data.DashboardTitle = titulo;
                     data.FontColor = fontColor;
                     data.BackgroundColor = backgroundColor;
-                    data.Title = "RPM x Tempo";
+                    data.Title = "Contestação Sintético";
                     data.Empresas = HttpUtility.HtmlDecode(Empresas);
                     data.Position = Position;
                     data.Requisicao = requisicao;
