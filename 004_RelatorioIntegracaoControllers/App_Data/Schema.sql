@@ -127,3 +127,22 @@ CREATE TABLE Motoristas (
     NOME VARCHAR(100) NOT NULL,
     CONSTRAINT PK_Motoristas PRIMARY KEY (ID)
 );
+
+-- Contestacao: the collection points contested by the city hall and their evaluation (the 7 Contestacao reports).
+-- TIPO_AVALIACAO: Procedente, Improcedente, Justificada or Pendente; HORAS_*: hours taken to evaluate and to answer;
+-- TEMPO_RESPOSTA: whether the answer kept the deadline (No prazo, Fora do prazo).
+CREATE TABLE Contestacoes (
+    ID INTEGER NOT NULL,
+    CODIGO_EMPRESA INTEGER NOT NULL,
+    PROTOCOLO VARCHAR(30) NOT NULL,
+    DATA_CONTESTACAO DATE NOT NULL,
+    SETOR VARCHAR(100) NOT NULL,
+    PONTO VARCHAR(200) NOT NULL,
+    MOTIVO VARCHAR(200) NOT NULL,
+    TIPO_AVALIACAO VARCHAR(30) DEFAULT 'Pendente' NOT NULL,
+    JUSTIFICATIVA VARCHAR(200),
+    HORAS_AVALIACAO DECIMAL(9,2),
+    HORAS_RESPOSTA DECIMAL(9,2),
+    TEMPO_RESPOSTA VARCHAR(20),
+    CONSTRAINT PK_Contestacoes PRIMARY KEY (ID)
+);
