@@ -24,6 +24,12 @@ namespace RelatorioIntegracao.Tests
                     new object[] { "DELETE FROM RegistrosTacografo WHERE ID BETWEEN 100000 AND 100999" },
                     new object[] { "DELETE FROM TelemetriaMinuto WHERE ID BETWEEN 100000 AND 100999" },
                     new object[] { "DELETE FROM Convocacoes WHERE ID BETWEEN 100000 AND 100999" },
+                    new object[] { "DELETE FROM GCEPTPeriodos WHERE ID BETWEEN 100000 AND 100999" },
+                    new object[] { "DELETE FROM GCEPTCriterioDesempate WHERE ID BETWEEN 100000 AND 100999" },
+                    new object[] { "DELETE FROM DescricaoAlarmesOperacao WHERE ID BETWEEN 100000 AND 100999" },
+                    new object[] { "DELETE FROM Motoristas WHERE ID BETWEEN 100000 AND 100999" },
+                    new object[] { "DELETE FROM TelemetriaHrom WHERE ID BETWEEN 100000 AND 100999" },
+                    new object[] { "DELETE FROM AlarmesHromTelemetria WHERE ID BETWEEN 100000 AND 100999" },
                     Tacografo(100001, "ABC1010", "Ana", "02/03/2026 08:00", "DIRECAO", 90, 70.5m, 88),
                     Tacografo(100002, "ABC1010", "Ana", "02/03/2026 09:30", "PARADO", 30, 0, 0),
                     Tacografo(100003, "ABC1010", "Ana", "02/03/2026 10:00", "DIRECAO", 60, 40, 95),
@@ -35,6 +41,23 @@ namespace RelatorioIntegracao.Tests
                     Convocacao(100021, "Coleta", "ABC1010", "Ana", "02/03/2026 10:00", "Excesso de velocidade"),
                     Convocacao(100022, "Coleta", "ABC1010", "Ana", "05/03/2026 11:00", "Freada brusca"),
                     Convocacao(100023, "Varricao", "XYZ1010", "Bruno", "04/03/2026 09:00", "Marcha lenta"),
+                    new object[] { "INSERT INTO GCEPTPeriodos (ID, CODIGO_EMPRESA, DESCRICAO, DATA_INICIO, DATA_FIM) VALUES (100001, 1010, 'Março/2026', @p0, @p1)", D("01/03/2026 00:00"), D("01/04/2026 00:00") },
+                    new object[] { "INSERT INTO GCEPTPeriodos (ID, CODIGO_EMPRESA, DESCRICAO, DATA_INICIO, DATA_FIM) VALUES (100002, 1010, 'Abril/2026', @p0, @p1)", D("01/04/2026 00:00"), D("01/05/2026 00:00") },
+                    new object[] { "INSERT INTO GCEPTCriterioDesempate (ID, PERIODO, ORDEM, CRITERIO) VALUES (100001, 100001, 1, 'ALARMES')" },
+                    new object[] { "INSERT INTO DescricaoAlarmesOperacao (ID, DESCRICAO, PONTOS) VALUES (100001, 'Excesso de velocidade', 5)" },
+                    new object[] { "INSERT INTO DescricaoAlarmesOperacao (ID, DESCRICAO, PONTOS) VALUES (100002, 'Freada brusca', 2)" },
+                    new object[] { "INSERT INTO DescricaoAlarmesOperacao (ID, DESCRICAO, PONTOS) VALUES (100003, 'Curva brusca', 4)" },
+                    new object[] { "INSERT INTO Motoristas (ID, CODIGO_EMPRESA, NOME) VALUES (100001, 1010, 'Ana')" },
+                    new object[] { "INSERT INTO Motoristas (ID, CODIGO_EMPRESA, NOME) VALUES (100002, 1010, 'Bruno')" },
+                    new object[] { "INSERT INTO Motoristas (ID, CODIGO_EMPRESA, NOME) VALUES (100003, 1010, 'Carla')" },
+                    Hora("Hrom", 100001, 1, "ABC1010", 100001, "02/03/2026 08:00", 120),
+                    Hora("Hrom", 100002, 1, "ABC1010", 100001, "03/03/2026 08:00", 80),
+                    Hora("Hrom", 100003, 1, "XYZ1010", 100002, "02/03/2026 09:00", 200),
+                    Hora("Hrom", 100004, 1, "XYZ1010", 100003, "04/03/2026 09:00", 50),
+                    Hora("Hrom", 100005, 1, "ABC1010", 100001, "02/04/2026 08:00", 100),
+                    Alarme("Hrom", 100001, "ABC1010", 100001, "02/03/2026 08:00", 100002, 2),
+                    Alarme("Hrom", 100002, "XYZ1010", 100002, "02/03/2026 09:00", 100003, 1),
+                    Alarme("Hrom", 100003, "XYZ1010", 100003, "04/03/2026 09:00", 100001, 1),
                 });
         }
 
@@ -59,6 +82,18 @@ namespace RelatorioIntegracao.Tests
         {
             return new object[] { "INSERT INTO Convocacoes (ID, CODIGO_EMPRESA, OPERACAO, VEICULO, MOTORISTA, DATA_CONVOCACAO, MOTIVO) VALUES (@p0, 1010, @p1, @p2, @p3, @p4, @p5)",
                 id, operacao, veiculo, motorista, D(data), motivo };
+        }
+
+        private static object[] Hora(string familia, int id, int operacao, string veiculo, int motorista, string hora, decimal km)
+        {
+            return new object[] { "INSERT INTO Telemetria" + familia + " (ID, CODIGO_EMPRESA, OPERACAO, VEICULO, MOTORISTA, DATA_HORA, KM, MINUTOS) VALUES (@p0, 1010, @p1, @p2, @p3, @p4, @p5, 60)",
+                id, operacao, veiculo, motorista, D(hora), km };
+        }
+
+        private static object[] Alarme(string familia, int id, string veiculo, int motorista, string hora, int alarme, int quantidade)
+        {
+            return new object[] { "INSERT INTO Alarmes" + familia + "Telemetria (ID, CODIGO_EMPRESA, VEICULO, MOTORISTA, DATA_HORA, ALARME, QUANTIDADE) VALUES (@p0, 1010, @p1, @p2, @p3, @p4, @p5)",
+                id, veiculo, motorista, D(hora), alarme, quantidade };
         }
 
         // The export's text: the PDF's first page, or the workbook's rows as "a|b|c".
@@ -112,12 +147,14 @@ namespace RelatorioIntegracao.Tests
         [Theory]
         [InlineData("TelemetriaPorMinuto")]
         [InlineData("Convocacoes")]
+        [InlineData("ResultadoGCEPT")]
         public void Index_mostra_os_parametros_ou_json_vazio_com_id(string relatorio)
         {
             Func<string, ActionResult> index;
             switch (relatorio)
             {
                 case "TelemetriaPorMinuto": index = id => new TelemetriaPorMinutoController().Index(id: id, firebird: Banco.Firebird, Empresas: Empresa); break;
+                case "ResultadoGCEPT": index = id => new ResultadoGCEPTController().Index(id: id, mysql: Banco.MySql, Empresas: Empresa); break;
                 default: index = id => new ConvocacoesController().Index(id: id, mysql: Banco.MySql, Empresas: Empresa); break;
             }
             Assert.Null(Assert.IsType<JsonResult>(index("1")).Data);
@@ -172,6 +209,27 @@ namespace RelatorioIntegracao.Tests
             var filtros = Banco.Filtros("empresas", Empresa, "lista", "tiporelatorio", "sintetico", "igual");
             var xlsx = TelemetriaDados.Texto(new ConvocacoesController().ExportExcel(mysql: Banco.MySql, filtros: filtros), false);
             Assert.StartsWith("Motorista|Convocações|Primeira|Última\nAna|2|", xlsx);
+        }
+
+        [Fact]
+        public void ResultadoGCEPT_classifica_por_periodo_com_desempate()
+        {
+            var r = new ResultadoGCEPTController().GetData(mysql: Banco.MySql, Empresas: Empresa);
+            Assert.Equal(new[]
+            {
+                "Março/2026|1|Bruno|200,0|1|4|98,0", "Março/2026|2|Ana|200,0|2|4|98,0", "Março/2026|3|Carla|50,0|1|5|90,0", "Abril/2026|1|Ana|100,0|0|0|100,0",
+            }, TelemetriaDados.Parcial(r));
+        }
+
+        [Fact]
+        public void ResultadoGCEPT_filtros_no_firebird_e_exportacoes()
+        {
+            var r = new ResultadoGCEPTController().GetData(firebird: Banco.Firebird, Empresas: Empresa, periodos: "100001", kilometragemMinima: "100");
+            Assert.Equal(new[] { "Março/2026|1|Bruno|200,0|1|4|98,0", "Março/2026|2|Ana|200,0|2|4|98,0" }, TelemetriaDados.Parcial(r));
+            var filtros = Banco.Filtros("empresas", Empresa, "lista", "pontuacaoMinima", "95", "maior");
+            Assert.Contains("(Abril/2026)", TelemetriaDados.Texto(new ResultadoGCEPTController().ExportPdf(mysql: Banco.MySql, filtros: filtros), true));
+            var xlsx = TelemetriaDados.Texto(new ResultadoGCEPTController().ExportExcel(firebird: Banco.Firebird, filtros: filtros), false).Split('\n');
+            Assert.Equal(new[] { "Período|Posição|Motorista|Km|Alarmes|Penalidade|Pontuação", "Março/2026|1|Bruno|200|1|4|98", "Março/2026|2|Ana|200|2|4|98", "Abril/2026|1|Ana|100|0|0|100" }, xlsx);
         }
     }
 }
