@@ -358,3 +358,41 @@ CREATE TABLE AlarmesRomTelemetria (
     QUANTIDADE INTEGER DEFAULT 1 NOT NULL,
     CONSTRAINT PK_AlarmesRomTelemetria PRIMARY KEY (ID)
 );
+
+-- The macros the drivers send from the vehicles' terminals, the vehicles' control groups, the vehicles each
+-- dashboard user may see (Macros) and the operations with their telemetry family (Macros, TelemetriaPorHora).
+CREATE TABLE MacrosEnviadas (
+    ID INTEGER NOT NULL,
+    CODIGO_EMPRESA INTEGER NOT NULL,
+    OPERACAO INTEGER NOT NULL,
+    VEICULO VARCHAR(20) NOT NULL,
+    MOTORISTA INTEGER NOT NULL,
+    DATA_HORA TIMESTAMP NOT NULL,
+    MACRO VARCHAR(50) NOT NULL,
+    FILTRO VARCHAR(50) NOT NULL,
+    TEXTO VARCHAR(200) NOT NULL,
+    CONSTRAINT PK_MacrosEnviadas PRIMARY KEY (ID)
+);
+
+CREATE TABLE GruposControleVeiculos (
+    ID INTEGER NOT NULL,
+    CODIGO_EMPRESA INTEGER NOT NULL,
+    GRUPO VARCHAR(50) NOT NULL,
+    VEICULO VARCHAR(20) NOT NULL,
+    CONSTRAINT PK_GruposControleVeiculos PRIMARY KEY (ID)
+);
+
+CREATE TABLE VinculacaoUsuarioMelvovio (
+    ID INTEGER NOT NULL,
+    CODIGO_USUARIO INTEGER NOT NULL,
+    VEICULO VARCHAR(20) NOT NULL,
+    CONSTRAINT PK_VinculacaoUsuarioMelvovio PRIMARY KEY (ID)
+);
+
+CREATE TABLE Operacoes (
+    ID INTEGER NOT NULL,
+    CODIGO_EMPRESA INTEGER NOT NULL,
+    NOME VARCHAR(50) NOT NULL,
+    TIPO VARCHAR(10) NOT NULL,
+    CONSTRAINT PK_Operacoes PRIMARY KEY (ID)
+);

@@ -186,7 +186,7 @@ namespace RelatorioIntegracao.Controllers
             try
             {
                 Filtro filtro = new Filtro();
-                filtro.AddFiltro( "dataSetores", dataInicio + " 00:00:00", dataFim + " 23:59:59", "entre" );
+                if ( dataInicio + dataFim != "" ) filtro.AddFiltro( "dataSetores", dataInicio + " 00:00:00", dataFim + " 23:59:59", "entre" );
                 filtro.AddFiltro( "macros", macros, string.Empty, "selecionar" );
                 filtro.AddFiltro( "filtroMacros", FiltrosMacros, string.Empty, "selecionar" );
                 if ( !filtro.ContemValores() )

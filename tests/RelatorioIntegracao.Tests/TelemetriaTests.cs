@@ -30,6 +30,10 @@ namespace RelatorioIntegracao.Tests
                     new object[] { "DELETE FROM Motoristas WHERE ID BETWEEN 100000 AND 100999" },
                     new object[] { "DELETE FROM TelemetriaHrom WHERE ID BETWEEN 100000 AND 100999" },
                     new object[] { "DELETE FROM AlarmesHromTelemetria WHERE ID BETWEEN 100000 AND 100999" },
+                    new object[] { "DELETE FROM MacrosEnviadas WHERE ID BETWEEN 100000 AND 100999" },
+                    new object[] { "DELETE FROM GruposControleVeiculos WHERE ID BETWEEN 100000 AND 100999" },
+                    new object[] { "DELETE FROM VinculacaoUsuarioMelvovio WHERE ID BETWEEN 100000 AND 100999" },
+                    new object[] { "DELETE FROM SetoresRealizados WHERE ID BETWEEN 100000 AND 100999" },
                     Tacografo(100001, "ABC1010", "Ana", "02/03/2026 08:00", "DIRECAO", 90, 70.5m, 88),
                     Tacografo(100002, "ABC1010", "Ana", "02/03/2026 09:30", "PARADO", 30, 0, 0),
                     Tacografo(100003, "ABC1010", "Ana", "02/03/2026 10:00", "DIRECAO", 60, 40, 95),
@@ -57,6 +61,12 @@ namespace RelatorioIntegracao.Tests
                     Hora("Hrom", 100005, 1, "ABC1010", 100001, "02/04/2026 08:00", 100),
                     Alarme("Hrom", 100001, "ABC1010", 100001, "02/03/2026 08:00", 100002, 2),
                     Alarme("Hrom", 100002, "XYZ1010", 100002, "02/03/2026 09:00", 100003, 1),
+                    Macro(100001, "ABC1010", 100001, "02/03/2026 08:10", "Inicio de jornada T", "Garagem", "Saida da garagem"),
+                    Macro(100002, "ABC1010", 100001, "02/03/2026 12:00", "Abastecimento T", "Posto 1", "50 litros"),
+                    Macro(100003, "XYZ1010", 100002, "03/03/2026 07:30", "Inicio de jornada T", "Base Norte", "Saida da base"),
+                    new object[] { "INSERT INTO GruposControleVeiculos (ID, CODIGO_EMPRESA, GRUPO, VEICULO) VALUES (100001, 1010, 'Grupo A', 'XYZ1010')" },
+                    new object[] { "INSERT INTO VinculacaoUsuarioMelvovio (ID, CODIGO_USUARIO, VEICULO) VALUES (100001, 100077, 'ABC1010')" },
+                    new object[] { "INSERT INTO SetoresRealizados (ID, CODIGO_EMPRESA, SETOR, MACRO_SETOR, VEICULO, CODIGO_MOTORISTA, DATA_INICIO, DATA_FIM) VALUES (100001, 1010, 'Setor T', 'MS-T', 'ABC1010', 100001, @p0, @p0)", D("02/03/2026 08:00") },
                     Alarme("Hrom", 100003, "XYZ1010", 100003, "04/03/2026 09:00", 100001, 1),
                 });
         }
@@ -82,6 +92,12 @@ namespace RelatorioIntegracao.Tests
         {
             return new object[] { "INSERT INTO Convocacoes (ID, CODIGO_EMPRESA, OPERACAO, VEICULO, MOTORISTA, DATA_CONVOCACAO, MOTIVO) VALUES (@p0, 1010, @p1, @p2, @p3, @p4, @p5)",
                 id, operacao, veiculo, motorista, D(data), motivo };
+        }
+
+        private static object[] Macro(int id, string veiculo, int motorista, string hora, string macro, string filtro, string texto)
+        {
+            return new object[] { "INSERT INTO MacrosEnviadas (ID, CODIGO_EMPRESA, OPERACAO, VEICULO, MOTORISTA, DATA_HORA, MACRO, FILTRO, TEXTO) VALUES (@p0, 1010, 100001, @p1, @p2, @p3, @p4, @p5, @p6)",
+                id, veiculo, motorista, D(hora), macro, filtro, texto };
         }
 
         private static object[] Hora(string familia, int id, int operacao, string veiculo, int motorista, string hora, decimal km)
@@ -148,6 +164,7 @@ namespace RelatorioIntegracao.Tests
         [InlineData("TelemetriaPorMinuto")]
         [InlineData("Convocacoes")]
         [InlineData("ResultadoGCEPT")]
+        [InlineData("Macros")]
         public void Index_mostra_os_parametros_ou_json_vazio_com_id(string relatorio)
         {
             Func<string, ActionResult> index;
@@ -155,6 +172,7 @@ namespace RelatorioIntegracao.Tests
             {
                 case "TelemetriaPorMinuto": index = id => new TelemetriaPorMinutoController().Index(id: id, firebird: Banco.Firebird, Empresas: Empresa); break;
                 case "ResultadoGCEPT": index = id => new ResultadoGCEPTController().Index(id: id, mysql: Banco.MySql, Empresas: Empresa); break;
+                case "Macros": index = id => new MacrosController().Index(id: id, firebird: Banco.Firebird, Empresas: Empresa); break;
                 default: index = id => new ConvocacoesController().Index(id: id, mysql: Banco.MySql, Empresas: Empresa); break;
             }
             Assert.Null(Assert.IsType<JsonResult>(index("1")).Data);
@@ -230,6 +248,30 @@ namespace RelatorioIntegracao.Tests
             Assert.Contains("(Abril/2026)", TelemetriaDados.Texto(new ResultadoGCEPTController().ExportPdf(mysql: Banco.MySql, filtros: filtros), true));
             var xlsx = TelemetriaDados.Texto(new ResultadoGCEPTController().ExportExcel(firebird: Banco.Firebird, filtros: filtros), false).Split('\n');
             Assert.Equal(new[] { "Período|Posição|Motorista|Km|Alarmes|Penalidade|Pontuação", "Março/2026|1|Bruno|200|1|4|98", "Março/2026|2|Ana|200|2|4|98", "Abril/2026|1|Ana|100|0|0|100" }, xlsx);
+        }
+
+        [Fact]
+        public void Macros_listas_de_veiculos_macros_e_filtros()
+        {
+            var c = new MacrosController();
+            Func<JsonResult, string> json = TelemetriaDados.Json;
+            Assert.Equal("[\"ABC1010\",\"XYZ1010\"]", json(c.LoadVeiculos(mysql: Banco.MySql, Empresas: Empresa, operacoes: "100001", dataInicio: "01/03/2026", dataFim: "31/03/2026")));
+            Assert.Equal("[\"XYZ1010\"]", json(c.LoadVeiculos(mysql: Banco.MySql, Empresas: Empresa, grupodecontrole: "Grupo A")));
+            Assert.Equal("[\"ABC1010\"]", json(c.LoadVeiculos(firebird: Banco.Firebird, Empresas: Empresa, macrosetor: "MS-T")));
+            Assert.Equal("[\"ABC1010\"]", json(c.LoadVeiculos(mysql: Banco.MySql, Empresas: Empresa, codigoUsuarioDashboard: 100077)));
+            Assert.Equal("[\"Abastecimento T\",\"Inicio de jornada T\"]", json(c.LoadMacros(mysql: Banco.MySql, dataInicio: "02/03/2026", dataFim: "02/03/2026", veiculos: "ABC1010")));
+            Assert.Equal("[\"Base Norte\",\"Garagem\"]", json(c.LoadFiltrosMacros(firebird: Banco.Firebird, macros: "Inicio de jornada T")));
+        }
+
+        [Fact]
+        public void Macros_GetData_e_exportacoes()
+        {
+            var r = new MacrosController().GetData(mysql: Banco.MySql, dataInicio: "02/03/2026", dataFim: "03/03/2026", macros: "Inicio de jornada T");
+            Assert.Equal(new[] { "02/03/2026 08:10|ABC1010|Ana|Inicio de jornada T|Garagem|Saida da garagem", "03/03/2026 07:30|XYZ1010|Bruno|Inicio de jornada T|Base Norte|Saida da base" }, Banco.Linhas(r));
+            Assert.Null(Assert.IsType<JsonResult>(new MacrosController().GetData(mysql: Banco.MySql)).Data);
+            var filtros = Banco.Filtros("macros", "Abastecimento T", "selecionar");
+            Assert.Contains("(50 litros)", TelemetriaDados.Texto(new MacrosController().ExportPdf(firebird: Banco.Firebird, filtros: filtros), true));
+            Assert.EndsWith("|ABC1010|Ana|Abastecimento T|Posto 1|50 litros", TelemetriaDados.Texto(new MacrosController().ExportExcel(mysql: Banco.MySql, filtros: filtros), false));
         }
     }
 }
