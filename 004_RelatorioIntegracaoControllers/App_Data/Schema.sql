@@ -145,6 +145,30 @@ CREATE TABLE Contestacoes (
     HORAS_RESPOSTA DECIMAL(9,2),
     TEMPO_RESPOSTA VARCHAR(20),
     CONSTRAINT PK_Contestacoes PRIMARY KEY (ID)
+-- Demandas (issue 13): demands by service sub-type (DemandasDiaSemana, DemandasMensais, DemandasTempoReal,
+-- TempoMedioFechamentoDemandas) and tasks by team (TarefasMensais, TarefasTempoReal, TempoMedioFechamentoTarefas).
+CREATE TABLE Demandas (
+    ID INTEGER NOT NULL,
+    CODIGO_EMPRESA INTEGER NOT NULL,
+    TITULO VARCHAR(200) NOT NULL,
+    CODIGO_SUB_TIPO_SERVICO INTEGER NOT NULL,
+    SUB_TIPO_SERVICO VARCHAR(100) NOT NULL,
+    NOME_STATUS VARCHAR(50) NOT NULL,
+    DATA_ABERTURA TIMESTAMP NOT NULL,
+    DATA_FECHAMENTO TIMESTAMP,
+    CONSTRAINT PK_Demandas PRIMARY KEY (ID)
+);
+
+CREATE TABLE Tarefas (
+    ID INTEGER NOT NULL,
+    CODIGO_EMPRESA INTEGER NOT NULL,
+    TITULO VARCHAR(200) NOT NULL,
+    CODIGO_EQUIPE INTEGER NOT NULL,
+    EQUIPE VARCHAR(100) NOT NULL,
+    NOME_STATUS VARCHAR(50) NOT NULL,
+    DATA_ABERTURA TIMESTAMP NOT NULL,
+    DATA_FECHAMENTO TIMESTAMP,
+    CONSTRAINT PK_Tarefas PRIMARY KEY (ID)
 );
 
 -- The alarms and the penalty points each costs (ResultadoGCEPT, TelemetriaPorHora).
