@@ -420,3 +420,42 @@ CREATE TABLE Operacoes (
     TIPO VARCHAR(10) NOT NULL,
     CONSTRAINT PK_Operacoes PRIMARY KEY (ID)
 );
+
+-- Collection (ResumoColeta group): the routes of each sector as planned (RotasPlanejadas, and the sector of the others).
+CREATE TABLE Setores (
+    ID INTEGER NOT NULL,
+    CODIGO_EMPRESA INTEGER NOT NULL,
+    NOME VARCHAR(100) NOT NULL,
+    ROTA VARCHAR(50) NOT NULL,
+    MACRO_SETOR VARCHAR(100) NOT NULL,
+    VEICULO VARCHAR(20) NOT NULL,
+    DIAS_SEMANA VARCHAR(50) NOT NULL,
+    KM_PLANEJADO DECIMAL(9,2) DEFAULT 0 NOT NULL,
+    CONSTRAINT PK_Setores PRIMARY KEY (ID)
+);
+
+-- Collection: each collection done on a sector's route (ResumoColeta, ResumoColetaMensal, SetorAnaliticoPorRotaVeiculo, ResumoIndicadoresProdutividade).
+CREATE TABLE Coletas (
+    ID INTEGER NOT NULL,
+    CODIGO_EMPRESA INTEGER NOT NULL,
+    SETOR_ID INTEGER NOT NULL,
+    DATA_COLETA DATE NOT NULL,
+    VEICULO VARCHAR(20) NOT NULL,
+    OPERACAO VARCHAR(50) NOT NULL,
+    TURNO VARCHAR(20) NOT NULL,
+    MINUTOS INTEGER DEFAULT 0 NOT NULL,
+    KM DECIMAL(9,2) DEFAULT 0 NOT NULL,
+    PESO DECIMAL(10,2) DEFAULT 0 NOT NULL,
+    CONSTRAINT PK_Coletas PRIMARY KEY (ID)
+);
+
+-- Collection: each route's productivity indicators (MACRO) by month (IndicadoresProdutividadeMes).
+CREATE TABLE ResumoMensalIndicadoresColeta (
+    ID INTEGER NOT NULL,
+    CODIGO_EMPRESA INTEGER NOT NULL,
+    SETOR_ID INTEGER NOT NULL,
+    MES_ANO DATE NOT NULL,
+    MACRO VARCHAR(50) NOT NULL,
+    VALOR DECIMAL(12,2) DEFAULT 0 NOT NULL,
+    CONSTRAINT PK_ResumoMensalIndicadores PRIMARY KEY (ID)
+);

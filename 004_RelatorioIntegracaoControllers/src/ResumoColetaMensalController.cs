@@ -50,7 +50,7 @@ namespace RelatorioIntegracao.Controllers
                 retorno.DashboardTitle = titulo;
                 retorno.FontColor = fontColor;
                 retorno.BackgroundColor = backgroundColor;
-                retorno.Title = "Contestação Analítico";
+                retorno.Title = "Resumo de Coleta Mensal";
                 retorno.Empresas = HttpUtility.HtmlDecode(Empresas);
                 retorno.Position = Position;
                 retorno.Requisicao = Util.GetRequisicaoInterna;

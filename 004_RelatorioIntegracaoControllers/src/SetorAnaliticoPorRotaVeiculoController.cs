@@ -48,7 +48,7 @@ namespace RelatorioIntegracao.Controllers
                 viewModel.DashboardTitle = titulo;
                 viewModel.FontColor = fontColor;
                 viewModel.BackgroundColor = backgroundColor;
-                viewModel.Title = "RPM x Tempo";
+                viewModel.Title = "Rotas Analítico por Veículo";
                 viewModel.Empresas = HttpUtility.HtmlDecode(Empresas);
                 viewModel.Position = Position;
                 viewModel.Requisicao = Util.GetRequisicaoInterna;
