@@ -60,7 +60,7 @@ namespace RelatorioIntegracao.Controllers
                 viewModel.DashboardTitle = titulo;
                 viewModel.FontColor = fontColor;
                 viewModel.BackgroundColor = backgroundColor;
-                viewModel.Title = "Passageiros por FCV";
+                viewModel.Title = "Telemetria Por Hora";
                 viewModel.Empresas = Empresas;
                 viewModel.Position = Position;
                 viewModel.Requisicao = Util.GetRequisicaoInterna;
@@ -161,7 +161,7 @@ namespace RelatorioIntegracao.Controllers
                     viewModel.DashboardTitle = titulo;
                     viewModel.FontColor = fontColor;
                     viewModel.BackgroundColor = backgroundColor;
-                    viewModel.Title = "Passageiros Por FCV";
+                    viewModel.Title = "Telemetria Por Hora";
                     viewModel.Empresas = Empresas;
                     viewModel.Position = Position;
                     viewModel.Requisicao = requisicao;
