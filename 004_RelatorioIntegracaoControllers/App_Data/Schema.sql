@@ -145,6 +145,8 @@ CREATE TABLE Contestacoes (
     HORAS_RESPOSTA DECIMAL(9,2),
     TEMPO_RESPOSTA VARCHAR(20),
     CONSTRAINT PK_Contestacoes PRIMARY KEY (ID)
+);
+
 -- Demandas (issue 13): demands by service sub-type (DemandasDiaSemana, DemandasMensais, DemandasTempoReal,
 -- TempoMedioFechamentoDemandas) and tasks by team (TarefasMensais, TarefasTempoReal, TempoMedioFechamentoTarefas).
 CREATE TABLE Demandas (
