@@ -88,7 +88,7 @@ namespace RelatorioIntegracao.Controllers
 
                 var report = new ConvocacoesService(context, filtro);
 
-                return Json(report.LoadVeiculos("todos",""));
+                return Json(report.LoadVeiculos("todos",""), JsonRequestBehavior.AllowGet);
             }
             catch (Exception ex)
             {
