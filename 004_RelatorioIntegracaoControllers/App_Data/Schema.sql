@@ -488,3 +488,71 @@ CREATE TABLE VinculacoesRegistros (
     DESCRICAO VARCHAR(100) NOT NULL,
     CONSTRAINT PK_VinculacoesRegistros PRIMARY KEY (ID)
 );
+
+-- Hodometro (odometer, stops, positions and visits): coordinates are millionths of a degree.
+-- Each vehicle's positions with its odometer (HistoricoxHodometro, HistoricoxHodometroAgrupado, PontosDeHistorico);
+-- DISTANCIA is the km run since the vehicle's previous position, by GPS.
+CREATE TABLE HistoricoPosicoes (
+    ID INTEGER NOT NULL,
+    CODIGO_EMPRESA INTEGER NOT NULL,
+    VEICULO VARCHAR(30) NOT NULL,
+    TIPO_VEICULO VARCHAR(30) NOT NULL,
+    OPERACAO VARCHAR(60) NOT NULL,
+    GRUPO_CONTROLE VARCHAR(60) NOT NULL,
+    MACROSETOR VARCHAR(60) NOT NULL,
+    DATA_HORA TIMESTAMP NOT NULL,
+    LATITUDE INTEGER NOT NULL,
+    LONGITUDE INTEGER NOT NULL,
+    VELOCIDADE INTEGER DEFAULT 0 NOT NULL,
+    HODOMETRO DECIMAL(12,1) NOT NULL,
+    DISTANCIA DECIMAL(9,2) DEFAULT 0 NOT NULL,
+    CONSTRAINT PK_HistoricoPosicoes PRIMARY KEY (ID)
+);
+
+-- Each vehicle's odometer in a month, MES being its first day (ResumoHodometro).
+CREATE TABLE HodometroMensal (
+    ID INTEGER NOT NULL,
+    CODIGO_EMPRESA INTEGER NOT NULL,
+    VEICULO VARCHAR(30) NOT NULL,
+    MES DATE NOT NULL,
+    HODOMETRO_INICIAL DECIMAL(12,1) NOT NULL,
+    HODOMETRO_FINAL DECIMAL(12,1) NOT NULL,
+    DIAS_USO INTEGER DEFAULT 0 NOT NULL,
+    CONSTRAINT PK_HodometroMensal PRIMARY KEY (ID)
+);
+
+-- The vehicles' stops; ENDERECO is filled by PontosDeParada/GetAddress (PontosDeParada).
+CREATE TABLE PontosParada (
+    ID INTEGER NOT NULL,
+    CODIGO_EMPRESA INTEGER NOT NULL,
+    VEICULO VARCHAR(30) NOT NULL,
+    TIPO_VEICULO VARCHAR(30) NOT NULL,
+    OPERACAO VARCHAR(60) NOT NULL,
+    REFERENCIA VARCHAR(100) NOT NULL,
+    CHEGADA TIMESTAMP NOT NULL,
+    SAIDA TIMESTAMP,
+    LATITUDE INTEGER NOT NULL,
+    LONGITUDE INTEGER NOT NULL,
+    ENDERECO VARCHAR(200),
+    CONSTRAINT PK_PontosParada PRIMARY KEY (ID)
+);
+
+-- Each vehicle's last stop (UltimaParada).
+CREATE TABLE VeiculosUltimaParada (
+    ID INTEGER NOT NULL,
+    CODIGO_EMPRESA INTEGER NOT NULL,
+    VEICULO VARCHAR(30) NOT NULL,
+    DATA_PARADA TIMESTAMP NOT NULL,
+    ENDERECO VARCHAR(200) NOT NULL,
+    CONSTRAINT PK_VeiculosUltimaParada PRIMARY KEY (ID)
+);
+
+-- The vehicles' visits to points (Visitas, VisitasVeiculo).
+CREATE TABLE Visitas (
+    ID INTEGER NOT NULL,
+    CODIGO_EMPRESA INTEGER NOT NULL,
+    VEICULO VARCHAR(30) NOT NULL,
+    PONTO VARCHAR(100) NOT NULL,
+    CHEGADA TIMESTAMP NOT NULL,
+    CONSTRAINT PK_Visitas PRIMARY KEY (ID)
+);
