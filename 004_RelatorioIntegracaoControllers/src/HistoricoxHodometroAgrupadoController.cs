@@ -243,7 +243,7 @@ namespace RelatorioIntegracao.Controllers
                     objViewModel.DashboardTitle = titulo;
                     objViewModel.FontColor = fontColor;
                     objViewModel.BackgroundColor = backgroundColor;
-                    objViewModel.Title = "FCV Eficiência de Linha";
+                    objViewModel.Title = "Historico x Hodometro Agrupado";
                     objViewModel.Empresas = HttpUtility.HtmlDecode(Empresas);
                     objViewModel.Position = Position;
                     objViewModel.Requisicao = requisicao;

@@ -227,7 +227,7 @@ namespace RelatorioIntegracao.Controllers
                     viewModel.DashboardTitle = titulo;
                     viewModel.FontColor = fontColor;
                     viewModel.BackgroundColor = backgroundColor;
-                    viewModel.Title = "FCV Eficiência de Linha";
+                    viewModel.Title = "Historico x Hodometro";
                     viewModel.Empresas = HttpUtility.HtmlDecode(Empresas);
                     viewModel.Position = Position;
                     viewModel.Requisicao = requisicao;

@@ -132,7 +132,7 @@ namespace RelatorioIntegracao.Controllers
                     dados.DashboardTitle = titulo;
                     dados.FontColor = fontColor;
                     dados.BackgroundColor = backgroundColor;
-                    dados.Title = "RPM x Tempo";
+                    dados.Title = "Resumo Hodometro Mensal";
                     dados.Empresas = HttpUtility.HtmlDecode(Empresas);
                     dados.Position = Position;
                     dados.Requisicao = requisicao;
@@ -182,7 +182,7 @@ namespace RelatorioIntegracao.Controllers
                 context = configDB.ConfigMySql(mysql);
 
 
-                var servicoConsumo = new Dashboard.Dominio.Servicos.Relatorios.ConsumoService(context, filtro);
+                var servicoConsumo = new Dashboard.Dominio.Servicos.Relatorios.ResumoHodometroService(context, filtro);
 
                 return new JsonResult() { Data = servicoConsumo.GenerateExcel(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
 

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Web.Mvc;
 using System.Web.Script.Serialization;
+using Dashboard.Dominio.Interfaces;
 using iTextSharp.text.pdf;
 using MiniExcelLibs;
 using RelatorioIntegracao.Controllers;
@@ -21,7 +22,7 @@ namespace RelatorioIntegracao.Tests
         public HodometroDados()
         {
             var comandos = new List<object[]>();
-            foreach (var tabela in new[] { "Visitas", "VeiculosUltimaParada" })
+            foreach (var tabela in new[] { "Visitas", "VeiculosUltimaParada", "HistoricoPosicoes", "HodometroMensal" })
                 comandos.Add(new object[] { "DELETE FROM " + tabela + " WHERE ID BETWEEN 110000 AND 110999" });
             comandos.Add(Visita(110001, "HOD-1A11", "Garagem Norte", "02/03/2026 08:00"));
             comandos.Add(Visita(110002, "HOD-1A11", "Cliente Sul", "02/03/2026 10:30"));
@@ -30,6 +31,18 @@ namespace RelatorioIntegracao.Tests
             comandos.Add(Visita(110005, "HOD-2B22", "Cliente Sul", "02/04/2026 09:00"));
             comandos.Add(new object[] { "INSERT INTO VeiculosUltimaParada (ID, CODIGO_EMPRESA, VEICULO, DATA_PARADA, ENDERECO) VALUES (110101, 1111, 'HOD-1A11', @p0, 'Praça da Sé - Sé, São Paulo - SP')", Data("05/03/2026 18:10") });
             comandos.Add(new object[] { "INSERT INTO VeiculosUltimaParada (ID, CODIGO_EMPRESA, VEICULO, DATA_PARADA, ENDERECO) VALUES (110102, 1111, 'HOD-2B22', @p0, 'Avenida Paulista, 1578 - Bela Vista, São Paulo - SP')", Data("04/03/2026 12:00") });
+            comandos.Add(Posicao(110201, "HOD-1A11", "02/03/2026 08:00", -23550300, -46633900, 0, 1000, 0));
+            comandos.Add(Posicao(110202, "HOD-1A11", "02/03/2026 09:00", -23561400, -46655900, 40, 1012, 11.5m));
+            comandos.Add(Posicao(110203, "HOD-1A11", "02/03/2026 10:00", -23548000, -46629600, 30, 1020, 8.3m));
+            comandos.Add(Posicao(110204, "HOD-1A11", "03/03/2026 08:00", -23550300, -46633900, 0, 1020, 0));
+            comandos.Add(Posicao(110205, "HOD-1A11", "03/03/2026 09:00", -23534700, -46635000, 35, 1030, 10));
+            comandos.Add(Posicao(110206, "HOD-2B22", "02/03/2026 08:30", -23534700, -46635000, 0, 500, 0));
+            comandos.Add(Posicao(110207, "HOD-2B22", "02/03/2026 11:00", -23516300, -46625000, 50, 525, 25));
+            comandos.Add(Posicao(110208, "HOD-3C33", "02/03/2026 09:00", -23626700, -46655400, 0, 300, 0));
+            comandos.Add(Posicao(110209, "HOD-3C33", "02/03/2026 12:00", -23550300, -46633900, 20, 310, 10.6m));
+            comandos.Add(Mensal(110301, "HOD-1A11", "01/03/2026", 1000, 1450, 20));
+            comandos.Add(Mensal(110302, "HOD-2B22", "01/03/2026", 500, 800, 12));
+            comandos.Add(Mensal(110303, "HOD-1A11", "01/02/2026", 700, 1000, 15));
             foreach (var banco in new[] { "mysql", "firebird" })
                 Banco.Executar(Banco.Contexto(banco), comandos.ToArray());
         }
@@ -37,6 +50,19 @@ namespace RelatorioIntegracao.Tests
         public static DateTime Data(string texto)
         {
             return DateTime.ParseExact(texto, new[] { "dd/MM/yyyy HH:mm", "dd/MM/yyyy" }, CultureInfo.InvariantCulture, DateTimeStyles.None);
+        }
+
+        // HOD-1A11 and HOD-3C33 are trucks of the Coleta operation, HOD-2B22 a van of Entrega.
+        private static object[] Posicao(int id, string veiculo, string dataHora, int latitude, int longitude, int velocidade, decimal hodometro, decimal distancia)
+        {
+            bool van = veiculo == "HOD-2B22";
+            return new object[] { "INSERT INTO HistoricoPosicoes (ID, CODIGO_EMPRESA, VEICULO, TIPO_VEICULO, OPERACAO, GRUPO_CONTROLE, MACROSETOR, DATA_HORA, LATITUDE, LONGITUDE, VELOCIDADE, HODOMETRO, DISTANCIA) VALUES (@p0, 1111, @p1, @p2, @p3, 'G1', @p4, @p5, @p6, @p7, @p8, @p9, @p10)",
+                id, veiculo, van ? "Van" : "Caminhão", van ? "Entrega" : "Coleta", veiculo == "HOD-1A11" ? "Norte" : "Sul", Data(dataHora), latitude, longitude, velocidade, hodometro, distancia };
+        }
+
+        private static object[] Mensal(int id, string veiculo, string mes, decimal inicial, decimal final, int dias)
+        {
+            return new object[] { "INSERT INTO HodometroMensal (ID, CODIGO_EMPRESA, VEICULO, MES, HODOMETRO_INICIAL, HODOMETRO_FINAL, DIAS_USO) VALUES (@p0, 1111, @p1, @p2, @p3, @p4, @p5)", id, veiculo, Data(mes), inicial, final, dias };
         }
 
         private static object[] Visita(int id, string veiculo, string ponto, string chegada)
@@ -74,8 +100,42 @@ namespace RelatorioIntegracao.Tests
             {
                 case "Visitas": return pdf ? new VisitasController().ExportPdf("", Banco.MySql, filtros, e) : new VisitasController().ExportExcel("", Banco.MySql, filtros, e);
                 case "VisitasVeiculo": return pdf ? new VisitasVeiculoController().ExportPdf(Banco.Firebird, "", filtros, e) : new VisitasVeiculoController().ExportExcel(Banco.Firebird, "", filtros, e);
+                case "HistoricoxHodometro": return pdf ? new HistoricoxHodometroController().ExportPdf("", Banco.MySql, "", e, "02/03/2026", "04/03/2026") : new HistoricoxHodometroController().ExportExcel(Banco.Firebird, "", "", e, "02/03/2026", "04/03/2026");
+                case "HistoricoxHodometroAgrupado": return pdf ? new HistoricoxHodometroAgrupadoController().ExportPdf(Banco.Firebird, "", "", e) : new HistoricoxHodometroAgrupadoController().ExportExcel("", Banco.MySql, "", e);
+                case "ResumoHodometro": return pdf ? new ResumoHodometroController().ExportPdf("", Banco.MySql, "03/2026", e) : new ResumoHodometroController().ExportExcel("", Banco.MySql, datainicio: "03/2026", Empresas: e);
                 default: return pdf ? new UltimaParadaController().ExportPdf("", "", filtros, e) : new UltimaParadaController().ExportExcel("", "", filtros, e);
             }
+        }
+
+        // The Params page of a report that asks for its parameters first.
+        private static ActionResult Parametros(string relatorio)
+        {
+            switch (relatorio)
+            {
+                case "HistoricoxHodometro": return new HistoricoxHodometroController().Index(mysql: Banco.MySql);
+                case "HistoricoxHodometroAgrupado": return new HistoricoxHodometroAgrupadoController().Index(firebird: Banco.Firebird);
+                default: return new ResumoHodometroController().Index();
+            }
+        }
+
+        // Its report, from the Params page's GetData.
+        private static string[] Dados(string relatorio, string banco)
+        {
+            string fb = Conexao(banco, "firebird"), my = Conexao(banco, "mysql"), e = HodometroDados.Empresa;
+            ActionResult r;
+            switch (relatorio)
+            {
+                case "HistoricoxHodometro": r = new HistoricoxHodometroController().GetData("", 900, 400, fb, my, Empresas: e, datainicio: "02/03/2026", datafim: "04/03/2026", veiculos: "HOD-1A11,HOD-2B22"); break;
+                case "HistoricoxHodometroAgrupado": r = new HistoricoxHodometroAgrupadoController().GetData("", 900, 400, fb, my, Empresas: e, datainicio: "02/03/2026", datafim: "04/03/2026"); break;
+                default: r = new ResumoHodometroController().GetData("", 900, 400, fb, my, Empresas: e, data: "03/2026"); break;
+            }
+            var p = Assert.IsType<PartialViewResult>(r);
+            return Banco.Linhas(new ViewResult { ViewName = p.ViewName, ViewData = p.ViewData });
+        }
+
+        private static string Lista(JsonResult r)
+        {
+            return string.Join(",", (IEnumerable<object>)r.Data);
         }
 
         private static string TextoPdf(JsonResult r)
@@ -115,6 +175,9 @@ namespace RelatorioIntegracao.Tests
         [InlineData("Visitas", "Ponto|Visitas", "Garagem Norte|3")]
         [InlineData("VisitasVeiculo", "Veículo|Visitas", "HOD-2B22|1")]
         [InlineData("UltimaParada", "Veículo|Última parada", "HOD-2B22|")]
+        [InlineData("HistoricoxHodometro", "Veículo|Dia", "HOD-1A11|")]
+        [InlineData("HistoricoxHodometroAgrupado", "Operação|Veículos", "Coleta|2")]
+        [InlineData("ResumoHodometro", "Veículo|Mês", "HOD-2B22|")]
         public void Widget_exporta_pdf_e_excel(string relatorio, string titulos, string linha)
         {
             CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("pt-BR");
@@ -122,6 +185,36 @@ namespace RelatorioIntegracao.Tests
             var excel = LinhasExcel(Exportar(relatorio, false, Marco));
             Assert.Equal(titulos, excel[0]);
             Assert.Contains(excel, l => l.StartsWith(linha));
+        }
+    
+        [Theory]
+        [InlineData("HistoricoxHodometro", "datainicio,datafim,veiculos")]
+        [InlineData("HistoricoxHodometroAgrupado", "datainicio,datafim,veiculos")]
+        [InlineData("ResumoHodometro", "data,veiculos")]
+        public void Index_mostra_os_parametros_que_GetData_recebe(string relatorio, string parametros)
+        {
+            var view = Assert.IsType<ViewResult>(Parametros(relatorio));
+            var vm = (IBaseViewModel)view.Model;
+            Assert.Equal("Params", view.ViewName);
+            Assert.Equal(parametros, string.Join(",", vm.Parametros));
+            Assert.EndsWith(relatorio + "/GetData", (string)vm.dados["ViewAddressData"]);
+        }
+
+        [Theory]
+        [InlineData("HistoricoxHodometro", "firebird", "HOD-1A11|02/03/2026|1.000,0|1.020,0|20,0|19,8|-1,0", "HOD-1A11|03/03/2026|1.020,0|1.030,0|10,0|10,0|0,0", "HOD-2B22|02/03/2026|500,0|525,0|25,0|25,0|0,0")]
+        [InlineData("HistoricoxHodometroAgrupado", "firebird", "Coleta|2|40,0|40,4|1,0", "Entrega|1|25,0|25,0|0,0")]
+        [InlineData("ResumoHodometro", "mysql", "HOD-1A11|03/2026|1.000,0|1.450,0|450,0|20|22,5", "HOD-2B22|03/2026|500,0|800,0|300,0|12|25,0")]
+        public void GetData_mostra_o_relatorio_dos_parametros(string relatorio, string banco, params string[] linhas)
+        {
+            Assert.Equal(linhas, Dados(relatorio, banco));
+        }
+
+        [Fact]
+        public void Listas_de_veiculos_seguem_o_filtro()
+        {
+            Assert.Equal("HOD-3C33", Lista(new HistoricoxHodometroController().GetVeiculos("", Banco.MySql, "1111", "02/03/2026", "04/03/2026", "Caminhão", "[]", "G1", "Sul")));
+            Assert.Equal("HOD-2B22", Lista(new HistoricoxHodometroAgrupadoController().GetVeiculos(Banco.Firebird, "", "1111", operacoes: "[\"Entrega\"]")));
+            Assert.Equal("HOD-1A11", Lista(new ResumoHodometroController().LoadVeiculos("", Banco.MySql, "1111", "02/2026")));
         }
     }
 }
