@@ -46,7 +46,7 @@ namespace RelatorioIntegracao.Controllers
                 viewModel.DashboardTitle = titulo;
                 viewModel.FontColor = fontColor;
                 viewModel.BackgroundColor = backgroundColor;
-                viewModel.Title = "Contestação Pontos Justificados";
+                viewModel.Title = "FCV por Linha e Veículo";
                 viewModel.Empresas = HttpUtility.HtmlDecode(Empresas);
                 viewModel.Position = Position;
                 viewModel.Requisicao = Util.GetRequisicaoInterna;
@@ -110,7 +110,7 @@ namespace RelatorioIntegracao.Controllers
                     dados.DashboardTitle = titulo;
                     dados.FontColor = fontColor;
                     dados.BackgroundColor = backgroundColor;
-                    dados.Title = "RPM x Tempo";
+                    dados.Title = "FCV por Linha e Veículo";
                     dados.Empresas = HttpUtility.HtmlDecode(Empresas);
                     dados.Position = Position;
                     dados.Requisicao = requisicao;
