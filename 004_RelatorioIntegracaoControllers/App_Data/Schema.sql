@@ -556,3 +556,89 @@ CREATE TABLE Visitas (
     CHEGADA TIMESTAMP NOT NULL,
     CONSTRAINT PK_Visitas PRIMARY KEY (ID)
 );
+
+-- Transporte: the trip control records (FCV) of the bus lines, one row per planned trip; ATRASO is the departure's
+-- delay in minutes (negative: early), NULL when the trip was not made (FCV reports).
+CREATE TABLE FcvViagens (
+    ID INTEGER NOT NULL,
+    CODIGO_EMPRESA INTEGER NOT NULL,
+    DATA_VIAGEM DATE NOT NULL,
+    OPERACAO VARCHAR(30) NOT NULL,
+    LINHA VARCHAR(30) NOT NULL,
+    VEICULO VARCHAR(30) NOT NULL,
+    TABELA VARCHAR(30) NOT NULL,
+    JORNADA VARCHAR(30) NOT NULL,
+    PARTIDA_PREVISTA TIMESTAMP NOT NULL,
+    ATRASO INTEGER,
+    KM_PRODUTIVO DECIMAL(9,2) DEFAULT 0 NOT NULL,
+    KM_IMPRODUTIVO DECIMAL(9,2) DEFAULT 0 NOT NULL,
+    CONSTRAINT PK_FcvViagens PRIMARY KEY (ID)
+);
+
+-- Transporte: the terminals of each line (PassageirosPorFCV, PainelPontualidade).
+CREATE TABLE LinhasTerminais (
+    ID INTEGER NOT NULL,
+    CODIGO_EMPRESA INTEGER NOT NULL,
+    LINHA VARCHAR(30) NOT NULL,
+    TERMINAL VARCHAR(100) NOT NULL,
+    CONSTRAINT PK_LinhasTerminais PRIMARY KEY (ID)
+);
+
+-- Transporte: passengers counted on board: boardings and alightings per trip (FCV) at a terminal, with the
+-- position in millionths of a degree (PassageirosPorFCV, PassageirosPorVeiculo).
+CREATE TABLE ApcEventos (
+    ID INTEGER NOT NULL,
+    CODIGO_EMPRESA INTEGER NOT NULL,
+    DATA_EVENTO TIMESTAMP NOT NULL,
+    VEICULO VARCHAR(30) NOT NULL,
+    FCV INTEGER NOT NULL,
+    CODIGO_TERMINAL INTEGER,
+    ENTRADAS INTEGER DEFAULT 0 NOT NULL,
+    SAIDAS INTEGER DEFAULT 0 NOT NULL,
+    LATITUDE INTEGER DEFAULT 0 NOT NULL,
+    LONGITUDE INTEGER DEFAULT 0 NOT NULL,
+    CONSTRAINT PK_ApcEventos PRIMARY KEY (ID)
+);
+
+-- Transporte: the companies (PainelPontualidade).
+CREATE TABLE Empresas (
+    ID INTEGER NOT NULL,
+    NOME VARCHAR(100) NOT NULL,
+    CONSTRAINT PK_Empresas PRIMARY KEY (ID)
+);
+
+-- Transporte: the line terminals whose vehicles go on to another line terminal (PainelPontualidade).
+CREATE TABLE LinhasEnlaces (
+    ID INTEGER NOT NULL,
+    CODIGO_LINHA_TERMINAL INTEGER NOT NULL,
+    CODIGO_LINHA_ENLACE INTEGER NOT NULL,
+    CONSTRAINT PK_LinhasEnlaces PRIMARY KEY (ID)
+);
+
+-- Transporte: the operation alarms raised at a line terminal (PainelPontualidade).
+CREATE TABLE AlarmesOperacao (
+    ID INTEGER NOT NULL,
+    CODIGO_EMPRESA INTEGER NOT NULL,
+    CODIGO_LINHA_TERMINAL INTEGER NOT NULL,
+    CODIGO_DESCRICAO INTEGER NOT NULL,
+    DATA_ALARME TIMESTAMP NOT NULL,
+    VEICULO VARCHAR(30) NOT NULL,
+    CONSTRAINT PK_AlarmesOperacao PRIMARY KEY (ID)
+);
+
+-- Transporte: the justifications given for operation alarms (PainelPontualidade).
+CREATE TABLE AlarmesJustificativas (
+    ID INTEGER NOT NULL,
+    CODIGO_ALARME INTEGER NOT NULL,
+    JUSTIFICATIVA VARCHAR(200) NOT NULL,
+    CONSTRAINT PK_AlarmesJustificativas PRIMARY KEY (ID)
+);
+
+-- Transporte: the treatment of operation alarms (PainelPontualidade).
+CREATE TABLE TratamentoAlarmeOperacao (
+    ID INTEGER NOT NULL,
+    CODIGO_ALARME INTEGER NOT NULL,
+    DATA_TRATAMENTO TIMESTAMP NOT NULL,
+    TRATAMENTO VARCHAR(200) NOT NULL,
+    CONSTRAINT PK_TratamentoAlarmeOperacao PRIMARY KEY (ID)
+);

@@ -97,7 +97,7 @@ namespace RelatorioIntegracao.Controllers
 
                 var service = new FCVKMProdutidoImprodutivoService(dataContext, filtroObj);
 
-                return Json(service.LoadVeiculos("todos", ""));
+                return Json(service.LoadVeiculos("todos", ""), JsonRequestBehavior.AllowGet);
             }
             catch (Exception ex)
             {
@@ -136,7 +136,7 @@ namespace RelatorioIntegracao.Controllers
 
                 var service = new FCVKMProdutidoImprodutivoService(dataContext, filtroObj);
 
-                return Json(service.LoadLinhas());
+                return Json(service.LoadLinhas(), JsonRequestBehavior.AllowGet);
             }
             catch (Exception ex)
             {

@@ -33,7 +33,7 @@ namespace RelatorioIntegracao.Controllers
                     ctx = new ContextEntity("ConnectionEntity");
 
                 var service = new PassageirosPorFCVService(new Repository<ApcEventos>(ctx), new Repository<LinhasTerminais>(ctx), filtro);
-                IBaseViewModel param = new BaseViewModel();
+                IBaseViewModel param = service.GetParams();
 
                 Util.SetRequisicaoInterna = requisicaointerna.Trim().ToLower().Equals("1");
 
