@@ -642,3 +642,39 @@ CREATE TABLE TratamentoAlarmeOperacao (
     TRATAMENTO VARCHAR(200) NOT NULL,
     CONSTRAINT PK_TratamentoAlarmeOperacao PRIMARY KEY (ID)
 );
+
+-- Combustivel (issue 12): each vehicle's fuel consumption per working period, as its on-board computer records it:
+-- HORA 'HH:mm' and DIA_SEMANA 1 (Sunday) to 7 of DATA_HORA, MEDIA in km/l, VARIACAO in % from the vehicle's
+-- reference mean (Consumo, RankingConsumo, ControleEnvioConsumo).
+CREATE TABLE ConsumoVeiculos (
+    ID INTEGER NOT NULL,
+    CODIGO_EMPRESA INTEGER NOT NULL,
+    TIPO VARCHAR(30) NOT NULL,
+    AGRUPAMENTO VARCHAR(30) NOT NULL,
+    SUBTIPO VARCHAR(30) NOT NULL,
+    VEICULO VARCHAR(20) NOT NULL,
+    MOTORISTA VARCHAR(100) NOT NULL,
+    DATA_HORA TIMESTAMP NOT NULL,
+    HORA VARCHAR(5) NOT NULL,
+    DIA_SEMANA SMALLINT NOT NULL,
+    MINUTOS INTEGER DEFAULT 0 NOT NULL,
+    RPM_MEDIO INTEGER DEFAULT 0 NOT NULL,
+    KM DECIMAL(9,1) DEFAULT 0 NOT NULL,
+    LITROS DECIMAL(9,2) DEFAULT 0 NOT NULL,
+    MEDIA DECIMAL(9,2) DEFAULT 0 NOT NULL,
+    VARIACAO DECIMAL(9,2) DEFAULT 0 NOT NULL,
+    CONSTRAINT PK_ConsumoVeiculos PRIMARY KEY (ID)
+);
+
+-- Combustivel: the refuellings, with the odometer read at each (ControleAbastecimento).
+CREATE TABLE Abastecimentos (
+    ID INTEGER NOT NULL,
+    CODIGO_EMPRESA INTEGER NOT NULL,
+    VEICULO VARCHAR(20) NOT NULL,
+    MOTORISTA VARCHAR(100) NOT NULL,
+    DATA_ABASTECIMENTO TIMESTAMP NOT NULL,
+    COMBUSTIVEL VARCHAR(20) NOT NULL,
+    LITROS DECIMAL(9,2) NOT NULL,
+    HODOMETRO DECIMAL(11,1) NOT NULL,
+    CONSTRAINT PK_Abastecimentos PRIMARY KEY (ID)
+);
