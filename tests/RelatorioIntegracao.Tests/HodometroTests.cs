@@ -22,7 +22,7 @@ namespace RelatorioIntegracao.Tests
         public HodometroDados()
         {
             var comandos = new List<object[]>();
-            foreach (var tabela in new[] { "Visitas", "VeiculosUltimaParada", "HistoricoPosicoes", "HodometroMensal" })
+            foreach (var tabela in new[] { "Visitas", "VeiculosUltimaParada", "HistoricoPosicoes", "HodometroMensal", "PontosParada" })
                 comandos.Add(new object[] { "DELETE FROM " + tabela + " WHERE ID BETWEEN 110000 AND 110999" });
             comandos.Add(Visita(110001, "HOD-1A11", "Garagem Norte", "02/03/2026 08:00"));
             comandos.Add(Visita(110002, "HOD-1A11", "Cliente Sul", "02/03/2026 10:30"));
@@ -43,6 +43,9 @@ namespace RelatorioIntegracao.Tests
             comandos.Add(Mensal(110301, "HOD-1A11", "01/03/2026", 1000, 1450, 20));
             comandos.Add(Mensal(110302, "HOD-2B22", "01/03/2026", 500, 800, 12));
             comandos.Add(Mensal(110303, "HOD-1A11", "01/02/2026", 700, 1000, 15));
+            comandos.Add(Parada(110401, "HOD-1A11", "Garagem Norte", "02/03/2026 08:00", -23550300, -46633900));
+            comandos.Add(Parada(110402, "HOD-2B22", "Cliente Sul", "02/03/2026 11:00", -23561400, -46655900));
+            comandos.Add(Parada(110403, "HOD-1A11", "Cliente Sul", "06/03/2026 14:00", -22903000, -43174000));
             foreach (var banco in new[] { "mysql", "firebird" })
                 Banco.Executar(Banco.Contexto(banco), comandos.ToArray());
         }
@@ -58,6 +61,13 @@ namespace RelatorioIntegracao.Tests
             bool van = veiculo == "HOD-2B22";
             return new object[] { "INSERT INTO HistoricoPosicoes (ID, CODIGO_EMPRESA, VEICULO, TIPO_VEICULO, OPERACAO, GRUPO_CONTROLE, MACROSETOR, DATA_HORA, LATITUDE, LONGITUDE, VELOCIDADE, HODOMETRO, DISTANCIA) VALUES (@p0, 1111, @p1, @p2, @p3, 'G1', @p4, @p5, @p6, @p7, @p8, @p9, @p10)",
                 id, veiculo, van ? "Van" : "Caminhão", van ? "Entrega" : "Coleta", veiculo == "HOD-1A11" ? "Norte" : "Sul", Data(dataHora), latitude, longitude, velocidade, hodometro, distancia };
+        }
+
+        private static object[] Parada(int id, string veiculo, string referencia, string chegada, int latitude, int longitude)
+        {
+            bool van = veiculo == "HOD-2B22";
+            return new object[] { "INSERT INTO PontosParada (ID, CODIGO_EMPRESA, VEICULO, TIPO_VEICULO, OPERACAO, REFERENCIA, CHEGADA, SAIDA, LATITUDE, LONGITUDE) VALUES (@p0, 1111, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8)",
+                id, veiculo, van ? "Van" : "Caminhão", van ? "Entrega" : "Coleta", referencia, Data(chegada), Data(chegada).AddMinutes(30), latitude, longitude };
         }
 
         private static object[] Mensal(int id, string veiculo, string mes, decimal inicial, decimal final, int dias)
@@ -103,6 +113,8 @@ namespace RelatorioIntegracao.Tests
                 case "HistoricoxHodometro": return pdf ? new HistoricoxHodometroController().ExportPdf("", Banco.MySql, "", e, "02/03/2026", "04/03/2026") : new HistoricoxHodometroController().ExportExcel(Banco.Firebird, "", "", e, "02/03/2026", "04/03/2026");
                 case "HistoricoxHodometroAgrupado": return pdf ? new HistoricoxHodometroAgrupadoController().ExportPdf(Banco.Firebird, "", "", e) : new HistoricoxHodometroAgrupadoController().ExportExcel("", Banco.MySql, "", e);
                 case "ResumoHodometro": return pdf ? new ResumoHodometroController().ExportPdf("", Banco.MySql, "03/2026", e) : new ResumoHodometroController().ExportExcel("", Banco.MySql, datainicio: "03/2026", Empresas: e);
+                case "PontosDeParada": return pdf ? new PontosDeParadaController().ExportPdf("", Banco.MySql, "", e, "", "02/03/2026", "04/03/2026") : new PontosDeParadaController().ExportExcel(Banco.Firebird, "", "", e, "", "02/03/2026", "04/03/2026");
+                case "PontosDeHistorico": return pdf ? new PontosDeHistoricoController().ExportPdf("", "", Banco.Filtros("veiculo", "HOD-2B22", "lista"), e) : new PontosDeHistoricoController().ExportExcel("", "", Banco.Filtros("veiculo", "HOD-2B22", "lista"), e);
                 default: return pdf ? new UltimaParadaController().ExportPdf("", "", filtros, e) : new UltimaParadaController().ExportExcel("", "", filtros, e);
             }
         }
@@ -114,19 +126,23 @@ namespace RelatorioIntegracao.Tests
             {
                 case "HistoricoxHodometro": return new HistoricoxHodometroController().Index(mysql: Banco.MySql);
                 case "HistoricoxHodometroAgrupado": return new HistoricoxHodometroAgrupadoController().Index(firebird: Banco.Firebird);
+                case "PontosDeParada": return new PontosDeParadaController().Index(mysql: Banco.MySql);
+                case "PontosDeHistorico": return new PontosDeHistoricoController().Index(mysql: Banco.MySql);
                 default: return new ResumoHodometroController().Index();
             }
         }
 
         // Its report, from the Params page's GetData.
-        private static string[] Dados(string relatorio, string banco)
+        private static string[] Dados(string relatorio, string banco, string de = "02/03/2026", string ate = "04/03/2026")
         {
             string fb = Conexao(banco, "firebird"), my = Conexao(banco, "mysql"), e = HodometroDados.Empresa;
             ActionResult r;
             switch (relatorio)
             {
-                case "HistoricoxHodometro": r = new HistoricoxHodometroController().GetData("", 900, 400, fb, my, Empresas: e, datainicio: "02/03/2026", datafim: "04/03/2026", veiculos: "HOD-1A11,HOD-2B22"); break;
-                case "HistoricoxHodometroAgrupado": r = new HistoricoxHodometroAgrupadoController().GetData("", 900, 400, fb, my, Empresas: e, datainicio: "02/03/2026", datafim: "04/03/2026"); break;
+                case "HistoricoxHodometro": r = new HistoricoxHodometroController().GetData("", 900, 400, fb, my, Empresas: e, datainicio: de, datafim: ate, veiculos: "HOD-1A11,HOD-2B22"); break;
+                case "PontosDeParada": r = new PontosDeParadaController().GetData("", 900, 400, fb, my, Empresas: e, datainicio: de, datafim: ate, veiculos: "HOD-1A11,HOD-2B22"); break;
+                case "PontosDeHistorico": r = new PontosDeHistoricoController().GetData("", 900, 400, Empresas: e, horaInicial: "02/03/2026 08:00", horaFinal: "02/03/2026 09:30", veiculo: "HOD-1A11", georeferenciar: true); break;
+                case "HistoricoxHodometroAgrupado": r = new HistoricoxHodometroAgrupadoController().GetData("", 900, 400, fb, my, Empresas: e, datainicio: de, datafim: ate); break;
                 default: r = new ResumoHodometroController().GetData("", 900, 400, fb, my, Empresas: e, data: "03/2026"); break;
             }
             var p = Assert.IsType<PartialViewResult>(r);
@@ -178,6 +194,8 @@ namespace RelatorioIntegracao.Tests
         [InlineData("HistoricoxHodometro", "Veículo|Dia", "HOD-1A11|")]
         [InlineData("HistoricoxHodometroAgrupado", "Operação|Veículos", "Coleta|2")]
         [InlineData("ResumoHodometro", "Veículo|Mês", "HOD-2B22|")]
+        [InlineData("PontosDeParada", "Parada|Veículo", "110402|HOD-2B22")]
+        [InlineData("PontosDeHistorico", "Veículo|Data/hora", "HOD-2B22|")]
         public void Widget_exporta_pdf_e_excel(string relatorio, string titulos, string linha)
         {
             CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("pt-BR");
@@ -191,6 +209,8 @@ namespace RelatorioIntegracao.Tests
         [InlineData("HistoricoxHodometro", "datainicio,datafim,veiculos")]
         [InlineData("HistoricoxHodometroAgrupado", "datainicio,datafim,veiculos")]
         [InlineData("ResumoHodometro", "data,veiculos")]
+        [InlineData("PontosDeParada", "datainicio,datafim,veiculos,referencias")]
+        [InlineData("PontosDeHistorico", "horaInicial,horaFinal,veiculo,georeferenciar")]
         public void Index_mostra_os_parametros_que_GetData_recebe(string relatorio, string parametros)
         {
             var view = Assert.IsType<ViewResult>(Parametros(relatorio));
@@ -204,6 +224,8 @@ namespace RelatorioIntegracao.Tests
         [InlineData("HistoricoxHodometro", "firebird", "HOD-1A11|02/03/2026|1.000,0|1.020,0|20,0|19,8|-1,0", "HOD-1A11|03/03/2026|1.020,0|1.030,0|10,0|10,0|0,0", "HOD-2B22|02/03/2026|500,0|525,0|25,0|25,0|0,0")]
         [InlineData("HistoricoxHodometroAgrupado", "firebird", "Coleta|2|40,0|40,4|1,0", "Entrega|1|25,0|25,0|0,0")]
         [InlineData("ResumoHodometro", "mysql", "HOD-1A11|03/2026|1.000,0|1.450,0|450,0|20|22,5", "HOD-2B22|03/2026|500,0|800,0|300,0|12|25,0")]
+        [InlineData("PontosDeParada", "firebird", "110401|HOD-1A11|Garagem Norte|02/03/2026 08:00|02/03/2026 08:30|-23,550300|-46,633900|", "110402|HOD-2B22|Cliente Sul|02/03/2026 11:00|02/03/2026 11:30|-23,561400|-46,655900|")]
+        [InlineData("PontosDeHistorico", "entity", "HOD-1A11|02/03/2026 08:00:00|-23,550300|-46,633900|0|1.000,0|Praça da Sé - Sé, São Paulo - SP", "HOD-1A11|02/03/2026 09:00:00|-23,561400|-46,655900|40|1.012,0|Avenida Paulista, 1578 - Bela Vista, São Paulo - SP")]
         public void GetData_mostra_o_relatorio_dos_parametros(string relatorio, string banco, params string[] linhas)
         {
             Assert.Equal(linhas, Dados(relatorio, banco));
@@ -215,6 +237,22 @@ namespace RelatorioIntegracao.Tests
             Assert.Equal("HOD-3C33", Lista(new HistoricoxHodometroController().GetVeiculos("", Banco.MySql, "1111", "02/03/2026", "04/03/2026", "Caminhão", "[]", "G1", "Sul")));
             Assert.Equal("HOD-2B22", Lista(new HistoricoxHodometroAgrupadoController().GetVeiculos(Banco.Firebird, "", "1111", operacoes: "[\"Entrega\"]")));
             Assert.Equal("HOD-1A11", Lista(new ResumoHodometroController().LoadVeiculos("", Banco.MySql, "1111", "02/2026")));
+            Assert.Equal("HOD-2B22", Lista(new PontosDeParadaController().GetVeiculos("", Banco.MySql, "1111", tipo_veiculo: "Van")));
+        }
+
+        [Fact]
+        public void GetAddress_responde_o_lugar_mais_proximo_e_a_parada_o_guarda()
+        {
+            const string rio = "Praça XV de Novembro - Centro, Rio de Janeiro - RJ";
+            Assert.Equal("Praça da Sé - Sé, São Paulo - SP", new PontosDeHistoricoController().GetAddress("02/03/2026 08:00", "", "", "-23550400", "-46633800").Data);
+            Assert.Equal(rio, new PontosDeParadaController().GetAddress("110403", "", Banco.MySql, "-22903000", "-43174000").Data);
+            Assert.EndsWith("|" + rio, Dados("PontosDeParada", "mysql", "06/03/2026", "06/03/2026").Single());
+        }
+
+        [Fact]
+        public void PontosDeHistorico_Index_com_id_responde_vazio()
+        {
+            Assert.Null(Assert.IsType<JsonResult>(new PontosDeHistoricoController().Index("1")).Data);
         }
     }
 }
