@@ -132,7 +132,7 @@ namespace RelatorioIntegracao.Tests
             }
         }
 
-        // Its report, from the Params page's GetData.
+        // Its report, from the Params page's GetData, under the Params page's title.
         private static string[] Dados(string relatorio, string banco, string de = "02/03/2026", string ate = "04/03/2026")
         {
             string fb = Conexao(banco, "firebird"), my = Conexao(banco, "mysql"), e = HodometroDados.Empresa;
@@ -146,6 +146,7 @@ namespace RelatorioIntegracao.Tests
                 default: r = new ResumoHodometroController().GetData("", 900, 400, fb, my, Empresas: e, data: "03/2026"); break;
             }
             var p = Assert.IsType<PartialViewResult>(r);
+            Assert.Equal(((IBaseViewModel)((ViewResult)Parametros(relatorio)).Model).Title, ((IBaseViewModel)p.Model).Title);
             return Banco.Linhas(new ViewResult { ViewName = p.ViewName, ViewData = p.ViewData });
         }
 
