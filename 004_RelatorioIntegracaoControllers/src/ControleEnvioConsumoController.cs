@@ -52,7 +52,7 @@ namespace RelatorioIntegracao.Controllers
                 data.DashboardTitle = titulo;
                 data.FontColor = fontColor;
                 data.BackgroundColor = backgroundColor;
-                data.Title = "RPM x Tempo";
+                data.Title = "Controle de Envio de Consumo";
                 data.Empresas = Empresas;
                 data.Position = Position;
                 data.Requisicao = Util.GetRequisicaoInterna;
@@ -155,7 +155,7 @@ namespace RelatorioIntegracao.Controllers
                     data.DashboardTitle = titulo;
                     data.FontColor = fontColor;
                     data.BackgroundColor = backgroundColor;
-                    data.Title = "RPM x Tempo";
+                    data.Title = "Controle de Envio de Consumo";
                     data.Empresas = Empresas;
                     data.Position = Position;
                     data.Requisicao = requisicao;

@@ -56,7 +56,7 @@ namespace RelatorioIntegracao.Controllers
                 model.DashboardTitle = titulo;
                 model.FontColor = fontColor;
                 model.BackgroundColor = backgroundColor;
-                model.Title = "RPM x Tempo";
+                model.Title = "Ranking de Consumo";
                 model.Empresas = HttpUtility.HtmlDecode(Empresas);
                 model.Position = Position;
                 model.Requisicao = Util.GetRequisicaoInterna;
@@ -173,7 +173,7 @@ namespace RelatorioIntegracao.Controllers
                     model.DashboardTitle = titulo;
                     model.FontColor = fontColor;
                     model.BackgroundColor = backgroundColor;
-                    model.Title = "RPM x Tempo";
+                    model.Title = "Ranking de Consumo";
                     model.Empresas = HttpUtility.HtmlDecode(Empresas);
                     model.Position = Position;
                     model.Requisicao = requisicao;

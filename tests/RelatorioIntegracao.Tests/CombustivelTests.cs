@@ -86,12 +86,12 @@ namespace RelatorioIntegracao.Tests
     {
         private const string Empresa = "1212";
 
-        // Each Params report's Index: the Params page that posts to its GetData.
+        // Each Params report's Index: the Params page, under the report's own title, that posts to its GetData.
         [Theory]
-        [InlineData("Consumo")]
-        [InlineData("RankingConsumo")]
-        [InlineData("ControleEnvioConsumo")]
-        public void Index_mostra_os_parametros(string relatorio)
+        [InlineData("Consumo", "RPM x Tempo")]
+        [InlineData("RankingConsumo", "Ranking de Consumo")]
+        [InlineData("ControleEnvioConsumo", "Controle de Envio de Consumo")]
+        public void Index_mostra_os_parametros(string relatorio, string titulo)
         {
             var r = relatorio == "Consumo" ? new ConsumoController().Index(mysql: Banco.MySql, Empresas: Empresa)
                 : relatorio == "RankingConsumo" ? new RankingConsumoController().Index(firebird: Banco.Firebird, Empresas: Empresa)
@@ -100,6 +100,7 @@ namespace RelatorioIntegracao.Tests
             Assert.Equal("Params", ((ViewResult)r).ViewName);
             Assert.EndsWith(relatorio + "/GetData", (string)vm.dados["ViewAddressData"]);
             Assert.Contains("datainicio", vm.Parametros);
+            Assert.Equal(titulo, vm.Title);
         }
 
         [Fact]

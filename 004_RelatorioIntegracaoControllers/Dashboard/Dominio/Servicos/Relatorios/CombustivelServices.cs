@@ -22,7 +22,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
 
         protected const string Media = "1e0 * SUM(KM) / NULLIF(SUM(LITROS), 0)";
 
-        protected override string Titulo => "Consumo de Combustível";
+        protected override string Titulo => "RPM x Tempo";
 
         protected override string Consulta =>
             "SELECT AGRUPAMENTO, SUBTIPO, VEICULO, SUM(MINUTOS), 1e0 * SUM(RPM_MEDIO * MINUTOS) / NULLIF(SUM(MINUTOS), 0), SUM(KM), SUM(LITROS), " +
