@@ -4,10 +4,13 @@ using System.Data.Entity;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Web.Mvc;
 using Dashboard.Contexto.Data;
 using Dashboard.Dominio.Interfaces;
 using Dashboard.Dominio.Servicos.Relatorios;
+using iTextSharp.text.pdf;
+using MiniExcelLibs;
 using Xunit;
 
 namespace RelatorioIntegracao.Tests
@@ -77,9 +80,31 @@ namespace RelatorioIntegracao.Tests
         {
             var view = Assert.IsType<ViewResult>(resultado);
             Assert.Equal(vista, view.ViewName);
-            var vm = Assert.IsAssignableFrom<IBaseViewModel>(view.Model);
+            return Celulas(view.Model);
+        }
+
+        // The rows of the partial view that a Params report's GetData answers, as the page shows them.
+        public static string[] Parcial(ActionResult resultado)
+        {
+            var view = Assert.IsType<PartialViewResult>(resultado);
+            Assert.Equal("Index", view.ViewName);
+            return Celulas(view.Model);
+        }
+
+        private static string[] Celulas(object modelo)
+        {
+            var vm = Assert.IsAssignableFrom<IBaseViewModel>(modelo);
             CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("pt-BR");
             return vm.Linhas.Select(l => string.Join("|", Services.Celulas(vm, l))).ToArray();
+        }
+
+        // The export's text: the PDF's first page, or the workbook's rows as "a|b|c".
+        public static string Texto(JsonResult exportacao, bool pdf)
+        {
+            var bytes = Convert.FromBase64String((string)exportacao.Data);
+            if (pdf) return Encoding.GetEncoding("ISO-8859-1").GetString(new PdfReader(bytes).GetPageContent(1));
+            CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("pt-BR");
+            return string.Join("\n", new MemoryStream(bytes).Query(false).Select(l => string.Join("|", ((IDictionary<string, object>)l).Values)));
         }
     }
 }

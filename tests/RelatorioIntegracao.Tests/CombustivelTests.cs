@@ -53,25 +53,6 @@ namespace RelatorioIntegracao.Tests
                 id, veiculo, motorista, D(data), combustivel, litros, hodometro };
         }
 
-        // The export's text: the PDF's first page, or the workbook's rows as "a|b|c".
-        public static string Texto(JsonResult exportacao, bool pdf)
-        {
-            var bytes = Convert.FromBase64String((string)exportacao.Data);
-            if (pdf) return Encoding.GetEncoding("ISO-8859-1").GetString(new PdfReader(bytes).GetPageContent(1));
-            CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("pt-BR");
-            return string.Join("\n", new MemoryStream(bytes).Query(false).Select(l => string.Join("|", ((IDictionary<string, object>)l).Values)));
-        }
-
-        // The rows of the report that GetData answers as a partial view, as the page shows them.
-        public static string[] Parcial(ActionResult resultado)
-        {
-            var view = Assert.IsType<PartialViewResult>(resultado);
-            Assert.Equal("Index", view.ViewName);
-            var vm = Assert.IsAssignableFrom<IBaseViewModel>(view.Model);
-            CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("pt-BR");
-            return vm.Linhas.Select(l => string.Join("|", Services.Celulas(vm, l))).ToArray();
-        }
-
         public static string Json(JsonResult r)
         {
             return new JavaScriptSerializer().Serialize(r.Data);
@@ -111,7 +92,7 @@ namespace RelatorioIntegracao.Tests
             {
                 "Coleta|Compactador|ABC1212|180|1600|70,0|30,00|2,33|2,5", "Coleta|Compactador|DEF1212|90|1200|50,0|20,00|2,50|0,0",
                 "Varricao|Basculante|XYZ1212|60|1000|25,0|5,00|5,00|20,0",
-            }, CombustivelDados.Parcial(r));
+            }, Banco.Parcial(r));
         }
 
         // Month, hours, weekday, vehicles and the mean and variation thresholds (written pt-BR, as on the server) restrict the rows.
@@ -121,7 +102,7 @@ namespace RelatorioIntegracao.Tests
             CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("pt-BR");
             var r = new ConsumoController().GetData(width: 900, firebird: Banco.Firebird, Empresas: Empresa, datainicio: "03/2026", tipodata: "mes",
                 horainicio: "08:00", horafim: "12:00", diaSemana: "2", subtipo2: "ABC1212,DEF1212", media: 2.4f, tpMedia: "maior", variacao: -1);
-            Assert.Equal(new[] { "Coleta|Compactador|DEF1212|90|1200|50,0|20,00|2,50|0,0" }, CombustivelDados.Parcial(r));
+            Assert.Equal(new[] { "Coleta|Compactador|DEF1212|90|1200|50,0|20,00|2,50|0,0" }, Banco.Parcial(r));
         }
 
         [Fact]
@@ -136,10 +117,10 @@ namespace RelatorioIntegracao.Tests
         [Fact]
         public void Consumo_exporta_pdf_e_excel()
         {
-            var pdf = CombustivelDados.Texto(new ConsumoController().ExportPdf(mysql: Banco.MySql, Empresas: Empresa, subtipo1: "Basculante"), true);
+            var pdf = Banco.Texto(new ConsumoController().ExportPdf(mysql: Banco.MySql, Empresas: Empresa, subtipo1: "Basculante"), true);
             Assert.Contains("(XYZ1212)", pdf);
             Assert.DoesNotContain("(ABC1212)", pdf);
-            var xlsx = CombustivelDados.Texto(new ConsumoController().ExportExcel(mysql: Banco.MySql, Empresas: Empresa, agrupamento: "Transporte"), false);
+            var xlsx = Banco.Texto(new ConsumoController().ExportExcel(mysql: Banco.MySql, Empresas: Empresa, agrupamento: "Transporte"), false);
             Assert.Equal("Agrupamento|Subtipo|Veículo|Tempo (min)|RPM médio|Km|Litros|Média (km/l)|Variação (%)\nTransporte|Urbano|BUS1212|60|1400|60|30|2|-10", xlsx);
         }
 
@@ -148,10 +129,10 @@ namespace RelatorioIntegracao.Tests
         {
             var c = new RankingConsumoController();
             var r = c.GetData(width: 900, mysql: Banco.MySql, Empresas: Empresa, datainicio: "01/03/2026", datafim: "31/03/2026");
-            Assert.Equal(new[] { "1|XYZ1212|Basculante|25,0|5,00|5,00", "2|DEF1212|Compactador|50,0|20,00|2,50", "3|ABC1212|Compactador|70,0|30,00|2,33" }, CombustivelDados.Parcial(r));
+            Assert.Equal(new[] { "1|XYZ1212|Basculante|25,0|5,00|5,00", "2|DEF1212|Compactador|50,0|20,00|2,50", "3|ABC1212|Compactador|70,0|30,00|2,33" }, Banco.Parcial(r));
             Assert.Equal("[\"Basculante\",\"Compactador\"]", CombustivelDados.Json(c.LoadSubTipo1(firebird: Banco.Firebird, Empresas: Empresa, tipo: "Caminhao")));
             Assert.Equal("[\"ABC1212\",\"DEF1212\"]", CombustivelDados.Json(c.LoadSubTipo2(mysql: Banco.MySql, Empresas: Empresa, subtipo: "Compactador")));
-            var pdf = CombustivelDados.Texto(c.ExportPdf(mysql: Banco.MySql, Empresas: Empresa, tipo: "Onibus"), true);
+            var pdf = Banco.Texto(c.ExportPdf(mysql: Banco.MySql, Empresas: Empresa, tipo: "Onibus"), true);
             Assert.Contains("(Ranking de Consumo)", pdf);
             Assert.Contains("(BUS1212)", pdf);
         }
@@ -175,10 +156,10 @@ namespace RelatorioIntegracao.Tests
         [Fact]
         public void ControleAbastecimento_exporta_pdf_e_excel()
         {
-            var pdf = CombustivelDados.Texto(new ControleAbastecimentoController().ExportPdf(firebird: Banco.Firebird, Empresas: Empresa, filtros: Banco.Filtros("combustivel", "Diesel S10", "lista")), true);
+            var pdf = Banco.Texto(new ControleAbastecimentoController().ExportPdf(firebird: Banco.Firebird, Empresas: Empresa, filtros: Banco.Filtros("combustivel", "Diesel S10", "lista")), true);
             Assert.Contains("(XYZ1212)", pdf);
             Assert.DoesNotContain("(ABC1212)", pdf);
-            var xlsx = CombustivelDados.Texto(new ControleAbastecimentoController().ExportExcel(mysql: Banco.MySql, Empresas: Empresa, filtros: Banco.Filtros("motoristas", "Carla", "lista")), false);
+            var xlsx = Banco.Texto(new ControleAbastecimentoController().ExportExcel(mysql: Banco.MySql, Empresas: Empresa, filtros: Banco.Filtros("motoristas", "Carla", "lista")), false);
             Assert.EndsWith("|XYZ1212|Carla|Diesel S10|20|5100|100|5", xlsx);
         }
 
@@ -186,7 +167,7 @@ namespace RelatorioIntegracao.Tests
         public void ControleEnvioConsumo_GetData_por_dia_e_veiculo()
         {
             var r = new ControleEnvioConsumoController().GetData(width: 900, firebird: Banco.Firebird, Empresas: Empresa, datainicio: "02/03/2026", datafim: "03/03/2026");
-            Assert.Equal(new[] { "02/03/2026|ABC1212|1|40,0|20,00|2,00", "02/03/2026|DEF1212|1|50,0|20,00|2,50", "03/03/2026|ABC1212|1|30,0|10,00|3,00" }, CombustivelDados.Parcial(r));
+            Assert.Equal(new[] { "02/03/2026|ABC1212|1|40,0|20,00|2,00", "02/03/2026|DEF1212|1|50,0|20,00|2,50", "03/03/2026|ABC1212|1|30,0|10,00|3,00" }, Banco.Parcial(r));
         }
 
         // ExportJSon answers only for the key ControleConsumo.
@@ -197,7 +178,7 @@ namespace RelatorioIntegracao.Tests
             var json = CombustivelDados.Json(c.ExportJSon(mysql: Banco.MySql, Empresas: Empresa, datainicio: "05/04/2026", chave: "ControleConsumo"));
             Assert.StartsWith("[{\"data\":\"2026-04-06\",\"veiculo\":\"BUS1212\",\"registros\":1,", json);
             Assert.Null(c.ExportJSon(mysql: Banco.MySql, Empresas: Empresa, chave: "outra"));
-            Assert.Contains("(BUS1212)", CombustivelDados.Texto(c.ExportPdf(mysql: Banco.MySql, Empresas: Empresa, datainicio: "06/04/2026"), true));
+            Assert.Contains("(BUS1212)", Banco.Texto(c.ExportPdf(mysql: Banco.MySql, Empresas: Empresa, datainicio: "06/04/2026"), true));
         }
     }
 }

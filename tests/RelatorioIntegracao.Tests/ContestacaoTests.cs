@@ -68,16 +68,6 @@ namespace RelatorioIntegracao.Tests
             return metodo.Invoke(Activator.CreateInstance(tipo), args);
         }
 
-        // The rows of GetData's partial view as the page shows them.
-        private static string[] Linhas(ActionResult r)
-        {
-            var view = Assert.IsType<PartialViewResult>(r);
-            Assert.Equal("Index", view.ViewName);
-            var vm = Assert.IsAssignableFrom<IBaseViewModel>(view.Model);
-            CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("pt-BR");
-            return vm.Linhas.Select(l => string.Join("|", Services.Celulas(vm, l))).ToArray();
-        }
-
         [Theory]
         [MemberData(nameof(Controladores))]
         public void Index_mostra_o_formulario_que_leva_ao_GetData(string controlador, string _)
@@ -101,7 +91,7 @@ namespace RelatorioIntegracao.Tests
                 "02/03/2026|Setor A|Rua 1|Lixo nao coletado|Procedente||4,0",
                 "05/03/2026|Setor A|Rua 2|Lixo nao coletado|Justificada|Rua bloqueada|6,0",
                 "10/03/2026|Setor B|Rua 3|Coleta parcial|Improcedente||2,0",
-            }, Linhas(r));
+            }, Banco.Parcial(r));
         }
 
         [Fact]
@@ -114,7 +104,7 @@ namespace RelatorioIntegracao.Tests
                 "P-80002|05/03/2026|Setor A|Rua 2|Lixo nao coletado|Justificada|30,0",
                 "P-80004|03/04/2026|Setor A|Rua 2|Lixo nao coletado|Justificada|20,0",
                 "P-80006|20/04/2026|Setor A|Rua 2|Lixo nao coletado|Procedente|12,0",
-            }, Linhas(r));
+            }, Banco.Parcial(r));
         }
 
         [Theory]
@@ -124,14 +114,14 @@ namespace RelatorioIntegracao.Tests
         {
             var r = new ContestacaoEvolucaoMensalController().GetData(width: 900, mysql: banco == "mysql" ? Banco.MySql : "", firebird: banco == "firebird" ? Banco.Firebird : "",
                 Empresas: E, data: "03/2026");
-            Assert.Equal(new[] { "2026|03|3|1|1|1|0", "2026|04|3|1|0|1|1" }, Linhas(r));
+            Assert.Equal(new[] { "2026|03|3|1|1|1|0", "2026|04|3|1|0|1|1" }, Banco.Parcial(r));
         }
 
         [Fact]
         public void PontosJustificados_so_os_pontos_com_justificativa()
         {
             var r = new ContestacaoPontosJustificadosController().GetData(width: 900, Empresas: E, empresasRelatorio: E, setores: "Setor A,Setor B");
-            Assert.Equal(new[] { "Setor A|Rua 2|3|2|66,7|20/04/2026" }, Linhas(r));
+            Assert.Equal(new[] { "Setor A|Rua 2|3|2|66,7|20/04/2026" }, Banco.Parcial(r));
         }
 
         [Theory]
@@ -140,14 +130,14 @@ namespace RelatorioIntegracao.Tests
         public void ResumoAvaliacao_agrupa_por_avaliacao(string banco)
         {
             var r = new ContestacaoResumoAvaliacaoController().GetData(width: 900, mysql: banco == "mysql" ? Banco.MySql : "", firebird: banco == "firebird" ? Banco.Firebird : "", Empresas: E);
-            Assert.Equal(new[] { "Improcedente|1|1|2,0", "Justificada|2|1|7,0", "Pendente|1|1|", "Procedente|2|2|3,5" }, Linhas(r));
+            Assert.Equal(new[] { "Improcedente|1|1|2,0", "Justificada|2|1|7,0", "Pendente|1|1|", "Procedente|2|2|3,5" }, Banco.Parcial(r));
         }
 
         [Fact]
         public void Sintetico_totaliza_por_setor()
         {
             var r = new ContestacaoSinteticoController().GetData(width: 900, mysql: Banco.MySql, Empresas: E);
-            Assert.Equal(new[] { "Setor A|4|2|0|2|0|50,0", "Setor B|2|0|1|0|1|0,0" }, Linhas(r));
+            Assert.Equal(new[] { "Setor A|4|2|0|2|0|50,0", "Setor B|2|0|1|0|1|0,0" }, Banco.Parcial(r));
             Assert.Equal("Contestação Sintético", ((IBaseViewModel)((PartialViewResult)r).Model).Title);
         }
 
@@ -158,7 +148,7 @@ namespace RelatorioIntegracao.Tests
         {
             var r = new ContestacaoTempoAvaliacaoRespostaController().GetData(width: 900, mysql: banco == "mysql" ? Banco.MySql : "", firebird: banco == "firebird" ? Banco.Firebird : "",
                 Empresas: E, temporesposta: "No prazo");
-            Assert.Equal(new[] { "Setor A|3|5,0|8,0|14,0|20,0", "Setor B|1|2,0|2,0|8,0|8,0" }, Linhas(r));
+            Assert.Equal(new[] { "Setor A|3|5,0|8,0|14,0|20,0", "Setor B|1|2,0|2,0|8,0|8,0" }, Banco.Parcial(r));
         }
 
         [Theory]

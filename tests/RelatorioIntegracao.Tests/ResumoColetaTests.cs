@@ -66,13 +66,6 @@ namespace RelatorioIntegracao.Tests
 
         private static string Fb(string banco) => banco == "firebird" ? Banco.Firebird : "";
 
-        // GetData actions answer PartialView("Index"): read its rows as Banco.Linhas does.
-        private static string[] Linhas(ActionResult r)
-        {
-            var p = r as PartialViewResult;
-            return Banco.Linhas(p == null ? r : new ViewResult { ViewName = p.ViewName, ViewData = p.ViewData });
-        }
-
         [Theory]
         [InlineData("mysql")]
         [InlineData("firebird")]
@@ -89,7 +82,7 @@ namespace RelatorioIntegracao.Tests
         public void ResumoColetaMensal_soma_cada_mes_do_que_a_lista_escolhe(string banco, string tipofiltro, string lista, params string[] linhas)
         {
             var r = new ResumoColetaMensalController().GetData(width: 900, mysql: My(banco), firebird: Fb(banco), Empresas: "7007", datainicio: "01/01/2026", datafim: "30/04/2026", tipofiltro: tipofiltro, lista: lista);
-            Assert.Equal(linhas, Linhas(r));
+            Assert.Equal(linhas, Banco.Parcial(r));
         }
 
         [Theory]
@@ -99,7 +92,7 @@ namespace RelatorioIntegracao.Tests
         {
             var r = new SetorAnaliticoPorRotaVeiculoController().GetData(width: 900, mysql: My(banco), firebird: Fb(banco), Empresas: "7007",
                 tipodata: "entre", datainicio: "01/03/2026", datafim: "30/04/2026", operacoes: "Domiciliar");
-            Assert.Equal(new[] { "R1|Centro|ABC1234|2|50,0|7000,0|7,0|140,0", "R3|Vila Nova|XYZ9876|1|40,0|6000,0|5,0|150,0" }, Linhas(r));
+            Assert.Equal(new[] { "R1|Centro|ABC1234|2|50,0|7000,0|7,0|140,0", "R3|Vila Nova|XYZ9876|1|40,0|6000,0|5,0|150,0" }, Banco.Parcial(r));
         }
 
         [Theory]
@@ -118,7 +111,7 @@ namespace RelatorioIntegracao.Tests
         {
             var r = new ResumoIndicadoresProdutividadeController().GetData(width: 900, mysql: My(banco), firebird: Fb(banco), Empresas: "7007",
                 tipoRelatorio: "Domiciliar", horaTrabalho: "Diurno", grupo: "Macro Norte,Macro Sul", dataRelatorio: "");
-            Assert.Equal(new[] { "Macro Norte|Centro|ABC1234|2|50,0|7000,0|7,0|140,0|1000,0", "Macro Sul|Vila Nova|XYZ9876|1|40,0|6000,0|5,0|150,0|1200,0" }, Linhas(r));
+            Assert.Equal(new[] { "Macro Norte|Centro|ABC1234|2|50,0|7000,0|7,0|140,0|1000,0", "Macro Sul|Vila Nova|XYZ9876|1|40,0|6000,0|5,0|150,0|1200,0" }, Banco.Parcial(r));
         }
 
         [Theory]
@@ -141,8 +134,8 @@ namespace RelatorioIntegracao.Tests
             var rotas = (JsonResult)c.LoadSetoresRotas(firebird: Banco.Firebird, setores: "Centro");
             Assert.Equal("[{\"id\":70001,\"setor\":\"Centro\",\"rota\":\"R1\"},{\"id\":70002,\"setor\":\"Centro\",\"rota\":\"R2\"}]", new JavaScriptSerializer().Serialize(rotas.Data));
             Assert.Equal(new[] { "R1|Centro|Macro Norte|ABC1234|Seg/Qua/Sex|12,5", "R3|Vila Nova|Macro Sul|XYZ9876|Seg a Sab|20,0" },
-                Linhas(c.GetData(firebird: Banco.Firebird, setoresrotas: "70001,70003")));
-            Assert.Empty(Linhas(c.GetData(firebird: Banco.Firebird, setoresrotas: "70001,70003", page: 1)));
+                Banco.Parcial(c.GetData(firebird: Banco.Firebird, setoresrotas: "70001,70003")));
+            Assert.Empty(Banco.Parcial(c.GetData(firebird: Banco.Firebird, setoresrotas: "70001,70003", page: 1)));
         }
 
         public static IEnumerable<object[]> Formularios => new[]

@@ -88,25 +88,6 @@ namespace RelatorioIntegracao.Tests
         private const string Empresa = "1010";
         private static readonly string My = Banco.MySql, Fb = Banco.Firebird;
 
-        // The export's text: the PDF's first page, or the workbook's rows as "a|b|c".
-        private static string Texto(JsonResult exportacao, bool pdf)
-        {
-            var bytes = Convert.FromBase64String((string)exportacao.Data);
-            if (pdf) return Encoding.GetEncoding("ISO-8859-1").GetString(new PdfReader(bytes).GetPageContent(1));
-            CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("pt-BR");
-            return string.Join("\n", new MemoryStream(bytes).Query(false).Select(l => string.Join("|", ((System.Collections.Generic.IDictionary<string, object>)l).Values)));
-        }
-
-        // The rows of the partial view GetData answers, as the page shows them.
-        private static string[] Parcial(ActionResult resultado)
-        {
-            var view = Assert.IsType<PartialViewResult>(resultado);
-            Assert.Equal("Index", view.ViewName);
-            var vm = Assert.IsAssignableFrom<IBaseViewModel>(view.Model);
-            CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("pt-BR");
-            return vm.Linhas.Select(l => string.Join("|", Services.Celulas(vm, l))).ToArray();
-        }
-
         private static string Json(object dados)
         {
             return new JavaScriptSerializer().Serialize(dados is JsonResult j ? j.Data : dados);
@@ -154,17 +135,17 @@ namespace RelatorioIntegracao.Tests
         public void TelemetriaPorMinuto_GetData_filtra_tipo_e_situacao()
         {
             var r = new TelemetriaPorMinutoController().GetData(width: 900, Empresas: Empresa, horaInicial: "02/03/2026 00:00", horaFinal: "03/03/2026 00:00", tipo: "Velocidade");
-            Assert.Equal(new[] { "ABC1010|Ana|Excesso|02/03/2026 08:01|02/03/2026 08:02|2|97,0" }, Parcial(r));
+            Assert.Equal(new[] { "ABC1010|Ana|Excesso|02/03/2026 08:01|02/03/2026 08:02|2|97,0" }, Banco.Parcial(r));
             r = new TelemetriaPorMinutoController().GetData(width: 900, Empresas: Empresa, excessos_penalizados: true);
-            Assert.Equal(new[] { "XYZ1010|Bruno|Excesso|02/03/2026 09:00|02/03/2026 09:00|1|85,0" }, Parcial(r));
-            Assert.Empty(Parcial(new TelemetriaPorMinutoController().GetData(width: 900, Empresas: Empresa, page: 1)));
+            Assert.Equal(new[] { "XYZ1010|Bruno|Excesso|02/03/2026 09:00|02/03/2026 09:00|1|85,0" }, Banco.Parcial(r));
+            Assert.Empty(Banco.Parcial(new TelemetriaPorMinutoController().GetData(width: 900, Empresas: Empresa, page: 1)));
         }
 
         [Fact]
         public void TelemetriaPorMinuto_LoadSubTipo_e_ExportPdf()
         {
             Assert.Equal("[\"Excesso\"]", Json(new TelemetriaPorMinutoController().LoadSubTipo(Empresas: Empresa, tipo: "Velocidade")));
-            var pdf = Texto(new TelemetriaPorMinutoController().ExportPdf(filtros: Banco.Filtros("subTipo", "Freada brusca", "lista"), Empresas: Empresa), true);
+            var pdf = Banco.Texto(new TelemetriaPorMinutoController().ExportPdf(filtros: Banco.Filtros("subTipo", "Freada brusca", "lista"), Empresas: Empresa), true);
             Assert.Contains("(Telemetria Por Minuto)", pdf);
             Assert.Contains("(Freada brusca)", pdf);
             Assert.DoesNotContain("(Excesso)", pdf);
@@ -190,11 +171,11 @@ namespace RelatorioIntegracao.Tests
         [Fact]
         public void Convocacoes_exporta_pdf_e_excel()
         {
-            var pdf = Texto(new ConvocacoesController().ExportPdf(mysql: My, empresas: Empresa, veiculos: "XYZ1010"), true);
+            var pdf = Banco.Texto(new ConvocacoesController().ExportPdf(mysql: My, empresas: Empresa, veiculos: "XYZ1010"), true);
             Assert.Contains("(Marcha lenta)", pdf);
             Assert.DoesNotContain("(Freada brusca)", pdf);
             var filtros = Banco.Filtros("empresas", Empresa, "lista", "tiporelatorio", "sintetico", "igual");
-            var xlsx = Texto(new ConvocacoesController().ExportExcel(mysql: My, filtros: filtros), false);
+            var xlsx = Banco.Texto(new ConvocacoesController().ExportExcel(mysql: My, filtros: filtros), false);
             Assert.StartsWith("Motorista|Convocações|Primeira|Última\nAna|2|", xlsx);
         }
 
@@ -205,17 +186,17 @@ namespace RelatorioIntegracao.Tests
             Assert.Equal(new[]
             {
                 "Março/2026|1|Bruno|200,0|1|4|98,0", "Março/2026|2|Ana|200,0|2|4|98,0", "Março/2026|3|Carla|50,0|1|5|90,0", "Abril/2026|1|Ana|100,0|0|0|100,0",
-            }, Parcial(r));
+            }, Banco.Parcial(r));
         }
 
         [Fact]
         public void ResultadoGCEPT_filtros_no_firebird_e_exportacoes()
         {
             var r = new ResultadoGCEPTController().GetData(firebird: Fb, Empresas: Empresa, periodos: "100001", kilometragemMinima: "100");
-            Assert.Equal(new[] { "Março/2026|1|Bruno|200,0|1|4|98,0", "Março/2026|2|Ana|200,0|2|4|98,0" }, Parcial(r));
+            Assert.Equal(new[] { "Março/2026|1|Bruno|200,0|1|4|98,0", "Março/2026|2|Ana|200,0|2|4|98,0" }, Banco.Parcial(r));
             var filtros = Banco.Filtros("empresas", Empresa, "lista", "pontuacaoMinima", "95", "maior");
-            Assert.Contains("(Abril/2026)", Texto(new ResultadoGCEPTController().ExportPdf(mysql: My, filtros: filtros), true));
-            var xlsx = Texto(new ResultadoGCEPTController().ExportExcel(firebird: Fb, filtros: filtros), false).Split('\n');
+            Assert.Contains("(Abril/2026)", Banco.Texto(new ResultadoGCEPTController().ExportPdf(mysql: My, filtros: filtros), true));
+            var xlsx = Banco.Texto(new ResultadoGCEPTController().ExportExcel(firebird: Fb, filtros: filtros), false).Split('\n');
             Assert.Equal(new[] { "Período|Posição|Motorista|Km|Alarmes|Penalidade|Pontuação", "Março/2026|1|Bruno|200|1|4|98", "Março/2026|2|Ana|200|2|4|98", "Abril/2026|1|Ana|100|0|0|100" }, xlsx);
         }
 
@@ -238,14 +219,14 @@ namespace RelatorioIntegracao.Tests
             Assert.Equal(new[] { "02/03/2026 08:10|ABC1010|Ana|Jornada T|Garagem|Saida", "03/03/2026 07:30|XYZ1010|Bruno|Jornada T|Base Norte|Base" }, Banco.Linhas(r));
             Assert.Null(Assert.IsType<JsonResult>(new MacrosController().GetData(mysql: My)).Data);
             var filtros = Banco.Filtros("macros", "Abastecimento T", "selecionar");
-            Assert.Contains("(50 litros)", Texto(new MacrosController().ExportPdf(firebird: Fb, filtros: filtros), true));
-            Assert.EndsWith("|ABC1010|Ana|Abastecimento T|Posto 1|50 litros", Texto(new MacrosController().ExportExcel(mysql: My, filtros: filtros), false));
+            Assert.Contains("(50 litros)", Banco.Texto(new MacrosController().ExportPdf(firebird: Fb, filtros: filtros), true));
+            Assert.EndsWith("|ABC1010|Ana|Abastecimento T|Posto 1|50 litros", Banco.Texto(new MacrosController().ExportExcel(mysql: My, filtros: filtros), false));
         }
 
         [Fact]
         public void TelemetriaPorHora_GetData_por_veiculo_ranking_e_agrupamento()
         {
-            Func<bool, bool, bool, string, string, string[]> dados = (ranking, pontos, agrupado, tipo, km) => Parcial(new TelemetriaPorHoraController().GetData(width: 900,
+            Func<bool, bool, bool, string, string, string[]> dados = (ranking, pontos, agrupado, tipo, km) => Banco.Parcial(new TelemetriaPorHoraController().GetData(width: 900,
                 Empresas: Empresa, horaInicial: "02/03/2026 00:00", horaFinal: "03/03/2026 00:00", tipo: tipo, km_corte: km, ranking_sintetico: ranking, pontos: pontos, agrupado: agrupado));
             Assert.Equal(new[] { "ABC1010|Caminhão 1|Ana|50,0|1,5|1|2,00", "XYZ1010|Caminhão 2|Bruno|50,0|1,0|2|4,00" }, dados(false, false, false, "", ""));
             Assert.Equal(new[] { "1|Bruno|50,0|1,0|4|8,00", "2|Ana|50,0|1,5|5|10,00" }, dados(true, true, false, "", ""));
@@ -263,9 +244,9 @@ namespace RelatorioIntegracao.Tests
             Assert.Equal("[{\"id\":100001,\"descricao\":\"Coleta Norte\"}]", Json(c.LoadVinculacao(mysql: My, Empresas: Empresa, tipo: "GRUPO")));
             Assert.Equal("[\"Setor 1\",\"Setor 2\"]", Json(c.LoadSubtipoVinculacao(firebird: Fb, Empresas: Empresa, vinculoPai: "100001")));
             Assert.Equal("[{\"id\":100001,\"nome\":\"Coleta T\"}]", Json(c.LoadOperacaoGrupoMacro(mysql: My, Empresas: Empresa, tipo: "GRUPO", grupo: "Grupo A", macro: "Inicio T")));
-            var pdf = Texto(c.ExportPdf(firebird: Fb, filtros: Banco.Filtros("ranking_sintetico", "True", ""), Empresas: Empresa, pontos: true, orderBy: 5, orderType: false), true);
+            var pdf = Banco.Texto(c.ExportPdf(firebird: Fb, filtros: Banco.Filtros("ranking_sintetico", "True", ""), Empresas: Empresa, pontos: true, orderBy: 5, orderType: false), true);
             Assert.True(pdf.IndexOf("(Ana)") > 0 && pdf.IndexOf("(Ana)") < pdf.IndexOf("(Bruno)"));
-            var xlsx = Texto(c.ExportExcel(mysql: My, filtros: Banco.Filtros("subTipo", "XYZ1010", "lista"), Empresas: Empresa), false);
+            var xlsx = Banco.Texto(c.ExportExcel(mysql: My, filtros: Banco.Filtros("subTipo", "XYZ1010", "lista"), Empresas: Empresa), false);
             Assert.Equal("Veículo|Descrição|Motorista|Km|Horas|Alarmes|Alarmes por 100 km\nXYZ1010|Caminhão 2|Bruno|50|1|2|4", xlsx);
         }
     }

@@ -96,14 +96,6 @@ namespace RelatorioIntegracao.Tests
             return vm.Linhas.Select(l => string.Join("|", Services.Celulas(vm, l))).ToArray();
         }
 
-        // The export's text: the PDF's first page, or the workbook's rows as "a|b|c".
-        private static string Texto(JsonResult exportacao, bool pdf)
-        {
-            var bytes = Convert.FromBase64String((string)exportacao.Data);
-            if (pdf) return Encoding.GetEncoding("ISO-8859-1").GetString(new PdfReader(bytes).GetPageContent(1));
-            return string.Join("\n", new MemoryStream(bytes).Query(false).Select(l => string.Join("|", ((IDictionary<string, object>)l).Values)));
-        }
-
         private static string My(string banco) => banco == "mysql" ? Banco.MySql : "";
         private static string Fb(string banco) => banco == "firebird" ? Banco.Firebird : "";
 
@@ -179,17 +171,17 @@ namespace RelatorioIntegracao.Tests
         public void FCV_exporta_pdf_e_excel()
         {
             string my = Banco.MySql, fb = Banco.Firebird, e = Empresa;
-            var pdf = Texto(new FCVEficienciaLinhaController().ExportPdf(mysql: my, Empresas: e, linhas: "L200"), true);
+            var pdf = Banco.Texto(new FCVEficienciaLinhaController().ExportPdf(mysql: my, Empresas: e, linhas: "L200"), true);
             Assert.Contains("(FCV Eficiência de Linha)", pdf);
             Assert.Contains("(L200)", pdf);
             Assert.DoesNotContain("(L100)", pdf);
-            Assert.Contains("\nL100|3|2|66", Texto(new FCVEficienciaLinhaController().ExportExcel(firebird: fb, Empresas: e), false));
-            Assert.Contains("(L300)", Texto(new FCVMultilinhasController().ExportPdf(mysql: my, filtros: "[]", Empresas: e), true));
-            Assert.Contains("\nL100|2|2|1|41", Texto(new FCVMultilinhasController().ExportExcel(firebird: fb, filtros: Banco.Filtros("linhas", "L100", "lista"), Empresas: e), false));
-            Assert.Contains("(V903)", Texto(new FCVPontualidadeLinhaVeiculoController().ExportPdf(mysql: my, Empresas: e, veiculos: "V903"), true));
-            Assert.Contains("\nL300|V903|1|1|0|0|100", Texto(new FCVPontualidadeLinhaVeiculoController().ExportExcel(firebird: fb, Empresas: e), false));
-            Assert.Contains("(L100)", Texto(new FCVPorLinhaVeiculoController().ExportPdf(mysql: my, Empresas: e), true));
-            Assert.Contains("\nL200|V902|1|1|15", Texto(new FCVPorLinhaVeiculoController().ExportExcel(Empresas: e, linhas: "L200"), false));
+            Assert.Contains("\nL100|3|2|66", Banco.Texto(new FCVEficienciaLinhaController().ExportExcel(firebird: fb, Empresas: e), false));
+            Assert.Contains("(L300)", Banco.Texto(new FCVMultilinhasController().ExportPdf(mysql: my, filtros: "[]", Empresas: e), true));
+            Assert.Contains("\nL100|2|2|1|41", Banco.Texto(new FCVMultilinhasController().ExportExcel(firebird: fb, filtros: Banco.Filtros("linhas", "L100", "lista"), Empresas: e), false));
+            Assert.Contains("(V903)", Banco.Texto(new FCVPontualidadeLinhaVeiculoController().ExportPdf(mysql: my, Empresas: e, veiculos: "V903"), true));
+            Assert.Contains("\nL300|V903|1|1|0|0|100", Banco.Texto(new FCVPontualidadeLinhaVeiculoController().ExportExcel(firebird: fb, Empresas: e), false));
+            Assert.Contains("(L100)", Banco.Texto(new FCVPorLinhaVeiculoController().ExportPdf(mysql: my, Empresas: e), true));
+            Assert.Contains("\nL200|V902|1|1|15", Banco.Texto(new FCVPorLinhaVeiculoController().ExportExcel(Empresas: e, linhas: "L200"), false));
         }
 
         // The dashboard widgets: the report from the dashboard's filter, the empty answer for a filter with no value, the filter's description for an id.
@@ -226,8 +218,8 @@ namespace RelatorioIntegracao.Tests
         public void PassageirosPorVeiculo_exporta_pdf_e_excel()
         {
             var filtros = Banco.Filtros("empresas", Empresa, "lista", "veiculos", "V902", "lista");
-            Assert.Contains("(4,5)", Texto(new PassageirosPorVeiculoController().ExportPdf(firebird: Banco.Firebird, filtros: filtros), true));
-            Assert.Equal("Veículo|Viagens|Entradas|Saídas|Entradas por viagem\nV902|2|9|4|4,5", Texto(new PassageirosPorVeiculoController().ExportExcel(mysql: Banco.MySql, filtros: filtros), false));
+            Assert.Contains("(4,5)", Banco.Texto(new PassageirosPorVeiculoController().ExportPdf(firebird: Banco.Firebird, filtros: filtros), true));
+            Assert.Equal("Veículo|Viagens|Entradas|Saídas|Entradas por viagem\nV902|2|9|4|4,5", Banco.Texto(new PassageirosPorVeiculoController().ExportExcel(mysql: Banco.MySql, filtros: filtros), false));
         }
 
         [Theory]
@@ -251,9 +243,9 @@ namespace RelatorioIntegracao.Tests
         public void PassageirosPorFCV_exporta_pdf_e_excel()
         {
             var filtros = Banco.Filtros("terminais", "90003", "selecionar");
-            Assert.Contains("(Terminal Sul)", Texto(new PassageirosPorFCVController().ExportPdf(firebird: Banco.Firebird, filtros: filtros, Empresas: Empresa), true));
+            Assert.Contains("(Terminal Sul)", Banco.Texto(new PassageirosPorFCVController().ExportPdf(firebird: Banco.Firebird, filtros: filtros, Empresas: Empresa), true));
             Assert.EndsWith("\n02/03/2026 07:10:00|V902|5002|L200|Terminal Sul|5|0|-25,4284|-49,2713",
-                Texto(new PassageirosPorFCVController().ExportExcel(mysql: Banco.MySql, filtros: filtros, Empresas: Empresa), false));
+                Banco.Texto(new PassageirosPorFCVController().ExportExcel(mysql: Banco.MySql, filtros: filtros, Empresas: Empresa), false));
         }
 
         // The address of the nearest known place, asked once a day per coordinates and counted in RequisicoesGeocodeDiarias.
