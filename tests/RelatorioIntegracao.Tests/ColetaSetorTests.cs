@@ -128,7 +128,7 @@ namespace RelatorioIntegracao.Tests
             foreach (var r in new[] { new OperacionalSinteticoController().ExportPdf(firebird: Banco.Firebird, filtros: Marco, Empresas: "6006"),
                                       new CumprimentoVerificacaoSetoresController().ExportPdf(firebird: Banco.Firebird, filtros: Marco, Empresas: "6006") })
             {
-                var pagina = Encoding.GetEncoding("ISO-8859-1").GetString(new PdfReader(Convert.FromBase64String((string)r.Data)).GetPageContent(1));
+                var pagina = Banco.Texto(r, true);
                 Assert.Contains("(S6-03)", pagina);
                 Assert.Contains("(100,0)", pagina);
             }

@@ -162,7 +162,7 @@ namespace RelatorioIntegracao.Tests
 
             CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("pt-BR");
             var pdf = (JsonResult)Chamar(controlador, "ExportPdf", "mysql", Banco.MySql, "Empresas", E);
-            var pagina = Encoding.GetEncoding("ISO-8859-1").GetString(new PdfReader(Convert.FromBase64String((string)pdf.Data)).GetPageContent(1));
+            var pagina = Banco.Texto(pdf, true);
             Assert.Contains("(" + valor + ")", pagina);
         }
 

@@ -145,20 +145,13 @@ namespace RelatorioIntegracao.Tests
                 case "HistoricoxHodometroAgrupado": r = new HistoricoxHodometroAgrupadoController().GetData("", 900, 400, fb, my, Empresas: e, datainicio: de, datafim: ate); break;
                 default: r = new ResumoHodometroController().GetData("", 900, 400, fb, my, Empresas: e, data: "03/2026"); break;
             }
-            var p = Assert.IsType<PartialViewResult>(r);
-            Assert.Equal(((IBaseViewModel)((ViewResult)Parametros(relatorio)).Model).Title, ((IBaseViewModel)p.Model).Title);
-            return Banco.Linhas(new ViewResult { ViewName = p.ViewName, ViewData = p.ViewData });
+            Assert.Equal(((IBaseViewModel)((ViewResult)Parametros(relatorio)).Model).Title, ((IBaseViewModel)((PartialViewResult)r).Model).Title);
+            return Banco.Parcial(r);
         }
 
         private static string Lista(JsonResult r)
         {
             return string.Join(",", (IEnumerable<object>)r.Data);
-        }
-
-        private static string TextoPdf(JsonResult r)
-        {
-            var pdf = new PdfReader(Convert.FromBase64String((string)r.Data));
-            return Encoding.GetEncoding("ISO-8859-1").GetString(pdf.GetPageContent(1));
         }
 
         // The workbook's rows, the first being the column titles; each row's first two cells.
@@ -200,7 +193,7 @@ namespace RelatorioIntegracao.Tests
         public void Widget_exporta_pdf_e_excel(string relatorio, string titulos, string linha)
         {
             CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("pt-BR");
-            Assert.Contains("(" + linha.Split('|')[0] + ")", TextoPdf(Exportar(relatorio, true, Marco)));
+            Assert.Contains("(" + linha.Split('|')[0] + ")", Banco.Texto(Exportar(relatorio, true, Marco), true));
             var excel = LinhasExcel(Exportar(relatorio, false, Marco));
             Assert.Equal(titulos, excel[0]);
             Assert.Contains(excel, l => l.StartsWith(linha));

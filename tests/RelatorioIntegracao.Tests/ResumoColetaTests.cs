@@ -203,7 +203,7 @@ namespace RelatorioIntegracao.Tests
         public void ExportPdf_traz_o_relatorio(Func<JsonResult> exportar, string celula, string valor)
         {
             CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("pt-BR");
-            var pagina = Encoding.GetEncoding("ISO-8859-1").GetString(new PdfReader(Convert.FromBase64String((string)exportar().Data)).GetPageContent(1));
+            var pagina = Banco.Texto(exportar(), true);
             Assert.Contains(celula, pagina);
             Assert.Contains(valor, pagina);
         }

@@ -134,8 +134,7 @@ namespace RelatorioIntegracao.Tests
         {
             CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("pt-BR");
             var r = new TfsResumoSprintController().ExportPdf(filtros: Filtros("sprints", "T Sprint 2", "lista"));
-            var pdf = new PdfReader(Convert.FromBase64String((string)r.Data));
-            var pagina = Encoding.GetEncoding("ISO-8859-1").GetString(pdf.GetPageContent(1));
+            var pagina = Banco.Texto(r, true);
             Assert.Contains("(Resumo da Sprint)", pagina);
             Assert.Contains("(T Sprint 2)", pagina);
             Assert.Contains("(55,6)", pagina);
