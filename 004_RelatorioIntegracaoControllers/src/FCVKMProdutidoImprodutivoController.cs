@@ -204,5 +204,54 @@ namespace RelatorioIntegracao.Controllers
                 return View("../Error/_404");
             }
         }
+
+        public JsonResult ExportPdf(string mysql = "", string empresas = "", string dataInicio = "", string dataFim = "",
+                                    string veiculos = "", string linhas = "", string tabelas = "", string jornadas = "")
+        {
+            try
+            {
+                var service = Servico(mysql, empresas, dataInicio, dataFim, veiculos, linhas, tabelas, jornadas);
+                return new JsonResult() { Data = service.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex);
+                return null;
+            }
+        }
+
+        public JsonResult ExportExcel(string mysql = "", string empresas = "", string dataInicio = "", string dataFim = "",
+                                      string veiculos = "", string linhas = "", string tabelas = "", string jornadas = "")
+        {
+            try
+            {
+                var service = Servico(mysql, empresas, dataInicio, dataFim, veiculos, linhas, tabelas, jornadas);
+                return new JsonResult() { Data = service.GenerateExcel(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex);
+                return null;
+            }
+        }
+
+        // The report that GetData shows, for the exports.
+        private FCVKMProdutidoImprodutivoService Servico(string mysql, string empresas, string dataInicio, string dataFim,
+                                                          string veiculos, string linhas, string tabelas, string jornadas)
+        {
+            var filtroObj = new Filtro();
+
+            if (!string.IsNullOrEmpty(empresas))
+                filtroObj.AddFiltro("empresas", empresas.Replace("&quot;", "\""), string.Empty, "lista");
+
+            filtroObj.AddFiltro("data", dataInicio, dataFim, "entre");
+            filtroObj.AddFiltro("veiculos", veiculos, "", "lista");
+            filtroObj.AddFiltro("linhas", linhas, "", "lista");
+            filtroObj.AddFiltro("tabelas", tabelas, "", "lista");
+            filtroObj.AddFiltro("jornadas", jornadas, "", "lista");
+
+            ContextConfigService con = new ContextConfigService();
+            return new FCVKMProdutidoImprodutivoService(con.ConfigMySql(mysql), filtroObj);
+        }
     }
 }

@@ -80,5 +80,34 @@ namespace RelatorioIntegracao.Controllers
                 return View("../Error/_404");
             }
         }
+
+        public JsonResult ExportPdf(string firebird = "", string mysql = "", string filtros = "", string Empresas = "")
+        {
+            try
+            {
+                var f = new Filtro(System.Web.HttpUtility.HtmlDecode(System.Web.HttpUtility.UrlDecode(filtros)));
+
+                if (!string.IsNullOrEmpty(Empresas)) f.AddFiltro("empresas", Empresas, string.Empty, "lista");
+
+                var service = new ContextConfigService();
+                System.Data.Entity.DbContext contexto;
+
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    contexto = service.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    contexto = service.ConfigFirebird(firebird);
+                else
+                    contexto = new ContextEntity();
+
+                Services servico = new KmColetaTotalSemanaService(new Repository<SetoresRealizados>(contexto), new Repository<TabelasRepositorio>(contexto), f);
+
+                return new JsonResult { Data = servico.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+            }
+            catch (Exception ex)
+            {
+                Infraestrutura.ElmahLog.Logger.Error(ex);
+                return null;
+            }
+        }
     }
 }

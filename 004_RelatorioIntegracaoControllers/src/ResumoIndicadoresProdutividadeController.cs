@@ -249,5 +249,42 @@ namespace RelatorioIntegracao.Controllers
             }
         }
 
+        public JsonResult ExportPdf(string firebird = "", string mysql = "", string grupo = "", string grupo1 = "", string grupo2 = "",
+                                    string Empresas = "", string dataRelatorio = "", string horaTrabalho = "", string tipoRelatorio = "")
+        {
+            try
+            {
+                Filtro filter = new Filtro();
+                if (!string.IsNullOrEmpty(Empresas))
+                {
+                    Empresas = Empresas.Replace("&quot;", "");
+                    filter.AddFiltro("empresas", Empresas, string.Empty, "lista");
+                }
+                filter.AddFiltro("datarelatorio", dataRelatorio, null, "igual");
+                filter.AddFiltro("horatrabalho", horaTrabalho, null, "igual");
+                filter.AddFiltro("tiporelatorio", tipoRelatorio, null, "igual");
+                filter.AddFiltro("grupo", grupo, null, "lista");
+                filter.AddFiltro("grupo1", grupo1, null, "lista");
+                filter.AddFiltro("grupo2", grupo2, null, "lista");
+
+                System.Data.Entity.DbContext context;
+                Dashboard.Dominio.Servicos.Relatorios.ContextConfigService configDB = new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService();
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    context = configDB.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    context = configDB.ConfigFirebird(firebird);
+                else
+                    context = new ContextEntity("ConnectionEntity");
+
+                Dashboard.Dominio.Servicos.Relatorios.ResumoIndicadoresProdutividadeService service = new Dashboard.Dominio.Servicos.Relatorios.ResumoIndicadoresProdutividadeService(context, filter);
+
+                return new JsonResult() { Data = service.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+            }
+            catch (Exception ex)
+            {
+                Infraestrutura.ElmahLog.Logger.Error(ex);
+                return null;
+            }
+        }
     }
 }

@@ -78,5 +78,29 @@ namespace RelatorioIntegracao.Controllers
                 return View("../Error/_404");
             }
         }
+
+        public JsonResult ExportPdf(string firebird = "", string filtros = "", string Empresas = "")
+        {
+            try
+            {
+                var filtro = new Filtro(System.Web.HttpUtility.HtmlDecode(System.Web.HttpUtility.UrlDecode(filtros)));
+                if (!String.IsNullOrEmpty(Empresas)) filtro.AddFiltro("empresas", Empresas, string.Empty, "lista", "");
+
+                DbContext context;
+                var contextConfig = new ContextConfigService();
+                if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    context = contextConfig.ConfigFirebird(firebird);
+                else
+                    context = new ContextEntity("ConnectionEntity");
+
+                var service = new TacografoDigitalService(context, filtro);
+                return new JsonResult { Data = service.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex);
+                return null;
+            }
+        }
     }
 }

@@ -119,5 +119,32 @@ namespace RelatorioIntegracao.Controllers
             }
         }
         #endregion
+
+        public JsonResult ExportPdf(string firebird = "", string mysql = "", string filtros = "")
+        {
+            try
+            {
+                var f = new Filtro(System.Web.HttpUtility.HtmlDecode(System.Web.HttpUtility.UrlDecode(filtros)));
+
+                var service = new ContextConfigService();
+                System.Data.Entity.DbContext contexto;
+
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    contexto = service.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    contexto = service.ConfigFirebird(firebird);
+                else
+                    contexto = new ContextEntity();
+
+                Services servico = new TarefasMensaisService(new Repository<Tarefas>(contexto), f);
+
+                return new JsonResult { Data = servico.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex);
+                return null;
+            }
+        }
     }
 }

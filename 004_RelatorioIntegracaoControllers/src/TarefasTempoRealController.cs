@@ -98,5 +98,32 @@ namespace RelatorioIntegracao.Controllers
                 return View( "../Error/_404" );
             }
         }
+
+        public JsonResult ExportPdf(string firebird = "", string mysql = "", string filtros = "")
+        {
+            try
+            {
+                var f = new Filtro(System.Web.HttpUtility.HtmlDecode(System.Web.HttpUtility.UrlDecode(filtros)));
+
+                var service = new ContextConfigService();
+                System.Data.Entity.DbContext contexto;
+
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    contexto = service.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    contexto = service.ConfigFirebird(firebird);
+                else
+                    contexto = new ContextEntity("ConnectionEntity");
+
+                Services servico = new TarefasTempoRealService(new Repository<Tarefas>(contexto), f);
+
+                return new JsonResult { Data = servico.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex);
+                return null;
+            }
+        }
     }
 }

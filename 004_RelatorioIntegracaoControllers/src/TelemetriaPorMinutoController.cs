@@ -156,6 +156,20 @@ namespace RelatorioIntegracao.Controllers
             }
         }
 
-
+        public JsonResult ExportExcel(string firebird = "", string mysql = "", string filtros = "", string Empresas = "")
+        {
+            try
+            {
+                var filtro = new Filtro(HttpUtility.HtmlDecode(HttpUtility.UrlDecode(filtros)));
+                if(!String.IsNullOrEmpty(Empresas)) filtro.AddFiltro("empresas", Empresas.Replace("&quot;", ""), String.Empty , "lista");
+                var TelemetriaPorMinutoService = new TelemetriaPorMinutoService(filtro);
+                return new JsonResult { Data = TelemetriaPorMinutoService.GenerateExcel(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+            }
+            catch (Exception exception)
+            {
+                Logger.Error(exception);
+                return null;
+            }
+        }
     }
 }

@@ -4,8 +4,12 @@ using System.Data.Entity;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
+using System.Web;
 using System.Web.Mvc;
+using System.Web.Script.Serialization;
 using Dashboard.Contexto.Data;
 using Dashboard.Dominio.Interfaces;
 using Dashboard.Dominio.Servicos.Relatorios;
@@ -96,6 +100,36 @@ namespace RelatorioIntegracao.Tests
             var vm = Assert.IsAssignableFrom<IBaseViewModel>(modelo);
             CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("pt-BR");
             return vm.Linhas.Select(l => string.Join("|", Services.Celulas(vm, l))).ToArray();
+        }
+
+        // The connection a page is asked on, as a query's "&mysql=..." or "&firebird=...".
+        public static string Conexao(string banco)
+        {
+            return banco == "mysql" ? "&mysql=" + MySql : "&firebird=" + Uri.EscapeDataString(Firebird);
+        }
+
+        // A page of the running web server (an address under Endereco, or a whole one).
+        public static string Pagina(string endereco)
+        {
+            return new WebClient { Encoding = Encoding.UTF8 }.DownloadString(endereco.StartsWith("http") ? endereco : Endereco + endereco);
+        }
+
+        // Where the page's link of that text goes; on a Params page, its form's button of that text with the form's hidden fields and these.
+        public static string Link(string pagina, string texto, string campos = "")
+        {
+            var a = Regex.Match(pagina, "<a href=\"([^\"]*)\">" + texto + "</a>");
+            if (a.Success) return HttpUtility.HtmlDecode(a.Groups[1].Value);
+            var botao = Regex.Match(pagina, "formaction=\"([^\"]*)\">" + texto + "</button>");
+            Assert.True(botao.Success, pagina);
+            var ocultos = Regex.Matches(pagina, "<input type=\"hidden\" name=\"([^\"]*)\"(?: value=\"([^\"]*)\")?").Cast<Match>()
+                .Select(m => m.Groups[1].Value + "=" + Uri.EscapeDataString(HttpUtility.HtmlDecode(m.Groups[2].Value)));
+            return HttpUtility.HtmlDecode(botao.Groups[1].Value) + "?" + string.Join("&", ocultos) + campos;
+        }
+
+        // The text of the export that the page's link of that text answers (base64 in JSON).
+        public static string Exportacao(string pagina, string texto, bool pdf, string campos = "")
+        {
+            return Texto(new JsonResult { Data = new JavaScriptSerializer().Deserialize<string>(Pagina(Link(pagina, texto, campos))) }, pdf);
         }
 
         // The export's text: the PDF's first page, or the workbook's rows as "a|b|c".

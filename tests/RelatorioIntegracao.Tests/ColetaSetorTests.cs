@@ -26,10 +26,12 @@ namespace RelatorioIntegracao.Tests
                     new object[] { "INSERT INTO Motoristas (ID, CODIGO_EMPRESA, NOME) VALUES (60001, 6006, 'Motorista Seis A')" },
                     new object[] { "INSERT INTO Motoristas (ID, CODIGO_EMPRESA, NOME) VALUES (60002, 6006, 'Motorista Seis B')" },
                     new object[] { "INSERT INTO TabelasRepositorio (ID, CODIGO_EMPRESA, TABELA, CODIGO, DESCRICAO) VALUES (60001, 6006, 'MACRO_SETOR', 'MS6N', 'Norte Seis')" },
+                    Realizado(60005, "S7-01", "MS7", "V7A", 60001, new DateTime(2026, 3, 3, 7, 0, 0), 60, 5, 100, 1, 1),
                     Realizado(60001, "S6-01", "MS6N", "V6A", 60001, new DateTime(2026, 3, 2, 7, 0, 0), 150, 20.5m, 1000, 10, 8),
                     Realizado(60002, "S6-02", "MS6N", "V6B", 60002, new DateTime(2026, 3, 4, 8, 0, 0), 60, 10, 500, 5, 5),
                     Realizado(60003, "S6-03", "MS6S", "V6A", 60001, new DateTime(2026, 3, 9, 22, 0, 0), 150, 15, 700, 4, 1),
                     Realizado(60004, "S6-01", "MS6N", "V6A", 60002, new DateTime(2026, 3, 15, 6, 0, 0), 90, 18, 800, 10, 10),
+                    new object[] { "UPDATE SetoresRealizados SET CODIGO_EMPRESA = 6007 WHERE ID = 60005" },
                     Ativo(60001, "S6-01", "MS6N", 2), Ativo(60002, "S6-02", "MS6N", 4), Ativo(60003, "S6-03", "MS6S", 9),
                     Ativo(60004, "S6-01", "MS6N", 16), Ativo(60005, "S6-02", "MS6N", 5));
         }
@@ -141,6 +143,23 @@ namespace RelatorioIntegracao.Tests
             var linhas = new MemoryStream(Convert.FromBase64String((string)r.Data)).Query(useHeaderRow: true).Cast<IDictionary<string, object>>().ToList();
             Assert.Equal(new[] { "S6-01", "S6-02", "S6-03", "S6-01" }, linhas.Select(l => (string)l["Setor"]));
             Assert.Equal(25.0, Convert.ToDouble(linhas[2]["% verificado"]));
+        }
+
+        // A widget's page, asked with the company list as the dashboard sends it, shows that company's rows; its Exportar link exports them.
+        [Theory]
+        [InlineData("TempoProdutivoTotal", "mysql")]
+        [InlineData("PesoMacroSetor", "firebird")]
+        [InlineData("PesoColetaMacroSetor", "mysql")]
+        [InlineData("KmColetaTotalSetor", "firebird")]
+        [InlineData("KmColetaTotalSemana", "mysql")]
+        public void Exportar_da_pagina_traz_o_pdf_da_empresa(string relatorio, string banco)
+        {
+            var pagina = Banco.Pagina(relatorio + "?width=900&Empresas=" + Uri.EscapeDataString("[&quot;6006&quot;]") + Banco.Conexao(banco) + "&filtros=" + Uri.EscapeDataString(Marco));
+            var celula = Relatorios[relatorio].Item2[0].Split('|')[0];
+            Assert.Contains("<td>" + celula + "</td>", pagina);
+            var pdf = Banco.Exportacao(pagina, "Exportar", true);
+            Assert.Contains("(" + celula + ")", pdf);
+            Assert.DoesNotContain("(MS7)", pdf);
         }
     }
 }

@@ -142,6 +142,8 @@ namespace RelatorioIntegracao.Tests
         {
             var r = new ControleAbastecimentoController().Index(width: 900, mysql: Banco.MySql, Empresas: Empresa, filtros: Banco.Filtros("veiculos", "ABC1212", "lista"));
             Assert.Equal(new[] { "01/03/2026 07:00|ABC1212|Ana|Diesel|100,00|10000,0||", "05/03/2026 07:30|ABC1212|Ana|Diesel|50,00|10150,0|150,0|3,00" }, Banco.Linhas(r));
+            r = new ControleAbastecimentoController().Index(width: 900, firebird: Banco.Firebird, Empresas: Empresa, filtros: Banco.Filtros("data", "03/03/2026", "entre", "veiculos", "ABC1212", "lista"));
+            Assert.Equal(new[] { "05/03/2026 07:30|ABC1212|Ana|Diesel|50,00|10150,0|150,0|3,00" }, Banco.Linhas(r));
         }
 
         // Without a filter value the widget answers the empty JSON; with an id, the description of its filter.
@@ -179,6 +181,15 @@ namespace RelatorioIntegracao.Tests
             Assert.StartsWith("[{\"data\":\"2026-04-06\",\"veiculo\":\"BUS1212\",\"registros\":1,", json);
             Assert.Null(c.ExportJSon(mysql: Banco.MySql, Empresas: Empresa, chave: "outra"));
             Assert.Contains("(BUS1212)", Banco.Texto(c.ExportPdf(mysql: Banco.MySql, Empresas: Empresa, datainicio: "06/04/2026"), true));
+        }
+
+        // The Params page's Excel button sends the form: its connection, company and the period filled in.
+        [Fact]
+        public void Params_Excel_envia_o_formulario()
+        {
+            var pagina = Banco.Pagina("Consumo?width=900&Empresas=" + Empresa + Banco.Conexao("mysql"));
+            var xlsx = Banco.Exportacao(pagina, "ViewAddressExcel", false, "&tipo=Caminhao&datainicio=01/03/2026&datafim=31/03/2026");
+            Assert.Contains("|ABC1212|", xlsx);
         }
     }
 }

@@ -142,5 +142,20 @@ namespace RelatorioIntegracao.Tests
             Assert.Null(Assert.IsType<JsonResult>(Index(controlador, vazio)).Data);
             Assert.Null(Assert.IsType<JsonResult>(Detalhamento(controlador, vazio, "1", "Agora", "Aberta")).Data);
         }
+
+        [Theory]
+        [InlineData("DemandasDiaSemana", "mysql", "(Segunda-feira)")]
+        [InlineData("DemandasMensais", "firebird", "(Cancelada)")]
+        [InlineData("DemandasTempoReal", "mysql", "(Em atendimento)")]
+        [InlineData("TarefasMensais", "firebird", "(04/2026)")]
+        [InlineData("TarefasTempoReal", "firebird", "(Em andamento)")]
+        [InlineData("TempoMedioFechamentoDemandas", "mysql", "(Instalação)")]
+        [InlineData("TempoMedioFechamentoTarefas", "firebird", "(Verde)")]
+        public void Exportar_da_pagina_traz_o_relatorio_em_pdf(string controlador, string banco, string celula)
+        {
+            var filtros = controlador.Contains("TempoReal") ? Empresa : MarcoAbril;
+            var pagina = Banco.Pagina(controlador + "?width=900" + Banco.Conexao(banco) + "&filtros=" + Uri.EscapeDataString(filtros));
+            Assert.Contains(celula, Banco.Exportacao(pagina, "Exportar", true));
+        }
     }
 }

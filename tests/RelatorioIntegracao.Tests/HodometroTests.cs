@@ -248,5 +248,22 @@ namespace RelatorioIntegracao.Tests
         {
             Assert.Null(Assert.IsType<JsonResult>(new PontosDeHistoricoController().Index("1")).Data);
         }
+
+        // An end day written without a time counts whole; an end left empty (only the time the controller appends) leaves the period open.
+        [Fact]
+        public void Periodo_conta_o_ultimo_dia_e_fim_vazio_nao_corta()
+        {
+            Assert.Contains("HOD-1A11|03/03/2026|1.020,0|1.030,0|10,0|10,0|0,0", Dados("HistoricoxHodometro", "mysql", "02/03/2026", "03/03/2026"));
+            Assert.Equal(3, Dados("PontosDeParada", "mysql", "02/03/2026", "").Length);
+        }
+
+        // On a Firebird request PontosDeHistorico's Params page opens, with no address its controller lacks.
+        [Fact]
+        public void PontosDeHistorico_Params_no_Firebird_so_com_acoes_que_existem()
+        {
+            var pagina = Banco.Pagina("PontosDeHistorico?Empresas=1111" + Banco.Conexao("firebird"));
+            Assert.Contains("PontosDeHistorico/GetData", pagina);
+            Assert.DoesNotContain("LoadSubtipo", pagina);
+        }
     }
 }

@@ -226,5 +226,15 @@ namespace RelatorioIntegracao.Tests
                 .Select(l => string.Join("|", l.Values.Select(v => v is DateTime d ? d.ToString("yyyy-MM-dd") : Convert.ToString(v, CultureInfo.InvariantCulture))));
             Assert.Contains(linha, linhas);
         }
+
+        // The Exportar link of ResumoIndicadoresProdutividade's GetData page, asked as its Params form asks.
+        [Fact]
+        public void ResumoIndicadoresProdutividade_Exportar_traz_o_pdf()
+        {
+            var pagina = Banco.Pagina("ResumoIndicadoresProdutividade/GetData?width=900&Empresas=7007&tipoRelatorio=Domiciliar&grupo=Macro Sul&requisicao=EnderecoExterno" + Banco.Conexao("firebird"));
+            var pdf = Banco.Exportacao(pagina, "Exportar", true);
+            Assert.Contains("(XYZ9876)", pdf);
+            Assert.DoesNotContain("(ABC1234)", pdf);
+        }
     }
 }

@@ -27,7 +27,7 @@ namespace RelatorioIntegracao.Tests
         public TelemetriaDados()
         {
             var tabelas = "RegistrosTacografo TelemetriaMinuto Convocacoes GCEPTPeriodos GCEPTCriterioDesempate DescricaoAlarmesOperacao Motoristas TelemetriaHrom " +
-                "AlarmesHromTelemetria TelemetriaHro AlarmesHroTelemetria TelemetriaRoa1 MacrosEnviadas GruposControleVeiculos VinculacaoUsuarioMelvovio SetoresRealizados " +
+                "AlarmesHromTelemetria TelemetriaHro AlarmesHroTelemetria TelemetriaRo TelemetriaRoa1 MacrosEnviadas GruposControleVeiculos VinculacaoUsuarioMelvovio SetoresRealizados " +
                 "Operacoes Agrupamento VinculacoesRegistros";
             var linhas = tabelas.Split(' ').Select(t => new object[] { "DELETE FROM " + t + " WHERE ID BETWEEN 100000 AND 100999" }).Concat(new[]
             {
@@ -60,7 +60,8 @@ namespace RelatorioIntegracao.Tests
                 I("Veiculos:VEICULO,CODIGO_EMPRESA,DESCRICAO", "ABC1010", 1010, "Caminhão 1"), I("Veiculos:VEICULO,CODIGO_EMPRESA,DESCRICAO", "XYZ1010", 1010, "Caminhão 2"),
                 I("Agrupamento:ID,VEICULO,GRUPO", 100001, "ABC1010", "Norte"), I("Agrupamento:ID,VEICULO,GRUPO", 100002, "XYZ1010", "Norte"),
                 I("TelemetriaHro" + Hora, 100001, 1010, 100001, "ABC1010", 100001, "02/03/2026 08:00", 40, 60), I("TelemetriaHro" + Hora, 100002, 1010, 100001, "ABC1010", 100001, "02/03/2026 09:00", 10, 30),
-                I("TelemetriaHro" + Hora, 100003, 1010, 100001, "XYZ1010", 100002, "02/03/2026 08:00", 50, 60), I("TelemetriaRoa1" + Hora, 100001, 1010, 100001, "XYZ1010", 100002, "02/03/2026 10:00", 7, 20),
+                I("TelemetriaHro" + Hora, 100003, 1010, 100001, "XYZ1010", 100002, "02/03/2026 08:00", 50, 60), I("TelemetriaRo" + Hora, 100001, 1010, 100001, "ABC1010", 100003, "02/03/2026 10:00", 0, 20),
+                I("TelemetriaRo" + Hora, 100002, 1010, 100001, "XYZ1010", 100002, "02/03/2026 10:00", 10, 20), I("TelemetriaRoa1" + Hora, 100001, 1010, 100001, "XYZ1010", 100002, "02/03/2026 10:00", 7, 20),
                 I("AlarmesHroTelemetria" + Alarme, 100001, 1010, "ABC1010", 100001, "02/03/2026 08:00", 100001, 1),
                 I("AlarmesHroTelemetria" + Alarme, 100002, 1010, "XYZ1010", 100002, "02/03/2026 08:00", 100002, 2),
                 I(Vinc, 100001, 1010, "GRUPO", "Grupo A", "Inicio T", 100001, 0, "Coleta Norte"), I(Vinc, 100002, 1010, "GRUPO", "Grupo A", "Fim T", 100001, 100001, "Setor 2"),
@@ -163,7 +164,7 @@ namespace RelatorioIntegracao.Tests
         public void Convocacoes_GetData_analitico_e_sintetico()
         {
             var r = new ConvocacoesController().GetData(mysql: My, empresas: Empresa, dataInicio: "01/03/2026", dataFim: "04/03/2026", motoristas: "Ana,Bruno");
-            Assert.Equal(new[] { "02/03/2026 10:00|Ana|ABC1010|Coleta|Excesso" }, Banco.Linhas(r));
+            Assert.Equal(new[] { "02/03/2026 10:00|Ana|ABC1010|Coleta|Excesso", "04/03/2026 09:00|Bruno|XYZ1010|Varricao|Marcha lenta" }, Banco.Linhas(r));
             r = new ConvocacoesController().GetData(mysql: My, empresas: Empresa, tiporelatorio: "sintetico");
             Assert.Equal(new[] { "Ana|2|02/03/2026|05/03/2026", "Bruno|1|04/03/2026|04/03/2026" }, Banco.Linhas(r));
         }
@@ -248,6 +249,35 @@ namespace RelatorioIntegracao.Tests
             Assert.True(pdf.IndexOf("(Ana)") > 0 && pdf.IndexOf("(Ana)") < pdf.IndexOf("(Bruno)"));
             var xlsx = Banco.Texto(c.ExportExcel(mysql: My, filtros: Banco.Filtros("subTipo", "XYZ1010", "lista"), Empresas: Empresa), false);
             Assert.Equal("Veículo|Descrição|Motorista|Km|Horas|Alarmes|Alarmes por 100 km\nXYZ1010|Caminhão 2|Bruno|50|1|2|4", xlsx);
+        }
+
+        // The pages' links: TacografoDigital's Exportar, and the Excel link of TelemetriaPorMinuto's GetData page.
+        [Fact]
+        public void Exportacoes_seguem_os_links_das_paginas()
+        {
+            var pagina = Banco.Pagina("TacografoDigital?width=900&Empresas=" + Empresa + Banco.Conexao("firebird"));
+            Assert.Contains("(XYZ1010)", Banco.Exportacao(pagina, "Exportar", true));
+            pagina = Banco.Pagina("TelemetriaPorMinuto/GetData?width=900&Empresas=" + Empresa + "&tipo=Velocidade&horaInicial=02/03/2026&horaFinal=02/03/2026");
+            Assert.Equal("Veículo|Motorista|Subtipo|Início|Fim|Minutos|Valor máximo\nABC1010|Ana|Excesso|02/03/2026 08:01:00|02/03/2026 08:02:00|2|97",
+                Banco.Exportacao(pagina, "ViewAddressExcel", false));
+        }
+
+        // Index builds the context it is given, or none: TelemetriaPorMinuto without firebird; ResultadoGCEPT's form names the request's base address.
+        [Fact]
+        public void Params_abre_sem_a_conexao_e_com_a_requisicao()
+        {
+            Assert.Equal("Params", Assert.IsType<ViewResult>(new TelemetriaPorMinutoController().Index(Empresas: Empresa)).ViewName);
+            Assert.Contains("name=\"requisicao\" value=\"EnderecoExterno\"", Banco.Pagina("ResultadoGCEPT?Empresas=" + Empresa + Banco.Conexao("mysql")));
+        }
+
+        // A driver with no km ranks first on both databases.
+        [Theory]
+        [InlineData("mysql")]
+        [InlineData("firebird")]
+        public void TelemetriaPorHora_ranking_com_motorista_sem_km(string banco)
+        {
+            var r = new TelemetriaPorHoraController().GetData(width: 900, mysql: banco == "mysql" ? My : "", firebird: banco == "firebird" ? Fb : "", Empresas: Empresa, tipo: "Ro", ranking_sintetico: true);
+            Assert.Equal(new[] { "1|Carla|0,0|0,3|0|", "2|Bruno|10,0|0,3|0|0,00" }, Banco.Parcial(r));
         }
     }
 }

@@ -268,5 +268,17 @@ namespace RelatorioIntegracao.Tests
             }
             contexto.Database.Connection.Close();
         }
+
+        // FCVKMProdutidoImprodutivo's GetData page exports what it shows; its Params page's Excel button exports the period filled in.
+        [Fact]
+        public void FCVKMProdutidoImprodutivo_exporta_o_que_as_paginas_pedem()
+        {
+            var pagina = Banco.Pagina("FCVKMProdutidoImprodutivo/GetData?width=900&empresas=" + Empresa + "&dataInicio=01/03/2026&dataFim=03/03/2026&veiculos=V903" + Banco.Conexao("mysql"));
+            var pdf = Banco.Exportacao(pagina, "Exportar", true);
+            Assert.Contains("(V903)", pdf);
+            Assert.DoesNotContain("(V901)", pdf);
+            pagina = Banco.Pagina("FCVKMProdutidoImprodutivo?Empresas=" + Empresa + Banco.Conexao("mysql"));
+            Assert.Contains("\nV901|L100|41", Banco.Exportacao(pagina, "ViewAddressExcel", false, "&dataInicio=01/03/2026&dataFim=03/03/2026"));
+        }
     }
 }

@@ -1,3 +1,5 @@
+using System.Linq;
+
 namespace Dashboard.Dominio.Components
 {
     public static class Util
@@ -11,6 +13,14 @@ namespace Dashboard.Dominio.Components
         public static string GetRequisicaoInterna
         {
             get { return requisicaoInterna ? "EnderecoInterno" : "EnderecoExterno"; }
+        }
+
+        // Whether the controller that an address ("...Controller/Action") names has that action.
+        public static bool TemAcao(object endereco)
+        {
+            var partes = System.Convert.ToString(endereco).Split('?')[0].Split('/');
+            var controlador = typeof(Util).Assembly.GetType("RelatorioIntegracao.Controllers." + partes[partes.Length - 2] + "Controller", false, true);
+            return controlador != null && controlador.GetMethods().Any(m => m.Name.Equals(partes[partes.Length - 1], System.StringComparison.OrdinalIgnoreCase));
         }
     }
 }

@@ -195,17 +195,24 @@ namespace Dashboard.Dominio.Interfaces
             {
                 case "lista":
                 case "selecionar":
-                    var valores = (valor ?? "").Trim('[', ']').Split(',').Select(v => v.Trim().Trim('"')).Where(v => v != "").ToList();
+                    // The dashboard sends lists HTML-encoded (["1"] as [&quot;1&quot;]).
+                    var valores = System.Net.WebUtility.HtmlDecode(valor ?? "").Trim('[', ']').Split(',').Select(v => v.Trim().Trim('"', '\'')).Where(v => v != "").ToList();
                     return valores.Count == 0 ? null : coluna + " IN (" + string.Join(", ", valores.Select(v => Parametro(cmd, v))) + ")";
                 case "igual":
                     return vazio ? null : coluna + " = " + Parametro(cmd, valor);
                 case "maior":
                     return vazio ? null : coluna + " > " + Parametro(cmd, valor);
                 case "entre":
+                    // A bound that holds only the time a controller appended to an empty date counts as empty.
+                    vazio = vazio || SoHora(valor);
+                    vazio2 = vazio2 || SoHora(valor2);
                     if (vazio && vazio2) return null;
-                    if (vazio2) return coluna + " >= " + Parametro(cmd, valor);
-                    if (vazio) return coluna + " <= " + Parametro(cmd, valor2);
-                    return coluna + " BETWEEN " + Parametro(cmd, valor) + " AND " + Parametro(cmd, valor2);
+                    // An end day written without a time counts whole.
+                    DateTime dia;
+                    var fim = vazio2 ? null : DateTime.TryParseExact(valor2.Trim(), new[] { "dd/MM/yyyy", "yyyy-MM-dd" }, CultureInfo.GetCultureInfo("pt-BR"), DateTimeStyles.None, out dia)
+                        ? coluna + " < " + Parametro(cmd, dia.AddDays(1)) : coluna + " <= " + Parametro(cmd, valor2);
+                    if (vazio) return fim;
+                    return coluna + " >= " + Parametro(cmd, valor) + (fim == null ? "" : " AND " + fim);
                 case "mes":
                     if (vazio) return null;
                     var d = (DateTime)Valor(valor);
@@ -216,6 +223,12 @@ namespace Dashboard.Dominio.Interfaces
                 default:
                     return null;
             }
+        }
+
+        private static bool SoHora(string valor)
+        {
+            TimeSpan hora;
+            return valor != null && valor.StartsWith(" ") && TimeSpan.TryParse(valor.Trim(), out hora);
         }
 
         private static string Parametro(DbCommand cmd, object valor)

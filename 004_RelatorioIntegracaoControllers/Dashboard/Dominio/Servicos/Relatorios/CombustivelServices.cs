@@ -148,8 +148,8 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         protected override string Titulo => "Controle de Abastecimento";
 
         protected override string Consulta =>
-            "SELECT DATA_ABASTECIMENTO, VEICULO, MOTORISTA, COMBUSTIVEL, LITROS, HODOMETRO, " + Rodados + ", 1e0 * (" + Rodados + ") / NULLIF(LITROS, 0) " +
-            "FROM Abastecimentos {where} ORDER BY VEICULO, DATA_ABASTECIMENTO";
+            "SELECT DATA_ABASTECIMENTO, VEICULO, MOTORISTA, COMBUSTIVEL, LITROS, HODOMETRO, RODADOS, 1e0 * RODADOS / NULLIF(LITROS, 0) " +
+            "FROM (SELECT Abastecimentos.*, " + Rodados + " AS RODADOS FROM Abastecimentos) a {where} ORDER BY VEICULO, DATA_ABASTECIMENTO";
 
         protected override Coluna[] Colunas => new[]
         {

@@ -69,7 +69,7 @@ namespace Dashboard.Dominio.Servicos.Relatorios
         private string Ocorrencias => pontos ? "PONTOS" : "ALARMES";
 
         protected override string Consulta =>
-            "SELECT " + (ranking_sintetico ? "ROW_NUMBER() OVER (ORDER BY 1e2 * SUM(PONTOS) / SUM(KM), SUM(KM) DESC), " : "") + Chave +
+            "SELECT " + (ranking_sintetico ? "ROW_NUMBER() OVER (ORDER BY 1e2 * SUM(PONTOS) / NULLIF(SUM(KM), 0), SUM(KM) DESC), " : "") + Chave +
             ", SUM(KM), 1e0 * SUM(MINUTOS) / 60, SUM(" + Ocorrencias + "), 1e2 * SUM(" + Ocorrencias + ") / NULLIF(SUM(KM), 0) FROM " + Horas +
             " {where} GROUP BY " + Chave + " ORDER BY " + (orderBy > 0 ? orderBy + (orderType ? "" : " DESC") : "1") +
             " OFFSET " + page * 50 + " ROWS FETCH NEXT 50 ROWS ONLY";
