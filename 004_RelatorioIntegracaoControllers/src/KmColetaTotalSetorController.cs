@@ -87,7 +87,7 @@ namespace RelatorioIntegracao.Controllers
             {
                 var f = new Filtro(System.Web.HttpUtility.HtmlDecode(System.Web.HttpUtility.UrlDecode(filtros)));
 
-                if (!string.IsNullOrEmpty(Empresas)) f.AddFiltro("empresas", Empresas, string.Empty, "lista");
+                if (!string.IsNullOrEmpty(Empresas)) f.AddFiltro("empresas", Empresas.Replace("&quot;", "\""), string.Empty, "lista");
 
                 var service = new ContextConfigService();
                 System.Data.Entity.DbContext contexto;

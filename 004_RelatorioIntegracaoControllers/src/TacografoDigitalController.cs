@@ -84,7 +84,7 @@ namespace RelatorioIntegracao.Controllers
             try
             {
                 var filtro = new Filtro(System.Web.HttpUtility.HtmlDecode(System.Web.HttpUtility.UrlDecode(filtros)));
-                if (!String.IsNullOrEmpty(Empresas)) filtro.AddFiltro("empresas", Empresas, string.Empty, "lista", "");
+                if (!String.IsNullOrEmpty(Empresas)) filtro.AddFiltro("empresas", Empresas.Replace("&quot;", "\""), string.Empty, "lista", "");
 
                 DbContext context;
                 var contextConfig = new ContextConfigService();
