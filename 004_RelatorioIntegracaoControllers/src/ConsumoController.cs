@@ -92,7 +92,7 @@ namespace RelatorioIntegracao.Controllers
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return Json(ex, JsonRequestBehavior.AllowGet);
+                return null;
             }
         }
 
@@ -104,6 +104,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.Requisicao(requisicao);
                 var filtro = new Filtro();
                 if (!string.IsNullOrEmpty(Empresas))
                     filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
@@ -131,7 +132,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     context = new ContextEntity("ConnectionEntity");
                 var service = new ConsumoService(context, filtro);
-                service.setTotalWidth(width.Value);
+                service.setTotalWidth(width ?? 0);
                 IBaseViewModel dadosGrafico = service.GetData(false);
                 if (dadosGrafico != null)
                 {
@@ -151,7 +152,7 @@ namespace RelatorioIntegracao.Controllers
                     dadosGrafico.Requisicao = requisicao;
                     dadosGrafico.ViewAddress = WebConfigurationManager.AppSettings[requisicao] + "Consumo/ExportPdf";
                     dadosGrafico.ServerAddress = WebConfigurationManager.AppSettings[requisicao];
-                    dadosGrafico.dados.Add("ViewAddressExcel", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "Consumo/ExportExcel");
+                    dadosGrafico.dados.Add("ViewAddressExcel", WebConfigurationManager.AppSettings[requisicao] + "Consumo/ExportExcel");
                     return PartialView("Index", dadosGrafico);
                 }
                 return null;
@@ -193,7 +194,7 @@ namespace RelatorioIntegracao.Controllers
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return Json(ex, JsonRequestBehavior.AllowGet);
+                return null;
             }
         }
         public JsonResult LoadSubTipoVeiculos(string firebird = "", string mysql = "", string Empresas = "", string tipo = "", string datainicio = "", string datafim = ""
@@ -252,7 +253,14 @@ namespace RelatorioIntegracao.Controllers
                 filtro.AddFiltro("variacao", variacao.ToString(), string.Empty, tpVariacao, "Variação");
                 filtro.AddFiltro("media", media.ToString(), string.Empty, tpMedia, "Média");
 
-                var context = new ContextConfigService().ConfigMySql(mysql);
+                DbContext context;
+                var configService = new ContextConfigService();
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    context = configService.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    context = configService.ConfigFirebird(firebird);
+                else
+                    context = new ContextEntity("ConnectionEntity");
 
                 var service = new ConsumoService(context, filtro);
                 return new JsonResult
@@ -291,7 +299,14 @@ namespace RelatorioIntegracao.Controllers
                 filtro.AddFiltro("variacao", variacao.ToString(), string.Empty, tpVariacao);
                 filtro.AddFiltro("media", media.ToString(), string.Empty, tpMedia);
 
-                var context = new ContextConfigService().ConfigMySql(mysql);
+                DbContext context;
+                var configService = new ContextConfigService();
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    context = configService.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    context = configService.ConfigFirebird(firebird);
+                else
+                    context = new ContextEntity("ConnectionEntity");
 
                 var service = new ConsumoService(context, filtro);
                 return new JsonResult

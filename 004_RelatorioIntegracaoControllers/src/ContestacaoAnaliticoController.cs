@@ -69,6 +69,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.Requisicao(requisicao);
                 var filtro = new Filtro();
                 if (!string.IsNullOrEmpty(Empresas))
                     filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
@@ -88,7 +89,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     context = new ContextEntity("ConnectionEntity");
                 var service = new ContestacaoAnaliticoService(context, filtro);
-                service.setTotalWidth(width.Value);
+                service.setTotalWidth(width ?? 0);
                 IBaseViewModel dadosGrafico = service.GetData(false);
                 if (dadosGrafico != null)
                 {
@@ -108,7 +109,7 @@ namespace RelatorioIntegracao.Controllers
                     dadosGrafico.Requisicao = requisicao;
                     dadosGrafico.ViewAddress = WebConfigurationManager.AppSettings[requisicao] + "ContestacaoAnalitico/ExportPdf";
                     dadosGrafico.ServerAddress = WebConfigurationManager.AppSettings[requisicao];
-                    dadosGrafico.dados.Add("ViewAddressExcel", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "ContestacaoAnalitico/ExportExcel");
+                    dadosGrafico.dados.Add("ViewAddressExcel", WebConfigurationManager.AppSettings[requisicao] + "ContestacaoAnalitico/ExportExcel");
 
                     return PartialView("Index", dadosGrafico);
                 }
@@ -170,7 +171,14 @@ namespace RelatorioIntegracao.Controllers
                 filtro.AddFiltro("setores", setores, string.Empty, "lista");
                 filtro.AddFiltro("login", login, string.Empty, "igual", "");
 
-                var context = new ContextConfigService().ConfigMySql(mysql);
+                DbContext context;
+                var configService = new ContextConfigService();
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    context = configService.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    context = configService.ConfigFirebird(firebird);
+                else
+                    context = new ContextEntity("ConnectionEntity");
                 ContestacaoAnaliticoService service = new ContestacaoAnaliticoService(context, filtro);
                 return new JsonResult
                 {

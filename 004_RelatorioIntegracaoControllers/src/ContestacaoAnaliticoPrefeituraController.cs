@@ -67,6 +67,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.Requisicao(requisicao);
                 Filtro filter = new Filtro();
 
                 if (!string.IsNullOrEmpty(Empresas)) filter.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista", "");
@@ -89,7 +90,7 @@ namespace RelatorioIntegracao.Controllers
                     context = new ContextEntity("ConnectionEntity");
 
                 ContestacaoAnaliticoPrefeituraService service = new ContestacaoAnaliticoPrefeituraService(context, filter);
-                service.setTotalWidth(width.Value);
+                service.setTotalWidth(width ?? 0);
                 IBaseViewModel model = service.GetData();
                 if (model != null)
                 {
@@ -109,7 +110,7 @@ namespace RelatorioIntegracao.Controllers
                     model.Requisicao = requisicao;
                     model.ViewAddress = WebConfigurationManager.AppSettings[requisicao] + "ContestacaoAnaliticoPrefeitura/ExportPdf";
                     model.ServerAddress = WebConfigurationManager.AppSettings[requisicao];
-                    model.dados.Add("ViewAddressExcel", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "ContestacaoAnaliticoPrefeitura/ExportExcel");
+                    model.dados.Add("ViewAddressExcel", WebConfigurationManager.AppSettings[requisicao] + "ContestacaoAnaliticoPrefeitura/ExportExcel");
 
                     return PartialView("Index", model);
                 }
@@ -179,7 +180,12 @@ namespace RelatorioIntegracao.Controllers
                 System.Data.Entity.DbContext context;
                 ContextConfigService config = new ContextConfigService();
 
-                context = config.ConfigMySql(mysql);
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    context = config.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    context = config.ConfigFirebird(firebird);
+                else
+                    context = new ContextEntity("ConnectionEntity");
 
                 ContestacaoAnaliticoPrefeituraService service = new ContestacaoAnaliticoPrefeituraService(context, filter);
 

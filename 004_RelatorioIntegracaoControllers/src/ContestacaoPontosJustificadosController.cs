@@ -67,6 +67,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.Requisicao(requisicao);
                 Filtro filter = new Filtro();
 
                 if (!string.IsNullOrEmpty(Empresas)) filter.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista", "");
@@ -88,7 +89,7 @@ namespace RelatorioIntegracao.Controllers
                     context = new ContextEntity("ConnectionEntity");
 
                 ContestacaoPontosJustificadosService service = new ContestacaoPontosJustificadosService(context, filter);
-                service.setTotalWidth(width.Value);
+                service.setTotalWidth(width ?? 0);
                 IBaseViewModel model = service.GetData();
                 if (model != null)
                 {
@@ -108,7 +109,7 @@ namespace RelatorioIntegracao.Controllers
                     model.Requisicao = requisicao;
                     model.ViewAddress = WebConfigurationManager.AppSettings[requisicao] + "ContestacaoPontosJustificados/ExportPdf";
                     model.ServerAddress = WebConfigurationManager.AppSettings[requisicao];
-                    model.dados.Add("ViewAddressExcel", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "ContestacaoPontosJustificados/ExportExcel");
+                    model.dados.Add("ViewAddressExcel", WebConfigurationManager.AppSettings[requisicao] + "ContestacaoPontosJustificados/ExportExcel");
 
                     return PartialView("Index", model);
                 }
@@ -176,7 +177,12 @@ namespace RelatorioIntegracao.Controllers
                 System.Data.Entity.DbContext context;
                 ContextConfigService config = new ContextConfigService();
 
-                context = config.ConfigMySql(mysql);
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    context = config.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    context = config.ConfigFirebird(firebird);
+                else
+                    context = new ContextEntity("ConnectionEntity");
 
                 ContestacaoPontosJustificadosService service = new ContestacaoPontosJustificadosService(context, filter);
 

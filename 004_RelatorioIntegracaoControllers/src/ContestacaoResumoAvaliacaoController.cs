@@ -72,6 +72,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.Requisicao(requisicao);
                 Filtro obj = new Filtro();
 
                 if (!string.IsNullOrEmpty(Empresas))
@@ -94,7 +95,7 @@ namespace RelatorioIntegracao.Controllers
 
                 ContestacaoResumoAvaliacaoService service = new ContestacaoResumoAvaliacaoService(context, obj);
 
-                service.setTotalWidth(width.Value);
+                service.setTotalWidth(width ?? 0);
 
                 var data = service.GetData(false);
 
@@ -116,7 +117,7 @@ namespace RelatorioIntegracao.Controllers
                     data.Requisicao = requisicao;
                     data.ViewAddress = WebConfigurationManager.AppSettings[requisicao] + "ContestacaoResumoAvaliacao/ExportPdf";
                     data.ServerAddress = WebConfigurationManager.AppSettings[requisicao];
-                    data.dados.Add("ViewAddressExcel", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "ContestacaoResumoAvaliacao/ExportExcel");
+                    data.dados.Add("ViewAddressExcel", WebConfigurationManager.AppSettings[requisicao] + "ContestacaoResumoAvaliacao/ExportExcel");
 
                     return PartialView("Index", data);
                 }
@@ -180,7 +181,16 @@ namespace RelatorioIntegracao.Controllers
                 obj.AddFiltro("setores", setores, string.Empty, "lista");
                 obj.AddFiltro("login", login, string.Empty, "igual");
 
-                ContestacaoResumoAvaliacaoService service = new ContestacaoResumoAvaliacaoService(new ContextConfigService().ConfigMySql(mysql), obj);
+                DbContext context;
+                ContextConfigService config = new ContextConfigService();
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    context = config.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    context = config.ConfigFirebird(firebird);
+                else
+                    context = new ContextEntity("ConnectionEntity");
+
+                ContestacaoResumoAvaliacaoService service = new ContestacaoResumoAvaliacaoService(context, obj);
 
                 return new JsonResult { Data = service.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }

@@ -72,6 +72,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.Requisicao(requisicao);
                 Filtro obj = new Filtro();
 
                 if (!string.IsNullOrEmpty(Empresas))
@@ -95,7 +96,7 @@ namespace RelatorioIntegracao.Controllers
 
                 ContestacaoSinteticoService service = new ContestacaoSinteticoService(context, obj);
 
-                service.setTotalWidth(width.Value);
+                service.setTotalWidth(width ?? 0);
 
                 var data = service.GetData(false);
 
@@ -117,7 +118,7 @@ namespace RelatorioIntegracao.Controllers
                     data.Requisicao = requisicao;
                     data.ViewAddress = WebConfigurationManager.AppSettings[requisicao] + "ContestacaoSintetico/ExportPdf";
                     data.ServerAddress = WebConfigurationManager.AppSettings[requisicao];
-                    data.dados.Add("ViewAddressExcel", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "ContestacaoSintetico/ExportExcel");
+                    data.dados.Add("ViewAddressExcel", WebConfigurationManager.AppSettings[requisicao] + "ContestacaoSintetico/ExportExcel");
 
                     return PartialView("Index", data);
                 }
@@ -183,7 +184,16 @@ namespace RelatorioIntegracao.Controllers
                 obj.AddFiltro("setores", setores, string.Empty, "lista");
                 obj.AddFiltro("login", login, string.Empty, "igual");
 
-                ContestacaoSinteticoService service = new ContestacaoSinteticoService(new ContextConfigService().ConfigMySql(mysql), obj);
+                DbContext context;
+                ContextConfigService config = new ContextConfigService();
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    context = config.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    context = config.ConfigFirebird(firebird);
+                else
+                    context = new ContextEntity("ConnectionEntity");
+
+                ContestacaoSinteticoService service = new ContestacaoSinteticoService(context, obj);
 
                 return new JsonResult { Data = service.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }

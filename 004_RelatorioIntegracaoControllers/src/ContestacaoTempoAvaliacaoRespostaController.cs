@@ -71,6 +71,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.Requisicao(requisicao);
                 Filtro obj = new Filtro();
 
                 if (!string.IsNullOrEmpty(Empresas))
@@ -94,7 +95,7 @@ namespace RelatorioIntegracao.Controllers
 
                 ContestacaoTempoAvaliacaoRespostaService service = new ContestacaoTempoAvaliacaoRespostaService(context, obj);
 
-                service.setTotalWidth(width.Value);
+                service.setTotalWidth(width ?? 0);
 
                 var data = service.GetData(false);
 
@@ -116,7 +117,7 @@ namespace RelatorioIntegracao.Controllers
                     data.Requisicao = requisicao;
                     data.ViewAddress = WebConfigurationManager.AppSettings[requisicao] + "ContestacaoTempoAvaliacaoResposta/ExportPdf";
                     data.ServerAddress = WebConfigurationManager.AppSettings[requisicao];
-                    data.dados.Add("ViewAddressExcel", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "ContestacaoTempoAvaliacaoResposta/ExportExcel");
+                    data.dados.Add("ViewAddressExcel", WebConfigurationManager.AppSettings[requisicao] + "ContestacaoTempoAvaliacaoResposta/ExportExcel");
 
                     return PartialView("Index", data);
                 }
@@ -182,7 +183,16 @@ namespace RelatorioIntegracao.Controllers
                 obj.AddFiltro("temporesposta", temporesposta, string.Empty, "igual");
                 obj.AddFiltro("login", login, string.Empty, "igual");
 
-                ContestacaoTempoAvaliacaoRespostaService service = new ContestacaoTempoAvaliacaoRespostaService(new ContextConfigService().ConfigMySql(mysql), obj);
+                DbContext context;
+                ContextConfigService config = new ContextConfigService();
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    context = config.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    context = config.ConfigFirebird(firebird);
+                else
+                    context = new ContextEntity("ConnectionEntity");
+
+                ContestacaoTempoAvaliacaoRespostaService service = new ContestacaoTempoAvaliacaoRespostaService(context, obj);
 
                 return new JsonResult { Data = service.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }

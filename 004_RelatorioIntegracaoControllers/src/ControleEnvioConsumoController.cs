@@ -104,7 +104,7 @@ namespace RelatorioIntegracao.Controllers
             catch (Exception ex)
             {
                 ElmahLog.Logger.Error(ex);
-                return Json(ex, JsonRequestBehavior.AllowGet);
+                return null;
             }
         }
 
@@ -119,6 +119,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.Requisicao(requisicao);
                 var filtro = new Filtro();
                 if (!string.IsNullOrEmpty(Empresas))
                     filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
@@ -139,7 +140,7 @@ namespace RelatorioIntegracao.Controllers
                     context = serviceConfig.ConfigMySql(mysql);
 
                 var report = new ControleEnvioConsumoService(context, filtro);
-                report.setTotalWidth(width.Value);
+                report.setTotalWidth(width ?? 0);
                 IBaseViewModel data = report.GetData();
 
                 if (data != null)
@@ -192,7 +193,12 @@ namespace RelatorioIntegracao.Controllers
 
                 var serviceConfig = new ContextConfigService();
                 DbContext context;
-                context = serviceConfig.ConfigMySql(mysql);
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    context = serviceConfig.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    context = serviceConfig.ConfigFirebird(firebird);
+                else
+                    context = new ContextEntity("ConnectionEntity");
 
 
                 var report = new ControleEnvioConsumoService(context, filtro);

@@ -113,6 +113,11 @@ namespace RelatorioIntegracao.Controllers
 
                 filtro.AddFiltro("data", dataInicio, dataFim, "entre");
 
+                if (!string.IsNullOrEmpty(operacoes))
+                {
+                    operacoes = operacoes.Replace("&quot;", "\"");
+                    filtro.AddFiltro("operacoes", operacoes, string.Empty, "lista");
+                }
 
                 if (!string.IsNullOrEmpty(veiculos))
                 {

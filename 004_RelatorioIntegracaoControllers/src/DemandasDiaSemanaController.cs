@@ -21,7 +21,7 @@ namespace RelatorioIntegracao.Controllers
                                   string firebird = "", string mysql = "",
                                   string filtros = "", string titulo = "",
                                   string fontColor = "", string backgroundColor = "",
-                                  string requisicaointerna = "")
+                                  string requisicaointerna = "", string Position = "")
         {
             try
             {
@@ -54,8 +54,8 @@ namespace RelatorioIntegracao.Controllers
                     DemandasDiaSemanaService service = new DemandasDiaSemanaService(
                         new Repository<Dashboard.Contexto.Models.Demandas>(context),
                         objFiltro);
-                    service.setTotalWidth(width.Value);
-                    service.setGraphID(id);
+                    service.setTotalWidth(width ?? 0);
+                    service.setGraphID(Position);
                 
                     IBaseViewModel model = service.GetData();
 

@@ -46,7 +46,7 @@ namespace RelatorioIntegracao.Controllers
                         contexto = new ContextEntity();
 
                     Services servico = new DemandasMensaisService(new Repository<Demandas>(contexto), f);
-                    servico.setTotalWidth(width.Value);
+                    servico.setTotalWidth(width ?? 0);
                     servico.setGraphID(Position);
 
                     IBaseViewModel viewModel = servico.GetData();

@@ -38,7 +38,7 @@ namespace RelatorioIntegracao.Controllers
                         context = new ContextEntity( "ConnectionEntity" );
 
                     Services service = new DemandasTempoRealService( new Repository<Demandas>( context ), filtro );
-                    service.setTotalWidth( width.Value );
+                    service.setTotalWidth( width ?? 0 );
                     service.setGraphID( Position );
 
                     var retorno = (IBaseViewModel)service.GetData( withoutPlugin: false );

@@ -129,6 +129,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.Requisicao(requisicao);
                 IBaseViewModel model;
 
                 var filtroObj = new Filtro();
@@ -152,7 +153,7 @@ namespace RelatorioIntegracao.Controllers
                     dataContext = new ContextEntity();
 
                 var service = new FCVEficienciaLinhaService(dataContext, filtroObj);
-                service.setTotalWidth((int)width);
+                service.setTotalWidth(width ?? 0);
                 model = service.GetData(false);
 
                 if (model != null)
@@ -212,7 +213,12 @@ namespace RelatorioIntegracao.Controllers
 
                 DbContext dataContext;
                 ContextConfigService con = new ContextConfigService();
-                dataContext = con.ConfigMySql(mysql);
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    dataContext = con.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    dataContext = con.ConfigFirebird(firebird);
+                else
+                    dataContext = new ContextEntity();
                 var service = new FCVEficienciaLinhaService(dataContext, filtroObj);
 
                 return new JsonResult()

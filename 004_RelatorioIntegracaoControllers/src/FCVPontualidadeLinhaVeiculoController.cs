@@ -71,6 +71,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.Requisicao(requisicao);
                 Filtro filtros = new Filtro();
                 
                 if (!string.IsNullOrEmpty(Empresas))
@@ -94,7 +95,7 @@ namespace RelatorioIntegracao.Controllers
                         contexto = new ContextEntity("ConnectionEntity");
 
                 var fcvPorLinhaVeiculoService = new FCVPontualidadeLinhaVeiculoService(contexto, filtros);
-                fcvPorLinhaVeiculoService.setTotalWidth(width.Value);
+                fcvPorLinhaVeiculoService.setTotalWidth(width ?? 0);
 
                 var dados = fcvPorLinhaVeiculoService.GetData(false);
 
@@ -118,11 +119,11 @@ namespace RelatorioIntegracao.Controllers
                     dados.ServerAddress = WebConfigurationManager.AppSettings[requisicao];
 
                     dados.dados.Add("ViewAddressExcel",
-                        WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "FCVPontualidadeLinhaVeiculo/ExportExcel");
+                        WebConfigurationManager.AppSettings[requisicao] + "FCVPontualidadeLinhaVeiculo/ExportExcel");
                     dados.dados.Add("ViewAddressData",
-                        WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "FCVPontualidadeLinhaVeiculo/GetData");
+                        WebConfigurationManager.AppSettings[requisicao] + "FCVPontualidadeLinhaVeiculo/GetData");
                     dados.dados.Add("ViewAddressLinhas",
-                        WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "FCVPontualidadeLinhaVeiculo/GetLinhas");
+                        WebConfigurationManager.AppSettings[requisicao] + "FCVPontualidadeLinhaVeiculo/GetLinhas");
 
                     return PartialView("Index", dados);
                 }
@@ -186,7 +187,12 @@ namespace RelatorioIntegracao.Controllers
 
                 System.Data.Entity.DbContext contexto;
                 var ctx = new ContextConfigService();
-                contexto = ctx.ConfigMySql(mysql);
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    contexto = ctx.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    contexto = ctx.ConfigFirebird(firebird);
+                else
+                    contexto = new ContextEntity("ConnectionEntity");
                 
                 var fcvPontualidadeLinhaVeiculoService = new FCVPontualidadeLinhaVeiculoService(contexto, filtros);
                 return new JsonResult { Data = fcvPontualidadeLinhaVeiculoService.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };

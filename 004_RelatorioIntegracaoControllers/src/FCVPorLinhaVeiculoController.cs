@@ -71,6 +71,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.Requisicao(requisicao);
                 var filtros = new Filtro();
                 
                 if (!string.IsNullOrEmpty(Empresas))
@@ -94,7 +95,7 @@ namespace RelatorioIntegracao.Controllers
                         contexto = new ContextEntity("ConnectionEntity");
 
                 var fcvPorLinhaVeiculoService = new FCVPorLinhaVeiculoService(contexto, filtros);
-                fcvPorLinhaVeiculoService.setTotalWidth(width.Value);
+                fcvPorLinhaVeiculoService.setTotalWidth(width ?? 0);
 
                 var dados = fcvPorLinhaVeiculoService.GetData(false);
 
@@ -118,11 +119,11 @@ namespace RelatorioIntegracao.Controllers
                     dados.ServerAddress = WebConfigurationManager.AppSettings[requisicao];
 
                     dados.dados.Add("ViewAddressExcel",
-                        WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "FCVPorLinhaVeiculo/ExportExcel");
+                        WebConfigurationManager.AppSettings[requisicao] + "FCVPorLinhaVeiculo/ExportExcel");
                     dados.dados.Add("ViewAddressData",
-                        WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "FCVPorLinhaVeiculo/GetData");
+                        WebConfigurationManager.AppSettings[requisicao] + "FCVPorLinhaVeiculo/GetData");
                     dados.dados.Add("ViewAddressLinhas",
-                        WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "FCVPorLinhaVeiculo/GetLinhas");
+                        WebConfigurationManager.AppSettings[requisicao] + "FCVPorLinhaVeiculo/GetLinhas");
 
                     return PartialView("Index", dados);
                 }
@@ -186,7 +187,12 @@ namespace RelatorioIntegracao.Controllers
 
                 System.Data.Entity.DbContext contexto;
                 var ctx = new ContextConfigService();
-                contexto = ctx.ConfigMySql(mysql);
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    contexto = ctx.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    contexto = ctx.ConfigFirebird(firebird);
+                else
+                    contexto = new ContextEntity("ConnectionEntity");
                 
                 var fcvPorLinhaVeiculoService = new FCVPorLinhaVeiculoService(contexto, filtros);
                 return new JsonResult { Data = fcvPorLinhaVeiculoService.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };

@@ -199,6 +199,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.Requisicao(requisicao);
                 IBaseViewModel objViewModel;
 
 
@@ -224,7 +225,7 @@ namespace RelatorioIntegracao.Controllers
                     context = new ContextEntity("ConnectionEntity");
 
                 HistoricoxHodometroAgrupadoService linhaService = new HistoricoxHodometroAgrupadoService(context, m);
-                linhaService.setTotalWidth(width.Value);
+                linhaService.setTotalWidth(width ?? 0);
 
 
                 objViewModel = linhaService.GetData();

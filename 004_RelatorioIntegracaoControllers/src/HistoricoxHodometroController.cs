@@ -194,6 +194,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.Requisicao(requisicao);
                 IBaseViewModel viewModel;     
                         
                 var filter = new Filtro();
@@ -212,7 +213,7 @@ namespace RelatorioIntegracao.Controllers
                 else ctx = new ContextEntity("ConnectionEntity");
 
                 var relatorioHistHodService = new HistoricoxHodometroService(ctx, filter);
-                relatorioHistHodService.setTotalWidth(width.Value);
+                relatorioHistHodService.setTotalWidth(width ?? 0);
                 viewModel = relatorioHistHodService.GetData(false);
 
                 if (viewModel != null)

@@ -46,7 +46,7 @@ namespace RelatorioIntegracao.Controllers
 
                     Services servico = new KmColetaTotalSemanaService(new Repository<SetoresRealizados>(contexto),new Repository<TabelasRepositorio>(contexto),f);
                     servico.setGraphID(Position);
-                    servico.setTotalWidth(width.Value);
+                    servico.setTotalWidth(width ?? 0);
 
                     IBaseViewModel viewModel = servico.GetData();
 

@@ -46,7 +46,7 @@ namespace RelatorioIntegracao.Controllers
 
                     Services servico =
                         new PesoColetaMacroSetorService(new Repository<SetoresRealizados>(contexto),new Repository<TabelasRepositorio>(contexto),f);
-                    servico.setTotalWidth(width.Value);
+                    servico.setTotalWidth(width ?? 0);
                     servico.setGraphID(Position);
 
                     IBaseViewModel viewModel = servico.GetData();

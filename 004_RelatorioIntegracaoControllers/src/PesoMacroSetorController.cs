@@ -45,7 +45,7 @@ namespace RelatorioIntegracao.Controllers
                         contexto = new ContextEntity();
 
                     Services servico = new PesoMacroSetorService(new Repository<SetoresRealizados>(contexto),new Repository<TabelasRepositorio>(contexto),f);
-                    servico.setTotalWidth(width.Value);
+                    servico.setTotalWidth(width ?? 0);
                     servico.setGraphID(Position);
 
                     IBaseViewModel viewModel = servico.GetData();

@@ -91,7 +91,7 @@ namespace RelatorioIntegracao.Controllers
                 string filtros = filtrosIn.ToString();
 
                 var serv = new PontosDeHistoricoService(filtrosIn) { Georeferenciar = georeferenciar };
-                serv.setTotalWidth(width.Value);
+                serv.setTotalWidth(width ?? 0);
 
                 model = serv.GetData(false);
 

@@ -93,6 +93,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.Requisicao(requisicao);
                 IBaseViewModel model;
                 Filtro modelFiltro = new Filtro();
                 if (!string.IsNullOrEmpty(Empresas))
@@ -109,7 +110,7 @@ namespace RelatorioIntegracao.Controllers
                     context = oContextConfigService.ConfigFirebird(firebird);
                 else context = new ContextEntity("ConnectionEntity");
                 PontosDeParadaService oServices = new PontosDeParadaService(new Repository<PontosParada>(context), modelFiltro, context);
-                oServices.setTotalWidth(width.Value);
+                oServices.setTotalWidth(width ?? 0);
                 model = (IBaseViewModel)oServices.GetData(false);
                 if (model != null)
                 {
@@ -132,7 +133,7 @@ namespace RelatorioIntegracao.Controllers
                     model.dados.Add("ViewAddressExcel", WebConfigurationManager.AppSettings[requisicao] + "PontosDeParada/ExportExcel");
                     model.dados.Add("ViewAddressData", WebConfigurationManager.AppSettings[requisicao] + "PontosDeParada/GetData");
                     model.dados.Add("ViewAddressVeiculos", WebConfigurationManager.AppSettings[requisicao] + "PontosDeParada/GetVeiculos");
-                    model.dados.Add("ViewAddressGetAddress", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "PontosDeParada/GetAddress");
+                    model.dados.Add("ViewAddressGetAddress", WebConfigurationManager.AppSettings[requisicao] + "PontosDeParada/GetAddress");
                     return PartialView("Index", model);
                 }
                 else

@@ -122,6 +122,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.Requisicao(requisicao);
                 //Populando regras da pesquisa
                 IBaseViewModel model;
                 //Populando o Filtro do sistema
@@ -156,7 +157,7 @@ namespace RelatorioIntegracao.Controllers
                 }
 
                 var rankService = new RankingConsumoService(context, filtrosIn);
-                rankService.setTotalWidth(width.Value);
+                rankService.setTotalWidth(width ?? 0);
 
                 model = rankService.GetData(false);
 
@@ -252,7 +253,12 @@ namespace RelatorioIntegracao.Controllers
                 DbContext context;
                 ContextConfigService dbServ = new ContextConfigService();
 
-                context = dbServ.ConfigMySql(mysql);
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    context = dbServ.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    context = dbServ.ConfigFirebird(firebird);
+                else
+                    context = new ContextEntity("ConnectionEntity");
 
                 var rankService = new RankingConsumoService(context, filtrosIn);
                 return new JsonResult() { Data = rankService.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };

@@ -98,6 +98,7 @@ namespace RelatorioIntegracao.Controllers
 
             try
             {
+                requisicao = Util.Requisicao(requisicao);
 
                 IBaseViewModel retorno = null;
                 
@@ -105,7 +106,7 @@ namespace RelatorioIntegracao.Controllers
 
                 if (!string.IsNullOrEmpty(Empresas))
                 {
-                    Empresas = Empresas.Replace("&quot;", "");
+                    Empresas = Empresas.Replace("&quot;", "\"");
                     filter.AddFiltro("empresas", Empresas, string.Empty, "lista");
                 }
 
@@ -136,7 +137,7 @@ namespace RelatorioIntegracao.Controllers
                     retorno.Requisicao = requisicao;
                     retorno.ViewAddress = WebConfigurationManager.AppSettings[requisicao] + "ResultadoGCEPT/ExportPdf";
                     retorno.ServerAddress = WebConfigurationManager.AppSettings[requisicao];
-                    retorno.dados.Add("ViewAddressExcel", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "ResultadoGCEPT/ExportExcel");
+                    retorno.dados.Add("ViewAddressExcel", WebConfigurationManager.AppSettings[requisicao] + "ResultadoGCEPT/ExportExcel");
 
                     return PartialView("Index", retorno);
                     }

@@ -72,6 +72,7 @@ namespace RelatorioIntegracao.Controllers
 
             try
             {
+                requisicao = Util.Requisicao(requisicao);
 
                 IBaseViewModel retorno;
 
@@ -97,7 +98,7 @@ namespace RelatorioIntegracao.Controllers
 
                 ResumoColetaMensalService service = new ResumoColetaMensalService(contexto, filter);
 
-                service.setTotalWidth(width.Value);
+                service.setTotalWidth(width ?? 0);
                 retorno = (IBaseViewModel)service.GetData(false);
 
                 if (retorno != null)
@@ -118,7 +119,7 @@ namespace RelatorioIntegracao.Controllers
                     retorno.Requisicao = requisicao;
                     retorno.ViewAddress = WebConfigurationManager.AppSettings[requisicao] + "ResumoColetaMensal/ExportPdf";
                     retorno.ServerAddress = WebConfigurationManager.AppSettings[requisicao];
-                    retorno.dados.Add("ViewAddressExcel", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "ResumoColetaMensal/ExportExcel");
+                    retorno.dados.Add("ViewAddressExcel", WebConfigurationManager.AppSettings[requisicao] + "ResumoColetaMensal/ExportExcel");
 
                     return PartialView("Index", retorno);
                 }

@@ -87,7 +87,7 @@ namespace RelatorioIntegracao.Controllers
             catch (Exception ex)
             {
                 Infraestrutura.ElmahLog.Logger.Error(ex);
-                return Json(ex, JsonRequestBehavior.AllowGet);
+                return null;
             }
         }
 
@@ -99,6 +99,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Dashboard.Dominio.Components.Util.Requisicao(requisicao);
                 Filtro filter = new Filtro();
                 if(!string.IsNullOrEmpty(Empresas))
                     filter.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
@@ -116,7 +117,7 @@ namespace RelatorioIntegracao.Controllers
                     context = new ContextEntity("ConnectionEntity");
 
                 Dashboard.Dominio.Servicos.Relatorios.ResumoHodometroService service = new Dashboard.Dominio.Servicos.Relatorios.ResumoHodometroService(context, filter);
-                service.setTotalWidth(width.Value);
+                service.setTotalWidth(width ?? 0);
 
                 var dados = service.GetData(false);
                 if (dados != null)
@@ -137,10 +138,10 @@ namespace RelatorioIntegracao.Controllers
                     dados.Position = Position;
                     dados.Requisicao = requisicao;
                     dados.ServerAddress = System.Web.Configuration.WebConfigurationManager.AppSettings[requisicao];
-                    dados.ViewAddress = System.Web.Configuration.WebConfigurationManager.AppSettings[Dashboard.Dominio.Components.Util.GetRequisicaoInterna] + "ResumoHodometro/ExportPdf";
-                    dados.dados.Add("ViewAddressExcel", System.Web.Configuration.WebConfigurationManager.AppSettings[Dashboard.Dominio.Components.Util.GetRequisicaoInterna] + "ResumoHodometro/ExportExcel");
-                    dados.dados.Add("ViewAddresVeiculos", System.Web.Configuration.WebConfigurationManager.AppSettings[Dashboard.Dominio.Components.Util.GetRequisicaoInterna] + "ResumoHodometro/LoadVeiculos");
-                    dados.dados.Add("ViewAddressData", System.Web.Configuration.WebConfigurationManager.AppSettings[Dashboard.Dominio.Components.Util.GetRequisicaoInterna] + "ResumoHodometro/GetData");
+                    dados.ViewAddress = System.Web.Configuration.WebConfigurationManager.AppSettings[requisicao] + "ResumoHodometro/ExportPdf";
+                    dados.dados.Add("ViewAddressExcel", System.Web.Configuration.WebConfigurationManager.AppSettings[requisicao] + "ResumoHodometro/ExportExcel");
+                    dados.dados.Add("ViewAddresVeiculos", System.Web.Configuration.WebConfigurationManager.AppSettings[requisicao] + "ResumoHodometro/LoadVeiculos");
+                    dados.dados.Add("ViewAddressData", System.Web.Configuration.WebConfigurationManager.AppSettings[requisicao] + "ResumoHodometro/GetData");
 
                     return PartialView("Index", dados);
                 }
@@ -158,7 +159,8 @@ namespace RelatorioIntegracao.Controllers
                                              string datafim = "", string tipodata = "", string horainicio = "", string horafim = "",
                                              string diaSemana = "", string agrupamento = "", string requisicao = "", float? variacao = null,
                                              string tpVariacao = "", float? media = null, string tpMedia = "",
-                                             string subtipo1 = "", string subtipo2 = "", string subtipo3 = "", string Empresas = "")
+                                             string subtipo1 = "", string subtipo2 = "", string subtipo3 = "", string Empresas = "",
+                                             string data = "", string veiculos = "")
         {
             try
             {
@@ -167,7 +169,8 @@ namespace RelatorioIntegracao.Controllers
                     filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
                 filtro.AddFiltro("tipo", tipo, string.Empty, "igual", "Tipo");
                 filtro.AddFiltro("agrupamento", agrupamento, string.Empty, "igual", "Agrupamento");
-                filtro.AddFiltro("data", datainicio, datafim, tipodata, "Data");
+                filtro.AddFiltro("data", data, string.Empty, "igual", "Mês");
+                filtro.AddFiltro("veiculos", veiculos, string.Empty, "lista", "Veículos");
                 filtro.AddFiltro("diaSemana", diaSemana, string.Empty, "lista", "Dia Semana");
                 filtro.AddFiltro("hora", horainicio, horafim, "entre", "Hora");
                 filtro.AddFiltro("subtipo1", subtipo1, string.Empty, "lista", "SubTipo1");
@@ -179,7 +182,12 @@ namespace RelatorioIntegracao.Controllers
 
                 System.Data.Entity.DbContext context;
                 Dashboard.Dominio.Servicos.Relatorios.ContextConfigService configDB = new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService();
-                context = configDB.ConfigMySql(mysql);
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    context = configDB.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    context = configDB.ConfigFirebird(firebird);
+                else
+                    context = new ContextEntity("ConnectionEntity");
 
 
                 var servicoConsumo = new Dashboard.Dominio.Servicos.Relatorios.ResumoHodometroService(context, filtro);
@@ -208,7 +216,12 @@ namespace RelatorioIntegracao.Controllers
 
                 System.Data.Entity.DbContext context;
                 Dashboard.Dominio.Servicos.Relatorios.ContextConfigService configDB = new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService();
-                context = configDB.ConfigMySql(mysql);
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    context = configDB.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    context = configDB.ConfigFirebird(firebird);
+                else
+                    context = new ContextEntity("ConnectionEntity");
                 
                 Dashboard.Dominio.Servicos.Relatorios.ResumoHodometroService service = new Dashboard.Dominio.Servicos.Relatorios.ResumoHodometroService(context, filter);
                 return new JsonResult() { Data = service.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };

@@ -81,6 +81,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Dashboard.Dominio.Components.Util.Requisicao(requisicao);
                 Filtro filter = new Filtro();
                 if (!string.IsNullOrEmpty(Empresas))
                 {
@@ -106,7 +107,7 @@ namespace RelatorioIntegracao.Controllers
                     context = new ContextEntity("ConnectionEntity");
 
                 Dashboard.Dominio.Servicos.Relatorios.ResumoIndicadoresProdutividadeService service = new Dashboard.Dominio.Servicos.Relatorios.ResumoIndicadoresProdutividadeService(context, filter);
-                service.setTotalWidth(width.Value);
+                service.setTotalWidth(width ?? 0);
 
                 var dados = (Dashboard.Dominio.Interfaces.IBaseViewModel)service.GetData(false);
 

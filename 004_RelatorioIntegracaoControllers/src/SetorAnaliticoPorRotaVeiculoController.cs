@@ -67,6 +67,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.Requisicao(requisicao);
                 IBaseViewModel viewModel;
                 var filtro = new Filtro();
                 if (!String.IsNullOrEmpty(Empresas)) filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista", "");
@@ -87,7 +88,7 @@ namespace RelatorioIntegracao.Controllers
                     context = new ContextEntity("ConnectionEntity");
 
                 var service = new SetorAnaliticoPorRotaVeiculoService(context, filtro);
-                service.setTotalWidth(width.Value);
+                service.setTotalWidth(width ?? 0);
                 viewModel = service.GetData(false);
                 if (viewModel != null)
                 {
@@ -130,7 +131,12 @@ namespace RelatorioIntegracao.Controllers
                 filtro.AddFiltro("veiculos", veiculos, string.Empty, "lista", "");
                 DbContext context;
                 var contextConfig = new ContextConfigService();
-                context = contextConfig.ConfigMySql(mysql);
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    context = contextConfig.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    context = contextConfig.ConfigFirebird(firebird);
+                else
+                    context = new ContextEntity("ConnectionEntity");
                 var service = new SetorAnaliticoPorRotaVeiculoService(context, filtro);
                 return new JsonResult { Data = service.GenerateExcel(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }

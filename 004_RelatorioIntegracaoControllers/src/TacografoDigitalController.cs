@@ -31,13 +31,15 @@ namespace RelatorioIntegracao.Controllers
                     
                     DbContext context;
                     var contextConfig = new ContextConfigService();
-                    if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                    if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                        context = contextConfig.ConfigMySql(mysql);
+                    else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
                         context = contextConfig.ConfigFirebird(firebird);
                     else
                         context = new ContextEntity("ConnectionEntity");
 
                     var service = new TacografoDigitalService(context, filtro);
-                    service.setTotalWidth(width.Value);
+                    service.setTotalWidth(width ?? 0);
                     service.setGraphID(Position);
                     viewModel = service.GetData(false);
                     viewModel.id = id;
@@ -79,7 +81,7 @@ namespace RelatorioIntegracao.Controllers
             }
         }
 
-        public JsonResult ExportPdf(string firebird = "", string filtros = "", string Empresas = "")
+        public JsonResult ExportPdf(string firebird = "", string mysql = "", string filtros = "", string Empresas = "")
         {
             try
             {
@@ -88,7 +90,9 @@ namespace RelatorioIntegracao.Controllers
 
                 DbContext context;
                 var contextConfig = new ContextConfigService();
-                if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                    context = contextConfig.ConfigMySql(mysql);
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
                     context = contextConfig.ConfigFirebird(firebird);
                 else
                     context = new ContextEntity("ConnectionEntity");

@@ -49,7 +49,7 @@ namespace RelatorioIntegracao.Controllers
                         contexto = new ContextEntity();
                 
                     Services servico = new TarefasMensaisService(new Repository<Tarefas>(contexto), f);
-                    servico.setTotalWidth(width.Value);
+                    servico.setTotalWidth(width ?? 0);
                     servico.setGraphID(Position);
 
                     IBaseViewModel viewModel = servico.GetData();

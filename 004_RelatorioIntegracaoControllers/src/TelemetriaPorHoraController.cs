@@ -86,6 +86,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
+                requisicao = Util.Requisicao(requisicao);
                 var filtro = new Filtro();
 
                 if (!string.IsNullOrEmpty(Empresas))
@@ -141,7 +142,7 @@ namespace RelatorioIntegracao.Controllers
                     filtro
                 );
 
-                telemetriaPorHoraService.setTotalWidth(width.Value);
+                telemetriaPorHoraService.setTotalWidth(width ?? 0);
                 telemetriaPorHoraService.page = page;
                 telemetriaPorHoraService.ranking_sintetico = ranking_sintetico;
                 telemetriaPorHoraService.pontos = pontos;
@@ -168,7 +169,7 @@ namespace RelatorioIntegracao.Controllers
                     viewModel.ViewAddress = WebConfigurationManager.AppSettings[requisicao] + "TelemetriaPorHora/ExportPdf";
                     viewModel.ServerAddress = WebConfigurationManager.AppSettings[requisicao];
                     viewModel.dados.Add("ViewAddressExcel", WebConfigurationManager.AppSettings[requisicao] + "TelemetriaPorHora/ExportExcel");
-                    viewModel.dados.Add("ViewAddresCarregaOperacao", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "TelemetriaPorHora/LoadOperacaoGrupoMacro");
+                    viewModel.dados.Add("ViewAddresCarregaOperacao", WebConfigurationManager.AppSettings[requisicao] + "TelemetriaPorHora/LoadOperacaoGrupoMacro");
                     viewModel.dados.Add("tipo_relatorio", tipo_relatorio);
 
                     return PartialView("Index", viewModel);

@@ -80,7 +80,7 @@ namespace RelatorioIntegracao.Controllers
             catch (Exception exception)
             {
                 Logger.Error(exception);
-                return Json(exception, JsonRequestBehavior.AllowGet);
+                return null;
             }
         }
 
@@ -106,7 +106,7 @@ namespace RelatorioIntegracao.Controllers
                 var command = filtro.ToString();
                 
                 var service = new TelemetriaPorMinutoService(filtro);
-                service.setTotalWidth(width.Value);
+                service.setTotalWidth(width ?? 0);
                 service.page = page;
                 viewModel = service.GetData(false);
                 if (viewModel != null)

@@ -19,7 +19,7 @@ namespace RelatorioIntegracao.Controllers
         /// <summary>
         /// Método de consulta
         /// </summary>
-        public ActionResult Index(string id = "", int? width = null, int? height = null, string firebird = "", string mysql = "", string filtros = "", string titulo = "", string fontColor = "", string backgroundColor = "", string Empresas="", string requisicaointerna="")
+        public ActionResult Index(string id = "", int? width = null, int? height = null, string firebird = "", string mysql = "", string filtros = "", string titulo = "", string fontColor = "", string backgroundColor = "", string Empresas="", string requisicaointerna="", string Position="")
         {
             try
             {
@@ -44,8 +44,8 @@ namespace RelatorioIntegracao.Controllers
                         contexto = new ContextEntity();
 
                     Services servico = new TempoProdutivoTotalService(new Repository<SetoresRealizados>(contexto),new Repository<TabelasRepositorio>(contexto),f);
-                    servico.setGraphID(id);
-                    servico.setTotalWidth(width.Value);
+                    servico.setGraphID(Position);
+                    servico.setTotalWidth(width ?? 0);
 
                     IBaseViewModel viewModel = servico.GetData();
 

@@ -45,7 +45,7 @@ namespace RelatorioIntegracao.Controllers
                     else
                         context = new ContextEntity("ConnectionEntity");
                     Services responseService = new DetalhadoMembroEquipeService(new Repository<TfsSprint>(context), filter);
-                    responseService.setTotalWidth(width.Value);
+                    responseService.setTotalWidth(width ?? 0);
                     detalhadoMembroEquipe = responseService.GetData(false);
 
                     detalhadoMembroEquipe.id = id;

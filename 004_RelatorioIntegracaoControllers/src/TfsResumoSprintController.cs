@@ -46,7 +46,7 @@ namespace RelatorioIntegracao.Controllers
                         context = new ContextEntity("ConnectionEntity");
                     Services responseService = new ResumoSprintService(new Repository<TfsSprint>(context), filter);
                     
-                    responseService.setTotalWidth(width.Value);
+                    responseService.setTotalWidth(width ?? 0);
                     detalhadoMembroEquipe = responseService.GetData(false);
 
                     detalhadoMembroEquipe.id = id;

@@ -161,17 +161,19 @@ namespace RelatorioIntegracao.Tests
             Assert.Contains(linhas, l => l.Values.Any(v => Convert.ToString(v, CultureInfo.InvariantCulture) == valor));
 
             CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("pt-BR");
-            var pdf = (JsonResult)Chamar(controlador, "ExportPdf", "mysql", Banco.MySql, "Empresas", E);
-            var pagina = Banco.Texto(pdf, true);
-            Assert.Contains("(" + valor + ")", pagina);
+            foreach (var banco in new[] { "mysql", "firebird" })
+            {
+                var pdf = (JsonResult)Chamar(controlador, "ExportPdf", banco, banco == "mysql" ? Banco.MySql : Banco.Firebird, "Empresas", E);
+                Assert.Contains("(" + valor + ")", Banco.Texto(pdf, true));
+            }
         }
 
+        // GetData without width, on Firebird, with a requisicao that names another setting: the page, and its Exportar link on the configured address.
         [Fact]
-        public void Sem_largura_o_GetData_mostra_404_e_o_Pdf_sem_mysql_responde_nulo()
+        public void Sem_largura_o_GetData_mostra_o_relatorio_e_exporta_pelo_endereco_configurado()
         {
-            var r = Assert.IsType<ViewResult>(new ContestacaoSinteticoController().GetData(Empresas: E));
-            Assert.Equal("../Error/_404", r.ViewName);
-            Assert.Null(new ContestacaoSinteticoController().ExportPdf(firebird: Banco.Firebird, Empresas: E));
+            var pagina = Banco.Pagina("ContestacaoSintetico/GetData?Empresas=" + E + "&requisicao=webpages:Version" + Banco.Conexao("firebird"));
+            Assert.Contains("(Setor B)", Banco.Exportacao(pagina, "Exportar", true));
         }
     }
 }

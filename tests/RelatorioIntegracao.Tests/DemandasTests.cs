@@ -157,5 +157,12 @@ namespace RelatorioIntegracao.Tests
             var pagina = Banco.Pagina(controlador + "?width=900" + Banco.Conexao(banco) + "&filtros=" + Uri.EscapeDataString(filtros));
             Assert.Contains(celula, Banco.Exportacao(pagina, "Exportar", true));
         }
+
+        // The dashboard's Position names the chart's table, as in the other widgets.
+        [Fact]
+        public void DemandasDiaSemana_nomeia_o_grafico_pela_posicao()
+        {
+            Assert.Contains("<table id=\"g7\"", Banco.Pagina("DemandasDiaSemana?width=900&Position=g7" + Banco.Conexao("mysql") + "&filtros=" + Uri.EscapeDataString(MarcoAbril)));
+        }
     }
 }

@@ -112,7 +112,7 @@ namespace RelatorioIntegracao.Tests
                 case "VisitasVeiculo": return pdf ? new VisitasVeiculoController().ExportPdf(Banco.Firebird, "", filtros, e) : new VisitasVeiculoController().ExportExcel(Banco.Firebird, "", filtros, e);
                 case "HistoricoxHodometro": return pdf ? new HistoricoxHodometroController().ExportPdf("", Banco.MySql, "", e, "02/03/2026", "04/03/2026") : new HistoricoxHodometroController().ExportExcel(Banco.Firebird, "", "", e, "02/03/2026", "04/03/2026");
                 case "HistoricoxHodometroAgrupado": return pdf ? new HistoricoxHodometroAgrupadoController().ExportPdf(Banco.Firebird, "", "", e) : new HistoricoxHodometroAgrupadoController().ExportExcel("", Banco.MySql, "", e);
-                case "ResumoHodometro": return pdf ? new ResumoHodometroController().ExportPdf("", Banco.MySql, "03/2026", e) : new ResumoHodometroController().ExportExcel("", Banco.MySql, datainicio: "03/2026", Empresas: e);
+                case "ResumoHodometro": return pdf ? new ResumoHodometroController().ExportPdf("", Banco.MySql, "03/2026", e) : new ResumoHodometroController().ExportExcel("", Banco.MySql, Empresas: e, data: "03/2026");
                 case "PontosDeParada": return pdf ? new PontosDeParadaController().ExportPdf("", Banco.MySql, "", e, "", "02/03/2026", "04/03/2026") : new PontosDeParadaController().ExportExcel(Banco.Firebird, "", "", e, "", "02/03/2026", "04/03/2026");
                 case "PontosDeHistorico": return pdf ? new PontosDeHistoricoController().ExportPdf("", "", Banco.Filtros("veiculo", "HOD-2B22", "lista"), e) : new PontosDeHistoricoController().ExportExcel("", "", Banco.Filtros("veiculo", "HOD-2B22", "lista"), e);
                 default: return pdf ? new UltimaParadaController().ExportPdf("", "", filtros, e) : new UltimaParadaController().ExportExcel("", "", filtros, e);
@@ -231,7 +231,18 @@ namespace RelatorioIntegracao.Tests
             Assert.Equal("HOD-3C33", Lista(new HistoricoxHodometroController().GetVeiculos("", Banco.MySql, "1111", "02/03/2026", "04/03/2026", "Caminhão", "[]", "G1", "Sul")));
             Assert.Equal("HOD-2B22", Lista(new HistoricoxHodometroAgrupadoController().GetVeiculos(Banco.Firebird, "", "1111", operacoes: "[\"Entrega\"]")));
             Assert.Equal("HOD-1A11", Lista(new ResumoHodometroController().LoadVeiculos("", Banco.MySql, "1111", "02/2026")));
+            Assert.Null(new ResumoHodometroController().LoadVeiculos("", "127.0.0.1,naoexiste,root,", "1111", "02/2026"));
             Assert.Equal("HOD-2B22", Lista(new PontosDeParadaController().GetVeiculos("", Banco.MySql, "1111", tipo_veiculo: "Van")));
+        }
+
+        // ResumoHodometro's GetData page on Firebird: its Excel and Exportar links export the month and vehicles asked.
+        [Fact]
+        public void ResumoHodometro_exporta_o_que_a_pagina_mostra()
+        {
+            var pagina = Banco.Pagina("ResumoHodometro/GetData?width=900&Empresas=1111&data=03/2026&veiculos=HOD-1A11&requisicao=EnderecoExterno" + Banco.Conexao("firebird"));
+            Assert.Equal("Veículo|Mês|Hodômetro inicial|Hodômetro final|Km rodados|Dias em uso|Km por dia\nHOD-1A11|01/03/2026 00:00:00|1000|1450|450|20|22,5",
+                Banco.Exportacao(pagina, "ViewAddressExcel", false));
+            Assert.Contains("(HOD-1A11)", Banco.Exportacao(pagina, "Exportar", true));
         }
 
         [Fact]

@@ -95,10 +95,12 @@ namespace RelatorioIntegracao.Tests
         }
 
         [Fact]
-        public void TacografoDigital_no_ConfigFirebird()
+        public void TacografoDigital_le_a_conexao_pedida()
         {
             var r = new TacografoDigitalController().Index(width: 900, firebird: Fb, Empresas: Empresa);
             Assert.Equal(new[] { "ABC1010|Ana|02/03/2026 08:00|150|30|110,5|95", "XYZ1010|Bruno|03/03/2026 07:00|45|0|30,4|72" }, Banco.Linhas(r));
+            r = new TacografoDigitalController().Index(width: 900, mysql: "127.0.0.1,naoexiste,root,", Empresas: Empresa);
+            Assert.Equal("../Error/_404", Assert.IsType<ViewResult>(r).ViewName);
         }
 
         [Fact]

@@ -145,9 +145,9 @@ namespace RelatorioIntegracao.Tests
         {
             var log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "errors.log");
             if (File.Exists(log)) File.Delete(log);
-            var r = Assert.IsType<ViewResult>(new TfsResumoSprintController().Index(filtros: Filtros()));
+            var r = Assert.IsType<ViewResult>(new TfsResumoSprintController().Index(width: 900, mysql: "127.0.0.1,naoexiste,root,", filtros: Filtros()));
             Assert.Equal("../Error/_404", r.ViewName);
-            Assert.Contains("InvalidOperationException", File.ReadAllText(log));
+            Assert.Contains("naoexiste", File.ReadAllText(log));
         }
 
         [Fact]

@@ -15,6 +15,12 @@ namespace Dashboard.Dominio.Components
             get { return requisicaoInterna ? "EnderecoInterno" : "EnderecoExterno"; }
         }
 
+        // The appSettings key that a request's requisicao names: one of the two base addresses, else the one Index set.
+        public static string Requisicao(string requisicao)
+        {
+            return requisicao == "EnderecoInterno" || requisicao == "EnderecoExterno" ? requisicao : GetRequisicaoInterna;
+        }
+
         // Whether the controller that an address ("...Controller/Action") names has that action.
         public static bool TemAcao(object endereco)
         {
