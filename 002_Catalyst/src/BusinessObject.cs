@@ -251,7 +251,7 @@ namespace Catalyst
                                             }
                                         }
 
-                                        ((IDataRelational)foreignGetter.Value).LoadAsRelation(relatedTable, foreignKey, GetColumnValue<int>(primaryKey),foreignGetter.Aggregates);
+                                        ((IDataRelational)foreignGetter.Value).LoadAsRelation(relatedTable, foreignKey, GetColumnValue(primaryKey),foreignGetter.Aggregates);
 
                                         //mark as loaded
                                         if (foreignGetter.Value != null && useLazyLoading) flagObjectAsLoaded(RelationName);
@@ -441,9 +441,9 @@ namespace Catalyst
                             }
                             else //search in the related tables primary key
                             {
-                                // Only the first cached row of the shared table is compared.
-                                // Finding a shared table ends the search even when that row does
-                                // not match, which leaves primaryKeyValue null.
+                                // The first cached row of the shared table that matches gives the
+                                // key. Finding a shared table ends the search even when no row
+                                // matches, which leaves primaryKeyValue null.
                                 foreach (TableSchema.PrimaryKeyTable primary in table.PrimaryKeyTables)
                                 {
                                     if (foundRelation)
@@ -457,12 +457,14 @@ namespace Catalyst
                                             TableSchema.Table relatedPrimaryKeyTable = relatedPrimary.Provider.GetTableSchema(relatedPrimary.TableName, relatedPrimary.TableType);
                                             DataTable dataCache = CachedDataLoader.GetCachedData(new CachedDataLoader.DataRequest (relatedPrimaryKeyTable) );
 
-                                            DataRow row = dataCache.Rows[0];
-
-                                            if (row[primary.ColumnName].Equals(this.GetColumnValue(GetPrimaryKeyName())))
+                                            foreach (DataRow row in dataCache.Rows)
                                             {
-                                                primaryKeyValue = row[relatedPrimary.ColumnName];
-                                                mappedPrimaryKey = relatedTable.PrimaryKey.ColumnName;
+                                                if (row[primary.ColumnName].Equals(this.GetColumnValue(GetPrimaryKeyName())))
+                                                {
+                                                    primaryKeyValue = row[relatedPrimary.ColumnName];
+                                                    mappedPrimaryKey = relatedTable.PrimaryKey.ColumnName;
+                                                    break;
+                                                }
                                             }
                                             foundRelation = true;
                                             break;
@@ -756,9 +758,9 @@ namespace Catalyst
             Save(modifyBy);
         }
         /// <summary>
-        /// Before the base save, each column not backed by a non-null data mapping, or by a loaded
-        /// related object through a matching foreign key, is set to DBNull. Related lists are saved
-        /// with the same user name before this record.
+        /// Before the base save, each column not backed by a data mapping that is unread or
+        /// non-null, or by a loaded or unread related object through a matching foreign key, is
+        /// set to DBNull. Related lists are saved with the same user name before this record.
         /// </summary>
         public virtual void Save(string userName)
         {
@@ -770,9 +772,10 @@ namespace Catalyst
                 bool success = false;
                 foreach (KeyValuePair<string, Mapping> pair in mappings)
                 {
-                    // A data mapping whose Value is null does not keep its column, so that column
-                    // is written as DBNull.
-                    if (pair.Value is DataMapping && pair.Value.Value != null)
+                    // A data mapping read as null, or set to null after it was read, does not keep
+                    // its column, so that column is written as DBNull. One not read yet keeps the
+                    // value loaded from the database.
+                    if (pair.Value is DataMapping && (pair.Value.Value != null || !pair.Value.IsLoaded))
                     {
                         DataMapping mapping = (DataMapping)pair.Value;
                         if (mapping.ColumnName == column.ColumnName)
@@ -795,9 +798,10 @@ namespace Catalyst
                                 {
                                     if (fk.Name == mapping.RelatedTable.TableName && fk.ColumnName == column.ColumnName)
                                     {
-                                        // The foreign key column is kept only when the related
-                                        // object is loaded; otherwise it is cleared.
-                                        if (foreignBusinessObject.IsLoaded)
+                                        // The foreign key column is kept when the related object
+                                        // is loaded or the relation was not read yet; otherwise
+                                        // it is cleared.
+                                        if (foreignBusinessObject.IsLoaded || !mapping.IsLoaded)
                                         {
                                             success = true;
                                             break;

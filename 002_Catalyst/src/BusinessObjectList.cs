@@ -125,12 +125,12 @@ namespace Catalyst
         /// <returns></returns>
         public ListType LoadAll<T>(Table TableSchema, Dictionary<string, OrderByDirection> OrderBys) where T : ItemType, new()
         {
-            // BaseSchema must be set before the cache request is built, because the request is
-            // keyed by it.
+            // The cache request is keyed by TableSchema itself, not by the shared BaseSchema that
+            // another thread may have replaced meanwhile.
             BaseSchema = TableSchema;
             // Items from the cached list are appended to whatever this list already holds. Calling
             // LoadAll twice on one instance therefore lists each row twice.
-            List<T> cachedList = CachedDataLoader.GetCachedList<T>(new CachedDataLoader.DataRequest(BaseSchema, OrderBys));
+            List<T> cachedList = CachedDataLoader.GetCachedList<T>(new CachedDataLoader.DataRequest(TableSchema, OrderBys));
             // Cast works because T derives from ItemType. This copies the references, not the
             // objects.
             List<ItemType> originalList = new List<ItemType>(cachedList.Cast<ItemType>());
@@ -178,9 +178,8 @@ namespace Catalyst
             // another TableSchema keeps its entry. BaseSchema is reset to that default as a side
             // effect.
             BusinessObjectList<ItemType, ListType>.BaseSchema = GetTableSchema();
-            // HttpContext.Current is null outside an ASP.NET request, so this line throws
-            // NullReferenceException there.
-            System.Web.HttpContext.Current.Cache.Remove(CachedDataLoader.GetCacheKey(BusinessObjectList<ItemType, ListType>.BaseSchema));
+            // The same cache CachedDataLoader fills, also outside an ASP.NET request.
+            System.Web.HttpRuntime.Cache.Remove(CachedDataLoader.GetCacheKey(BusinessObjectList<ItemType, ListType>.BaseSchema));
         }
 
         /// <summary>
@@ -200,9 +199,10 @@ namespace Catalyst
         public ListType ReloadAll<T>() where T : ItemType, new()
         {
             // The cache is cleared first so that the following LoadAll reads the database instead
-            // of the cached rows. Existing items stay in the list, and the fresh ones are
-            // appended.
+            // of the cached rows. Existing items are removed, so the list holds only the fresh
+            // ones.
             ClearCache();
+            this.Clear();
             return this.LoadAll<T>();
         }
 
@@ -305,7 +305,7 @@ namespace Catalyst
         {
             T item = default(T);
             // This replaces the shared static schema for every list of this type. item.Load below
-            // reads it back.
+            // takes ViewSchema itself, which no other thread can replace.
             BaseSchema = ViewSchema;
 
             Dictionary<string, object> KeyValuePairs = null;
@@ -327,7 +327,7 @@ namespace Catalyst
 
                     // create a new item and load it
                     item = new T();
-                    item.Load(BaseSchema, KeyValuePairs);
+                    item.Load(ViewSchema, KeyValuePairs);
 
                     // add it to the internal list
                     base.Add(item);
@@ -358,13 +358,13 @@ namespace Catalyst
         public void Load(Table TableSchema, DataTable DataTable)
         {
             // As with the reader path, the shared static schema changes for all lists of this
-            // type.
+            // type, and each item takes TableSchema itself.
             BaseSchema = TableSchema;
             ItemType item = default(ItemType);
             foreach (DataRow dr in DataTable.Rows)
             {
                 item = new ItemType();
-                item.Load(BaseSchema, dr);
+                item.Load(TableSchema, dr);
                 base.Add(item);
             }
         }

@@ -72,6 +72,12 @@ namespace Catalyst
 			private SqlCommand sqlCommand;
 
 			/// <summary>
+			/// The scope that holds the save's connection open from BeginSaveAsync until
+			/// EndSaveAsync disposes it.
+			/// </summary>
+			private SharedDbConnectionScope connectionScope;
+
+			/// <summary>
 			/// Builds a Where object which can be used with builtin SubSonic retrieval methods.
 			/// </summary>
 			/// <param name="ColumnName">The column being filtered (usually "PrimaryKey")</param>
@@ -201,7 +207,8 @@ namespace Catalyst
 				}
 
 				//get the shared connection 
-				SqlConnection conn = (SqlConnection)new SharedDbConnectionScope(provider).CurrentConnection;
+				connectionScope = new SharedDbConnectionScope(provider);
+				SqlConnection conn = (SqlConnection)connectionScope.CurrentConnection;
 
 				QueryCommand cmd = DAORecord.GetSaveCommand();
 
@@ -245,6 +252,7 @@ namespace Catalyst
 					{
 						reader.Close();
 					}
+					connectionScope.Dispose();
 				}
 			}
 

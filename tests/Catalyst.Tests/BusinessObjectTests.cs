@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Web;
 using SubSonic;
 using Xunit;
 
@@ -59,6 +60,18 @@ namespace Catalyst.Tests
         }
 
         [Fact]
+        public void A_link_table_relation_finds_its_row_among_several_and_none_in_an_empty_table()
+        {
+            Execute("INSERT INTO Memberships VALUES (3, 10)");
+            Owner cid = (Owner)Load<Group>("SELECT * FROM Groups WHERE GroupID = 10").GetObjectValue("Owner");
+            Assert.Equal("Cid", cid.GetObjectValue("Name"));
+
+            Execute("DELETE FROM Memberships");
+            HttpRuntime.Cache.Remove(CachedDataLoader.GetCacheKey(Schema("Memberships")));
+            Assert.False(((Owner)Load<Group>("SELECT * FROM Groups WHERE GroupID = 20").GetObjectValue("Owner")).IsLoaded);
+        }
+
+        [Fact]
         public void LoadRelations_loads_every_named_relation()
         {
             Owner ann = Load<Owner>("SELECT * FROM Owners WHERE OwnerID = 1");
@@ -70,6 +83,10 @@ namespace Catalyst.Tests
             bob.LoadRelations();
             Assert.Equal("cap", ((ItemList)bob.Mappings["Items"].Value).Single().GetObjectValue("Title"));
             Assert.Empty((MembershipList)bob.Mappings["Memberships"].Value);
+
+            Item pen = Load<Item>("SELECT * FROM Items WHERE ItemID = 1");
+            pen.LoadRelations(new List<string> { "Notes" });
+            Assert.Single((NoteList)pen.Mappings["Notes"].Value);
         }
 
         [Fact]
@@ -141,6 +158,15 @@ namespace Catalyst.Tests
 
             Assert.Equal("Ann|bob|", Execute("SELECT Name || '|' || ModifiedBy || '|' || IFNULL(Note, '') FROM Owners WHERE OwnerID = 1"));
             Assert.Equal("quill", Execute("SELECT Title FROM Items WHERE ItemID = 1"));
+        }
+
+        [Fact]
+        public void Save_right_after_Load_keeps_the_stored_values_and_foreign_keys()
+        {
+            Load<Owner>("SELECT * FROM Owners WHERE OwnerID = 1").Save("x");
+            Load<Item>("SELECT * FROM Items WHERE ItemID = 3").Save("x");
+            Assert.Equal("Ann|1|1", Execute("SELECT Name || '|' || Kind || '|' || Active FROM Owners WHERE OwnerID = 1"));
+            Assert.Equal("2|cap", Execute("SELECT OwnerID || '|' || Title FROM Items WHERE ItemID = 3"));
         }
 
         [Fact]

@@ -20,11 +20,13 @@ namespace Catalyst.Tests
         const string Script = @"
 CREATE TABLE Owners (OwnerID INT PRIMARY KEY, Name NVARCHAR(50), Kind INT, Active BIT, ModifiedBy NVARCHAR(50), Note NVARCHAR(50));
 CREATE TABLE Items (ItemID INTEGER PRIMARY KEY AUTOINCREMENT, OwnerID INT REFERENCES Owners(OwnerID), Title NVARCHAR(50));
+CREATE TABLE Notes (ItemID INTEGER REFERENCES Items(ItemID), Text NVARCHAR(50));
 CREATE TABLE Groups (GroupID INT PRIMARY KEY, Title NVARCHAR(50));
 CREATE TABLE Memberships (OwnerID INT REFERENCES Owners(OwnerID), GroupID INT REFERENCES Groups(GroupID), PRIMARY KEY (OwnerID, GroupID));
 CREATE VIEW OwnerNames AS SELECT OwnerID, Name FROM Owners;
 INSERT INTO Owners VALUES (1, 'Ann', 1, 1, NULL, 'n1'), (2, 'Bob', 2, NULL, NULL, NULL), (3, 'Cid', 2, 0, NULL, NULL);
 INSERT INTO Items VALUES (1, 1, 'pen'), (2, 1, 'ink'), (3, 2, 'cap');
+INSERT INTO Notes VALUES (1, 'blue');
 INSERT INTO Groups VALUES (10, 'Red'), (20, 'Blue');
 INSERT INTO Memberships VALUES (1, 20);";
 
@@ -93,13 +95,15 @@ INSERT INTO Memberships VALUES (1, 20);";
 
     public class Item : BusinessObject<Item>
     {
+        public MappingList Mappings;
         public override MappingList GetMappings()
         {
             MappingList list = new MappingList();
             list.Add<long>(new DataMapping("Id", DbTest.Column("Items", "ItemID")));
             list.Add<string>(new DataMapping("Title", DbTest.Column("Items", "Title")));
             list.AddRelation<Owner>(new DataRelationMapping("Owner", DbTest.Schema("Owners")));
-            return list;
+            list.AddRelation<NoteList>(new DataRelationMapping("Notes", DbTest.Schema("Notes")));
+            return Mappings = list;
         }
         public override TableSchema.Table GetTableSchema() { return DbTest.Schema("Items"); }
     }
@@ -107,6 +111,18 @@ INSERT INTO Memberships VALUES (1, 20);";
     public class ItemList : BusinessObjectList<Item, ItemList>
     {
         public override TableSchema.Table GetTableSchema() { return DbTest.Schema("Items"); }
+    }
+
+    /// <summary>Related to its item through a key read as long.</summary>
+    public class Note : BusinessObject<Note>
+    {
+        public override MappingList GetMappings() { return new MappingList(); }
+        public override TableSchema.Table GetTableSchema() { return DbTest.Schema("Notes"); }
+    }
+
+    public class NoteList : BusinessObjectList<Note, NoteList>
+    {
+        public override TableSchema.Table GetTableSchema() { return DbTest.Schema("Notes"); }
     }
 
     public class Membership : BusinessObject<Membership>

@@ -34,6 +34,14 @@ namespace Catalyst.Tests
         }
 
         [Fact]
+        public void ReloadAll_replaces_the_loaded_items_outside_an_HttpContext_too()
+        {
+            OwnerList all = new OwnerList().LoadAll();
+            Execute("INSERT INTO Owners (OwnerID, Name) VALUES (5, 'Eve')");
+            Assert.Equal(4, all.ReloadAll().Count);
+        }
+
+        [Fact]
         public void Lists_load_from_a_reader_a_table_and_items_and_save_every_item()
         {
             OwnerList fromReader = new OwnerList();

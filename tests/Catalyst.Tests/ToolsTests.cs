@@ -80,11 +80,12 @@ namespace Catalyst.Tests
             Assert.Equal(new FileInfo(Path.Combine(dir, "tree.gz")).Length, tree.SizeCompressed);
             Assert.Equal((9.0 - tree.SizeCompressed) / 9 * 100, tree.CompressionPercent, 6);
             string text = gunzip(Path.Combine(dir, "tree.gz"));
-            Assert.Matches(@"^\d,/a\.txt,\d+,5alpha\n\d,/sub/b\.txt,\d+,4beta\n$|^\d,/sub/b\.txt,\d+,4beta\n\d,/a\.txt,\d+,5alpha\n$", text);
+            Assert.Matches(@"^\d,/a\.txt,\d+,5\nalpha\n\d,/sub/b\.txt,\d+,4\nbeta\n$|^\d,/sub/b\.txt,\d+,4\nbeta\n\d,/a\.txt,\d+,5\nalpha\n$", text);
 
-            CompressionInfo single = CompressionService.Compress(Path.Combine(dir, "src", "a.txt"), Path.Combine(dir, "a.gz"));
+            File.WriteAllText(Path.Combine(dir, "n.txt"), "42");
+            CompressionInfo single = CompressionService.Compress(Path.Combine(dir, "n.txt"), Path.Combine(dir, "n.gz"));
             Assert.Single(single.Files);
-            Assert.Matches(@"^0,/a\.txt,\d+,5alpha\n$", gunzip(Path.Combine(dir, "a.gz")));
+            Assert.Matches(@"^0,/n\.txt,\d+,2\n42\n$", gunzip(Path.Combine(dir, "n.gz")));
             Directory.Delete(dir, true);
         }
 

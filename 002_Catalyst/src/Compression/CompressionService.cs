@@ -43,10 +43,10 @@ namespace Catalyst.Compression
             {
                 foreach (UncompressedFileInfo file in info.Files)
                 {
-                    //  [index, relativepath, lastmodified(utc), size]
+                    //  [index, relativepath, lastmodified(utc), size] on a line of its own
                     header = Encoding.Default.GetBytes(
                         String.Format(
-                            "{0},{1},{2},{3}",
+                            "{0},{1},{2},{3}\n",
                             index,
                             file.RelativePath,
                             file.DateLastModified.ToFileTimeUtc(),
