@@ -155,8 +155,7 @@ namespace RelatorioIntegracao.Controllers
             }
         }
 
-        public JsonResult ExportExcel(string firebird = "", string mysql = "", string tipo = "", string datainicio = "",
-                                             string datafim = "", string tipodata = "", string horainicio = "", string horafim = "",
+        public JsonResult ExportExcel(string firebird = "", string mysql = "", string tipo = "", string horainicio = "", string horafim = "",
                                              string diaSemana = "", string agrupamento = "", string requisicao = "", float? variacao = null,
                                              string tpVariacao = "", float? media = null, string tpMedia = "",
                                              string subtipo1 = "", string subtipo2 = "", string subtipo3 = "", string Empresas = "",

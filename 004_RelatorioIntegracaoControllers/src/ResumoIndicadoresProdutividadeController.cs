@@ -155,31 +155,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                Filtro filter = new Filtro();
-                if (!string.IsNullOrEmpty(Empresas))
-                {
-                    Empresas = Empresas.Replace("&quot;", "");
-                    filter.AddFiltro("empresas", Empresas, string.Empty, "lista");
-                }
-                filter.AddFiltro("datarelatorio", dataRelatorio, null, "igual");
-                filter.AddFiltro("horatrabalho", horaTrabalho, null, "igual");
-                filter.AddFiltro("tiporelatorio", tipoRelatorio, null, "igual");
-                filter.AddFiltro("grupo", grupo, null, "lista");
-                filter.AddFiltro("grupo1", grupo1, null, "lista");
-                filter.AddFiltro("grupo2", grupo2, null, "lista");
-
-
-                System.Data.Entity.DbContext context;
-                Dashboard.Dominio.Servicos.Relatorios.ContextConfigService configDB = new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService();
-                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
-                    context = configDB.ConfigMySql(mysql);
-                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
-                    context = configDB.ConfigFirebird(firebird);
-                else
-                    context = new ContextEntity("ConnectionEntity");
-
-                Dashboard.Dominio.Servicos.Relatorios.ResumoIndicadoresProdutividadeService service = new Dashboard.Dominio.Servicos.Relatorios.ResumoIndicadoresProdutividadeService(context, filter);
-
+                var service = Servico(firebird, mysql, Empresas, dataRelatorio, horaTrabalho, tipoRelatorio, grupo, grupo1, grupo2);
                 return new JsonResult() { Data = service.GenerateExcel(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }
             catch (Exception ex)
@@ -255,30 +231,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                Filtro filter = new Filtro();
-                if (!string.IsNullOrEmpty(Empresas))
-                {
-                    Empresas = Empresas.Replace("&quot;", "");
-                    filter.AddFiltro("empresas", Empresas, string.Empty, "lista");
-                }
-                filter.AddFiltro("datarelatorio", dataRelatorio, null, "igual");
-                filter.AddFiltro("horatrabalho", horaTrabalho, null, "igual");
-                filter.AddFiltro("tiporelatorio", tipoRelatorio, null, "igual");
-                filter.AddFiltro("grupo", grupo, null, "lista");
-                filter.AddFiltro("grupo1", grupo1, null, "lista");
-                filter.AddFiltro("grupo2", grupo2, null, "lista");
-
-                System.Data.Entity.DbContext context;
-                Dashboard.Dominio.Servicos.Relatorios.ContextConfigService configDB = new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService();
-                if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
-                    context = configDB.ConfigMySql(mysql);
-                else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
-                    context = configDB.ConfigFirebird(firebird);
-                else
-                    context = new ContextEntity("ConnectionEntity");
-
-                Dashboard.Dominio.Servicos.Relatorios.ResumoIndicadoresProdutividadeService service = new Dashboard.Dominio.Servicos.Relatorios.ResumoIndicadoresProdutividadeService(context, filter);
-
+                var service = Servico(firebird, mysql, Empresas, dataRelatorio, horaTrabalho, tipoRelatorio, grupo, grupo1, grupo2);
                 return new JsonResult() { Data = service.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }
             catch (Exception ex)
@@ -286,6 +239,35 @@ namespace RelatorioIntegracao.Controllers
                 Infraestrutura.ElmahLog.Logger.Error(ex);
                 return null;
             }
+        }
+
+        // The report that ExportExcel and ExportPdf export, with their filters.
+        private Dashboard.Dominio.Servicos.Relatorios.ResumoIndicadoresProdutividadeService Servico(string firebird, string mysql, string Empresas, string dataRelatorio,
+                                    string horaTrabalho, string tipoRelatorio, string grupo, string grupo1, string grupo2)
+        {
+            Filtro filter = new Filtro();
+            if (!string.IsNullOrEmpty(Empresas))
+            {
+                Empresas = Empresas.Replace("&quot;", "");
+                filter.AddFiltro("empresas", Empresas, string.Empty, "lista");
+            }
+            filter.AddFiltro("datarelatorio", dataRelatorio, null, "igual");
+            filter.AddFiltro("horatrabalho", horaTrabalho, null, "igual");
+            filter.AddFiltro("tiporelatorio", tipoRelatorio, null, "igual");
+            filter.AddFiltro("grupo", grupo, null, "lista");
+            filter.AddFiltro("grupo1", grupo1, null, "lista");
+            filter.AddFiltro("grupo2", grupo2, null, "lista");
+
+            System.Data.Entity.DbContext context;
+            Dashboard.Dominio.Servicos.Relatorios.ContextConfigService configDB = new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService();
+            if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
+                context = configDB.ConfigMySql(mysql);
+            else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
+                context = configDB.ConfigFirebird(firebird);
+            else
+                context = new ContextEntity("ConnectionEntity");
+
+            return new Dashboard.Dominio.Servicos.Relatorios.ResumoIndicadoresProdutividadeService(context, filter);
         }
     }
 }
