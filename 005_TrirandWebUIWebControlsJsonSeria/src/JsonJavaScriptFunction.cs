@@ -3,11 +3,10 @@ namespace Trirand.Web.UI.WebControls.JsonSerializationClasses {
         string _name;
 
         /// <summary>
-        /// The JS function ot be serialized
+        /// The JS function to be serialized
         /// </summary>
         /// <param name="name">the name of the JS function</param>
         public JsonJavaScriptFunction(string name) {
-            // Kept exactly as given; null or empty names are accepted.
             _name = name;
         }
 
