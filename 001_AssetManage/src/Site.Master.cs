@@ -24,15 +24,15 @@ namespace AssetManage
                 case "contact":
                 case "detail":
                 case "email":
-                    var ele = (HtmlGenericControl)FindControl(pageId);
-                    ele.Attributes.Add("class", "active");
+                    var item = (HtmlGenericControl)FindControl(pageId);
+                    item.Attributes.Add("class", "active");
                     break;
 
                 case "login":
                 case "register":
                 case "changepassword":
-                    var eleL = (HtmlGenericControl)LoginControl.FindControl(pageId);
-                    eleL.Attributes.Add("class", "active");
+                    var loginItem = (HtmlGenericControl)LoginControl.FindControl(pageId);
+                    loginItem.Attributes.Add("class", "active");
                     break;
             }
         }

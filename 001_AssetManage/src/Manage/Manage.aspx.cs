@@ -12,7 +12,7 @@ namespace AssetManage.Manage
     {
         private static string _expenseDeleteSql = "DELETE FROM [Public] WHERE [ID] = @ID";
         private static string _expenseInsertSql = "INSERT INTO [Public] ([Time], [Expense], [Item]) VALUES (Now(), @Expense, @Item)";
-        private static string _expenseSeleteSql = "SELECT * FROM [Public] ORDER BY [Time] DESC";
+        private static string _expenseSelectSql = "SELECT * FROM [Public] ORDER BY [Time] DESC";
         private static string _expenseUpdateSql = "UPDATE [Public] SET [Expense] = @Expense, [Item] = @Item WHERE [ID] = @ID";
         private const string ExpenseTableKey = "ExpenseTable";
 
@@ -43,9 +43,9 @@ namespace AssetManage.Manage
             Expense_SqlDataSource.UpdateCommand = "UPDATE [" + table + "] SET [Expense] = @Expense, [Item] = @Item WHERE [ID] = @ID";
 
             // Calculate this account balance.
-            decimal b = AccountManage.GetBalance(UserID.SelectedValue);
-            Balance.ForeColor = Color.FromName(b >= 0 ? "#3c763d" : "#a94442");
-            Balance.Text = Math.Round(b, 2).ToString("0.00");
+            decimal balance = AccountManage.GetBalance(UserID.SelectedValue);
+            Balance.ForeColor = Color.FromName(balance >= 0 ? "#3c763d" : "#a94442");
+            Balance.Text = Math.Round(balance, 2).ToString("0.00");
         }
 
         protected void UserID_DataBound(object sender, EventArgs e)
