@@ -593,8 +593,7 @@ namespace Catalyst
 
             if (val != null)
             {
-                Tools tools = new Tools();
-                return tools.ConvertType<T>(val);
+                return new Tools().ConvertType<T>(val);
             }else
                 return default(T);
         }
@@ -639,18 +638,18 @@ namespace Catalyst
                             DataRelationMapping mapping = (DataRelationMapping)getter.Value;
                             string relatedTableName = mapping.RelatedTable.TableName;
 
-                            string mappedValue = null;
+                            string mappedForeignKey = null;
 
                             ensureFullTableSchema();
 
                             // Only relations where this table holds the foreign key are written.
-                            // With no match, mappedValue stays null, no column matches, and
+                            // With no match, mappedForeignKey stays null, no column matches, and
                             // nothing is set.
                             foreach (TableSchema.ForeignKeyTable fk in table.ForeignKeys)
                             {
                                 if (fk.Name == relatedTableName)
                                 {
-                                    mappedValue = fk.ColumnName;
+                                    mappedForeignKey = fk.ColumnName;
                                     break;
                                 }
                             }
@@ -658,7 +657,7 @@ namespace Catalyst
                             // The column must exist in this table before it is written.
                             foreach (TableSchema.TableColumn column in table.Columns)
                             {
-                                if (column.ColumnName == mappedValue)
+                                if (column.ColumnName == mappedForeignKey)
                                 {
                                     try
                                     {
@@ -670,7 +669,7 @@ namespace Catalyst
                                         {
                                             primaryKeyValue = mapping.Value;
                                         }
-                                        SetColumnValue(mappedValue, primaryKeyValue);
+                                        SetColumnValue(mappedForeignKey, primaryKeyValue);
                                     }
                                     catch (NullReferenceException) { }
                                     break;
@@ -754,8 +753,7 @@ namespace Catalyst
         }
         public virtual void Save(Guid userID)
         {
-            string modifyBy = userID.ToString();
-            Save(modifyBy);
+            Save(userID.ToString());
         }
         /// <summary>
         /// Before the base save, each column not backed by a data mapping that is unread or
