@@ -392,9 +392,7 @@ namespace Catalyst
         /// </summary>
         public virtual void Save(Guid userID)
         {
-            string userName = userID.ToString();
-
-            this.Save(userName);
+            this.Save(userID.ToString());
         }
 
         /// <summary>

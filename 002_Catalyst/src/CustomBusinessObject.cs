@@ -42,10 +42,9 @@ namespace Catalyst
 			// Convert the value type if necessary
 			if (value != null)
 			{
-				Tools tools = new Tools();
 				// Null values skip conversion and return default(T), so a null read as int gives
 				// 0.
-				return tools.ConvertType<T>(value);
+				return new Tools().ConvertType<T>(value);
 			}
 			else
 				return default(T);

@@ -44,22 +44,22 @@ namespace Catalyst
         /// All constructors chain to the four-argument one; any argument not given is null.
         /// </summary>
         public DataRelationMapping(string Name, TableSchema.Table RelatedTable, HashSet<SubSonic.Aggregate> Aggregates)
-            : this(Name, RelatedTable, (string)null, Aggregates)
+            : this(Name, RelatedTable, null, Aggregates)
         {
         }
         public DataRelationMapping(string Name, TableSchema.Table RelatedTable)
-            : this(Name, RelatedTable, (string)null, (HashSet<SubSonic.Aggregate>)null)
+            : this(Name, RelatedTable, null, null)
         {
         }
         public DataRelationMapping(string Name, TableSchema.Table RelatedTable, string ForeignKeyColumnName)
-            : this(Name, RelatedTable, ForeignKeyColumnName, (HashSet<SubSonic.Aggregate>)null)
+            : this(Name, RelatedTable, ForeignKeyColumnName, null)
         {
         }
         /// <summary>
         /// ForeignKeyColumn must not be null; only its column name is kept.
         /// </summary>
         public DataRelationMapping(string Name, TableSchema.Table RelatedTable, TableSchema.TableColumn ForeignKeyColumn)
-            : this(Name, RelatedTable, ForeignKeyColumn.ColumnName, (HashSet<SubSonic.Aggregate>)null)
+            : this(Name, RelatedTable, ForeignKeyColumn.ColumnName, null)
         {
         }
         public DataRelationMapping(string Name, TableSchema.Table RelatedTable, string ForeignKeyColumnName, HashSet<SubSonic.Aggregate> Aggregates)

@@ -67,7 +67,7 @@ namespace Catalyst
 		{
 			// For a reference type, default(T) is null, so a new T is created. For a struct,
 			// default(T) is used as is.
-			Mapping.Value = (T)default(T) == null ? new T() : (T)default(T);
+			Mapping.Value = default(T) == null ? new T() : default(T);
 			this.Add<T>(Mapping);
 		}
 

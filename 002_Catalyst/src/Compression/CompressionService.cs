@@ -120,17 +120,14 @@ namespace Catalyst.Compression
             if (File.Exists(sourcePath))
             {
                 FileInfo file = new FileInfo(sourcePath);
-                UncompressedFileInfo ufi = getUncompressedFileInfo(file.DirectoryName, file);
-                info.Files.Add(ufi);
+                info.Files.Add(getUncompressedFileInfo(file.DirectoryName, file));
             }
             else if (Directory.Exists(sourcePath))
             {
                 DirectoryInfo dir = new DirectoryInfo(sourcePath);
-                UncompressedFileInfo ufi = null;
                 foreach (FileInfo file in dir.GetFiles("*.*",SearchOption.AllDirectories))
                 {
-                    ufi = getUncompressedFileInfo(dir.FullName, file);
-                    info.Files.Add(ufi);
+                    info.Files.Add(getUncompressedFileInfo(dir.FullName, file));
                 }
             }
             else
@@ -159,9 +156,8 @@ namespace Catalyst.Compression
         {
             // 1000 bytes compressed to 250 gives 75. Output larger than input gives a negative
             // value, and 0 uncompressed bytes gives NaN.
-            double decimalPercent = ((double)uncompressedSize - compressedSize) / (double)uncompressedSize;
-            double fullPercent = decimalPercent * 100;
-            return fullPercent;
+            double decimalPercent = ((double)uncompressedSize - compressedSize) / uncompressedSize;
+            return decimalPercent * 100;
         }
         #endregion
     }
