@@ -14,15 +14,15 @@ namespace RelatorioIntegracao.Controllers
 {
     public class ContestacaoResumoAvaliacaoController : Controller
     {
-        public ActionResult Index(string id = "", int? width = new int?(), int? height = new int?(), string firebird = "", string mysql = "", string filtros = "",
+        public ActionResult Index(string id = "", int? width = null, int? height = null, string firebird = "", string mysql = "", string filtros = "",
                                   string titulo = "", string fontColor = "", string backgroundColor = "", string Empresas = "", string Position = "", string requisicaointerna = "")
         {
             try
             {
-                Filtro obj = new Filtro(filtros);
+                Filtro filtro = new Filtro(filtros);
 
                 if (!string.IsNullOrEmpty(Empresas))
-                    obj.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
+                    filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
 
                 DbContext context;
                 ContextConfigService config = new ContextConfigService();
@@ -33,7 +33,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     context = new ContextEntity("ConnectionEntity");
 
-                ContestacaoResumoAvaliacaoService service = new ContestacaoResumoAvaliacaoService(context, obj);
+                ContestacaoResumoAvaliacaoService service = new ContestacaoResumoAvaliacaoService(context, filtro);
 
                 IBaseViewModel data = service.GetParams();
 
@@ -66,23 +66,23 @@ namespace RelatorioIntegracao.Controllers
             }
         }
 
-        public ActionResult GetData(string id = "", int? width = new int?(), int? height = new int?(), string firebird = "", string mysql = "",
+        public ActionResult GetData(string id = "", int? width = null, int? height = null, string firebird = "", string mysql = "",
                                    string titulo = "", string fontColor = "", string backgroundColor = "", string Empresas = "", string Position = "",
                     string datainicio = "", string datafim = "", string empresasRelatorio = "", string setores = "", string requisicao = "")
         {
             try
             {
                 requisicao = Util.Requisicao(requisicao);
-                Filtro obj = new Filtro();
+                Filtro filtro = new Filtro();
 
                 if (!string.IsNullOrEmpty(Empresas))
-                    obj.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
+                    filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
 
-                obj.AddFiltro("data", datainicio, datafim, "entre");
-                obj.AddFiltro("empresasRelatorio", empresasRelatorio, string.Empty, "lista");
-                obj.AddFiltro("setores", setores, string.Empty, "lista");
+                filtro.AddFiltro("data", datainicio, datafim, "entre");
+                filtro.AddFiltro("empresasRelatorio", empresasRelatorio, string.Empty, "lista");
+                filtro.AddFiltro("setores", setores, string.Empty, "lista");
 
-                string filtros = obj.ToString();
+                string filtros = filtro.ToString();
 
                 DbContext context;
                 ContextConfigService config = new ContextConfigService();
@@ -93,7 +93,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     context = new ContextEntity("ConnectionEntity");
 
-                ContestacaoResumoAvaliacaoService service = new ContestacaoResumoAvaliacaoService(context, obj);
+                ContestacaoResumoAvaliacaoService service = new ContestacaoResumoAvaliacaoService(context, filtro);
 
                 service.setTotalWidth(width ?? 0);
 
@@ -136,15 +136,15 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                Filtro obj = new Filtro();
+                Filtro filtro = new Filtro();
 
                 if (!string.IsNullOrEmpty(Empresas))
-                    obj.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
+                    filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
 
-                obj.AddFiltro("data", datainicio, datafim, "entre", "Período");
-                obj.AddFiltro("empresasRelatorio", empresasRelatorio, string.Empty, "lista");
-                obj.AddFiltro("setores", setores, string.Empty, "lista");
-                obj.AddFiltro("login", login, string.Empty, "igual");
+                filtro.AddFiltro("data", datainicio, datafim, "entre", "Período");
+                filtro.AddFiltro("empresasRelatorio", empresasRelatorio, string.Empty, "lista");
+                filtro.AddFiltro("setores", setores, string.Empty, "lista");
+                filtro.AddFiltro("login", login, string.Empty, "igual");
 
                 DbContext context;
                 ContextConfigService config = new ContextConfigService();
@@ -155,7 +155,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     context = new ContextEntity("ConnectionEntity");
 
-                ContestacaoResumoAvaliacaoService service = new ContestacaoResumoAvaliacaoService(context, obj);
+                ContestacaoResumoAvaliacaoService service = new ContestacaoResumoAvaliacaoService(context, filtro);
 
                 return new JsonResult { Data = service.GenerateExcel(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }
@@ -171,15 +171,15 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                Filtro obj = new Filtro();
+                Filtro filtro = new Filtro();
 
                 if (!string.IsNullOrEmpty(Empresas))
-                    obj.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
+                    filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
 
-                obj.AddFiltro("data", datainicio, datafim, "entre");
-                obj.AddFiltro("empresasRelatorio", empresasRelatorio, string.Empty, "lista");
-                obj.AddFiltro("setores", setores, string.Empty, "lista");
-                obj.AddFiltro("login", login, string.Empty, "igual");
+                filtro.AddFiltro("data", datainicio, datafim, "entre");
+                filtro.AddFiltro("empresasRelatorio", empresasRelatorio, string.Empty, "lista");
+                filtro.AddFiltro("setores", setores, string.Empty, "lista");
+                filtro.AddFiltro("login", login, string.Empty, "igual");
 
                 DbContext context;
                 ContextConfigService config = new ContextConfigService();
@@ -190,7 +190,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     context = new ContextEntity("ConnectionEntity");
 
-                ContestacaoResumoAvaliacaoService service = new ContestacaoResumoAvaliacaoService(context, obj);
+                ContestacaoResumoAvaliacaoService service = new ContestacaoResumoAvaliacaoService(context, filtro);
 
                 return new JsonResult { Data = service.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }

@@ -14,15 +14,15 @@ namespace RelatorioIntegracao.Controllers
 {
     public class ContestacaoSinteticoController : Controller
     {
-        public ActionResult Index(string id = "", int? width = new int?(), int? height = new int?(), string firebird = "", string mysql = "", string filtros = "",
+        public ActionResult Index(string id = "", int? width = null, int? height = null, string firebird = "", string mysql = "", string filtros = "",
                                   string titulo = "", string fontColor = "", string backgroundColor = "", string Empresas = "", string Position = "", string requisicaointerna = "")
         {
             try
             {
-                Filtro obj = new Filtro(filtros);
+                Filtro filtro = new Filtro(filtros);
 
                 if (!string.IsNullOrEmpty(Empresas))
-                    obj.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
+                    filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
 
                 DbContext context;
                 ContextConfigService config = new ContextConfigService();
@@ -33,7 +33,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     context = new ContextEntity("ConnectionEntity");
 
-                ContestacaoSinteticoService service = new ContestacaoSinteticoService(context, obj);
+                ContestacaoSinteticoService service = new ContestacaoSinteticoService(context, filtro);
 
                 IBaseViewModel data = service.GetParams();
 
@@ -66,24 +66,24 @@ namespace RelatorioIntegracao.Controllers
             }
         }
 
-        public ActionResult GetData(string id = "", int? width = new int?(), int? height = new int?(), string firebird = "", string mysql = "",
+        public ActionResult GetData(string id = "", int? width = null, int? height = null, string firebird = "", string mysql = "",
                                    string titulo = "", string fontColor = "", string backgroundColor = "", string Empresas = "", string Position = "",
                     string datainicio = "", string datafim = "", string empresasRelatorio = "", string tipoAvaliacao = "", string setores = "", string requisicao = "")
         {
             try
             {
                 requisicao = Util.Requisicao(requisicao);
-                Filtro obj = new Filtro();
+                Filtro filtro = new Filtro();
 
                 if (!string.IsNullOrEmpty(Empresas))
-                    obj.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
+                    filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
 
-                obj.AddFiltro("data", datainicio, datafim, "entre");
-                obj.AddFiltro("empresasRelatorio", empresasRelatorio, string.Empty, "lista");
-                obj.AddFiltro("tipoAvaliacao", tipoAvaliacao, string.Empty, "lista");
-                obj.AddFiltro("setores", setores, string.Empty, "lista");
+                filtro.AddFiltro("data", datainicio, datafim, "entre");
+                filtro.AddFiltro("empresasRelatorio", empresasRelatorio, string.Empty, "lista");
+                filtro.AddFiltro("tipoAvaliacao", tipoAvaliacao, string.Empty, "lista");
+                filtro.AddFiltro("setores", setores, string.Empty, "lista");
 
-                string filtros = obj.ToString();
+                string filtros = filtro.ToString();
 
                 DbContext context;
                 ContextConfigService config = new ContextConfigService();
@@ -94,7 +94,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     context = new ContextEntity("ConnectionEntity");
 
-                ContestacaoSinteticoService service = new ContestacaoSinteticoService(context, obj);
+                ContestacaoSinteticoService service = new ContestacaoSinteticoService(context, filtro);
 
                 service.setTotalWidth(width ?? 0);
 
@@ -137,16 +137,16 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                Filtro obj = new Filtro();
+                Filtro filtro = new Filtro();
 
                 if (!string.IsNullOrEmpty(Empresas))
-                    obj.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
+                    filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
 
-                obj.AddFiltro("data", datainicio, datafim, "entre", "Período");
-                obj.AddFiltro("empresasRelatorio", empresasRelatorio, string.Empty, "lista");
-                obj.AddFiltro("tipoAvaliacao", tipoAvaliacao, string.Empty, "lista");
-                obj.AddFiltro("setores", setores, string.Empty, "lista");
-                obj.AddFiltro("login", login, string.Empty, "igual");
+                filtro.AddFiltro("data", datainicio, datafim, "entre", "Período");
+                filtro.AddFiltro("empresasRelatorio", empresasRelatorio, string.Empty, "lista");
+                filtro.AddFiltro("tipoAvaliacao", tipoAvaliacao, string.Empty, "lista");
+                filtro.AddFiltro("setores", setores, string.Empty, "lista");
+                filtro.AddFiltro("login", login, string.Empty, "igual");
 
                 DbContext context;
                 ContextConfigService config = new ContextConfigService();
@@ -157,7 +157,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     context = new ContextEntity("ConnectionEntity");
 
-                ContestacaoSinteticoService service = new ContestacaoSinteticoService(context, obj);
+                ContestacaoSinteticoService service = new ContestacaoSinteticoService(context, filtro);
 
                 return new JsonResult { Data = service.GenerateExcel(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }
@@ -173,16 +173,16 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                Filtro obj = new Filtro();
+                Filtro filtro = new Filtro();
 
                 if (!string.IsNullOrEmpty(Empresas))
-                    obj.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
+                    filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
 
-                obj.AddFiltro("data", datainicio, datafim, "entre");
-                obj.AddFiltro("empresasRelatorio", empresasRelatorio, string.Empty, "lista");
-                obj.AddFiltro("tipoAvaliacao", tipoAvaliacao, string.Empty, "lista");
-                obj.AddFiltro("setores", setores, string.Empty, "lista");
-                obj.AddFiltro("login", login, string.Empty, "igual");
+                filtro.AddFiltro("data", datainicio, datafim, "entre");
+                filtro.AddFiltro("empresasRelatorio", empresasRelatorio, string.Empty, "lista");
+                filtro.AddFiltro("tipoAvaliacao", tipoAvaliacao, string.Empty, "lista");
+                filtro.AddFiltro("setores", setores, string.Empty, "lista");
+                filtro.AddFiltro("login", login, string.Empty, "igual");
 
                 DbContext context;
                 ContextConfigService config = new ContextConfigService();
@@ -193,7 +193,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     context = new ContextEntity("ConnectionEntity");
 
-                ContestacaoSinteticoService service = new ContestacaoSinteticoService(context, obj);
+                ContestacaoSinteticoService service = new ContestacaoSinteticoService(context, filtro);
 
                 return new JsonResult { Data = service.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }

@@ -14,14 +14,14 @@ namespace RelatorioIntegracao.Controllers
 {
     public class ContestacaoTempoAvaliacaoRespostaController : Controller
     {
-        public ActionResult Index(string id = "", int? width = new int?(), int? height = new int?(), string firebird = "", string mysql = "", string filtros = "",
+        public ActionResult Index(string id = "", int? width = null, int? height = null, string firebird = "", string mysql = "", string filtros = "",
                                   string titulo = "", string fontColor = "", string backgroundColor = "", string Empresas = "", string Position = "", string requisicaointerna = "")
         {
             try
             {
-                Filtro obj = new Filtro(filtros);
+                Filtro filtro = new Filtro(filtros);
                 if (!string.IsNullOrEmpty(Empresas))
-                    obj.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
+                    filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
 
                 DbContext context;
                 ContextConfigService config = new ContextConfigService();
@@ -32,7 +32,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     context = new ContextEntity("ConnectionEntity");
 
-                ContestacaoTempoAvaliacaoRespostaService service = new ContestacaoTempoAvaliacaoRespostaService(context, obj);
+                ContestacaoTempoAvaliacaoRespostaService service = new ContestacaoTempoAvaliacaoRespostaService(context, filtro);
 
                 IBaseViewModel data = service.GetParams();
 
@@ -65,24 +65,24 @@ namespace RelatorioIntegracao.Controllers
             }
         }
 
-        public ActionResult GetData(string id = "", int? width = new int?(), int? height = new int?(), string firebird = "", string mysql = "",
+        public ActionResult GetData(string id = "", int? width = null, int? height = null, string firebird = "", string mysql = "",
                                    string titulo = "", string fontColor = "", string backgroundColor = "", string Empresas = "", string Position = "",
                     string datainicio = "", string datafim = "", string empresasRelatorio = "", string setores = "", string requisicao = "", string temporesposta = "")
         {
             try
             {
                 requisicao = Util.Requisicao(requisicao);
-                Filtro obj = new Filtro();
+                Filtro filtro = new Filtro();
 
                 if (!string.IsNullOrEmpty(Empresas))
-                    obj.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
+                    filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
 
-                obj.AddFiltro("data", datainicio, datafim, "entre");
-                obj.AddFiltro("empresasRelatorio", empresasRelatorio, string.Empty, "lista");
-                obj.AddFiltro("setores", setores, string.Empty, "lista");
-                obj.AddFiltro("temporesposta", temporesposta, string.Empty, "igual");
+                filtro.AddFiltro("data", datainicio, datafim, "entre");
+                filtro.AddFiltro("empresasRelatorio", empresasRelatorio, string.Empty, "lista");
+                filtro.AddFiltro("setores", setores, string.Empty, "lista");
+                filtro.AddFiltro("temporesposta", temporesposta, string.Empty, "igual");
 
-                string filtros = obj.ToString();
+                string filtros = filtro.ToString();
 
                 DbContext context;
                 ContextConfigService config = new ContextConfigService();
@@ -93,7 +93,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     context = new ContextEntity("ConnectionEntity");
 
-                ContestacaoTempoAvaliacaoRespostaService service = new ContestacaoTempoAvaliacaoRespostaService(context, obj);
+                ContestacaoTempoAvaliacaoRespostaService service = new ContestacaoTempoAvaliacaoRespostaService(context, filtro);
 
                 service.setTotalWidth(width ?? 0);
 
@@ -136,16 +136,16 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                Filtro obj = new Filtro();
+                Filtro filtro = new Filtro();
 
                 if (!string.IsNullOrEmpty(Empresas))
-                    obj.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
+                    filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
 
-                obj.AddFiltro("data", datainicio, datafim, "entre", "Período");
-                obj.AddFiltro("empresasRelatorio", empresasRelatorio, string.Empty, "lista");
-                obj.AddFiltro("setores", setores, string.Empty, "lista");
-                obj.AddFiltro("temporesposta", temporesposta, string.Empty, "igual");
-                obj.AddFiltro("login", login, string.Empty, "igual");
+                filtro.AddFiltro("data", datainicio, datafim, "entre", "Período");
+                filtro.AddFiltro("empresasRelatorio", empresasRelatorio, string.Empty, "lista");
+                filtro.AddFiltro("setores", setores, string.Empty, "lista");
+                filtro.AddFiltro("temporesposta", temporesposta, string.Empty, "igual");
+                filtro.AddFiltro("login", login, string.Empty, "igual");
 
                 DbContext context;
                 ContextConfigService config = new ContextConfigService();
@@ -156,7 +156,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     context = new ContextEntity("ConnectionEntity");
 
-                ContestacaoTempoAvaliacaoRespostaService service = new ContestacaoTempoAvaliacaoRespostaService(context, obj);
+                ContestacaoTempoAvaliacaoRespostaService service = new ContestacaoTempoAvaliacaoRespostaService(context, filtro);
 
                 return new JsonResult { Data = service.GenerateExcel(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }
@@ -172,16 +172,16 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                Filtro obj = new Filtro();
+                Filtro filtro = new Filtro();
 
                 if (!string.IsNullOrEmpty(Empresas))
-                    obj.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
+                    filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
 
-                obj.AddFiltro("data", datainicio, datafim, "entre");
-                obj.AddFiltro("empresasRelatorio", empresasRelatorio, string.Empty, "lista");
-                obj.AddFiltro("setores", setores, string.Empty, "lista");
-                obj.AddFiltro("temporesposta", temporesposta, string.Empty, "igual");
-                obj.AddFiltro("login", login, string.Empty, "igual");
+                filtro.AddFiltro("data", datainicio, datafim, "entre");
+                filtro.AddFiltro("empresasRelatorio", empresasRelatorio, string.Empty, "lista");
+                filtro.AddFiltro("setores", setores, string.Empty, "lista");
+                filtro.AddFiltro("temporesposta", temporesposta, string.Empty, "igual");
+                filtro.AddFiltro("login", login, string.Empty, "igual");
 
                 DbContext context;
                 ContextConfigService config = new ContextConfigService();
@@ -192,7 +192,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     context = new ContextEntity("ConnectionEntity");
 
-                ContestacaoTempoAvaliacaoRespostaService service = new ContestacaoTempoAvaliacaoRespostaService(context, obj);
+                ContestacaoTempoAvaliacaoRespostaService service = new ContestacaoTempoAvaliacaoRespostaService(context, filtro);
 
                 return new JsonResult { Data = service.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }

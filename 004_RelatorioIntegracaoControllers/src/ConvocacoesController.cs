@@ -21,22 +21,22 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                var filtr = new Filtro(filtros);
+                var filtro = new Filtro(filtros);
 
                 if (!string.IsNullOrEmpty(Empresas))
                 {
                     Empresas = Empresas.Replace("&quot;", "\"");
-                    filtr.AddFiltro("empresas", Empresas, string.Empty, "lista");
+                    filtro.AddFiltro("empresas", Empresas, string.Empty, "lista");
                 }
 
                 if (!string.IsNullOrEmpty(id)) return new JsonResult { JsonRequestBehavior = JsonRequestBehavior.AllowGet };
 
-                filtr.AddFiltro("data", DateTime.Now.ToString("dd/MM/yyyy"), DateTime.Now.ToString("dd/MM/yyyy"), "entre");
+                filtro.AddFiltro("data", DateTime.Now.ToString("dd/MM/yyyy"), DateTime.Now.ToString("dd/MM/yyyy"), "entre");
 
                 var serviceConfig = new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService();
                 var context = serviceConfig.ConfigMySql(mysql);
 
-                var report = new ConvocacoesService(context, filtr);
+                var report = new ConvocacoesService(context, filtro);
                 var data = report.GetParams();
                 Util.SetRequisicaoInterna = requisicaointerna.Trim().ToLower().Equals("1");
 

@@ -24,10 +24,10 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                Filtro m = new Filtro(filtros);
+                Filtro filtro = new Filtro(filtros);
 
                 if (!string.IsNullOrEmpty(Empresas))
-                    m.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), "", "lista");
+                    filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), "", "lista");
 
                 System.Data.Entity.DbContext context;
 
@@ -39,7 +39,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     context = new ContextEntity("ConnectionEntity");
 
-                HistoricoxHodometroAgrupadoService hodometroService = new HistoricoxHodometroAgrupadoService(context, m);
+                HistoricoxHodometroAgrupadoService hodometroService = new HistoricoxHodometroAgrupadoService(context, filtro);
                
                 IBaseViewModel model = hodometroService.GetParams();
 
@@ -80,14 +80,14 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                Filtro m = new Filtro(HttpUtility.HtmlDecode(HttpUtility.UrlDecode(filtros)));
+                Filtro filtro = new Filtro(HttpUtility.HtmlDecode(HttpUtility.UrlDecode(filtros)));
 
                 if (!string.IsNullOrEmpty(Empresas))
-                    m.AddFiltro("empresas", Empresas.Replace("&quot;", "\""), "", "lista");
+                    filtro.AddFiltro("empresas", Empresas.Replace("&quot;", "\""), "", "lista");
 
-                m.AddFiltro("data", datainicio, datafim, "entre");
+                filtro.AddFiltro("data", datainicio, datafim, "entre");
 
-                m.AddFiltro("veiculos", veiculos, "", "lista");
+                filtro.AddFiltro("veiculos", veiculos, "", "lista");
 
                 System.Data.Entity.DbContext context;
 
@@ -99,7 +99,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     context = new ContextEntity("ConnectionEntity");
 
-                Services service = new HistoricoxHodometroAgrupadoService(context, m);
+                Services service = new HistoricoxHodometroAgrupadoService(context, filtro);
 
                 return new JsonResult()
                 {
@@ -118,14 +118,14 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                Filtro m = new Filtro(HttpUtility.HtmlDecode(HttpUtility.UrlDecode(filtros)));
+                Filtro filtro = new Filtro(HttpUtility.HtmlDecode(HttpUtility.UrlDecode(filtros)));
 
                 if (!string.IsNullOrEmpty(Empresas))
-                    m.AddFiltro("empresas", Empresas.Replace("&quot;", "\""), "", "lista");
+                    filtro.AddFiltro("empresas", Empresas.Replace("&quot;", "\""), "", "lista");
 
-                m.AddFiltro("data", datainicio, datafim, "entre");
+                filtro.AddFiltro("data", datainicio, datafim, "entre");
 
-                m.AddFiltro("veiculos", veiculos, "", "lista");
+                filtro.AddFiltro("veiculos", veiculos, "", "lista");
 
                 System.Data.Entity.DbContext context;
 
@@ -137,7 +137,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     context = new ContextEntity("ConnectionEntity");
 
-                Services service = new HistoricoxHodometroAgrupadoService(context, m);
+                Services service = new HistoricoxHodometroAgrupadoService(context, filtro);
 
                 return new JsonResult()
                 {
@@ -159,14 +159,14 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                Filtro m = new Filtro();
+                Filtro filtro = new Filtro();
 
                 if (!string.IsNullOrEmpty(Empresas))
-                    m.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), "", "lista");
+                    filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), "", "lista");
 
-                m.AddFiltro("tipo_veiculo", tipo_veiculo, null, "lista");
+                filtro.AddFiltro("tipo_veiculo", tipo_veiculo, null, "lista");
 
-                m.AddFiltro("operacoes", operacoes, null, "lista");
+                filtro.AddFiltro("operacoes", operacoes, null, "lista");
                 System.Data.Entity.DbContext context;
 
                 ContextConfigService contextConfig = new ContextConfigService();
@@ -177,7 +177,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     context = new ContextEntity("ConnectionEntity");
 
-                HistoricoxHodometroAgrupadoService history = new HistoricoxHodometroAgrupadoService(context, m);
+                HistoricoxHodometroAgrupadoService history = new HistoricoxHodometroAgrupadoService(context, filtro);
 
                 return Json(history.LoadVeiculos(tipo_veiculo,operacoes),
                     JsonRequestBehavior.AllowGet);
@@ -203,15 +203,15 @@ namespace RelatorioIntegracao.Controllers
                 IBaseViewModel objViewModel;
 
 
-                Filtro m = new Filtro();
+                Filtro filtro = new Filtro();
                 if (!string.IsNullOrEmpty(Empresas))
-                    m.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), "", "lista");
-                m.AddFiltro("data", datainicio, datafim, "entre");
-                m.AddFiltro("veiculos", veiculos, "", "lista");
+                    filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), "", "lista");
+                filtro.AddFiltro("data", datainicio, datafim, "entre");
+                filtro.AddFiltro("veiculos", veiculos, "", "lista");
 
 
 
-                string filtros = m.ToString();
+                string filtros = filtro.ToString();
 
 
                 System.Data.Entity.DbContext context;
@@ -224,11 +224,11 @@ namespace RelatorioIntegracao.Controllers
                 else
                     context = new ContextEntity("ConnectionEntity");
 
-                HistoricoxHodometroAgrupadoService linhaService = new HistoricoxHodometroAgrupadoService(context, m);
-                linhaService.setTotalWidth(width ?? 0);
+                HistoricoxHodometroAgrupadoService hodometroService = new HistoricoxHodometroAgrupadoService(context, filtro);
+                hodometroService.setTotalWidth(width ?? 0);
 
 
-                objViewModel = linhaService.GetData();
+                objViewModel = hodometroService.GetData();
 
 
 
