@@ -95,9 +95,9 @@ namespace RelatorioIntegracao.Controllers
                                       : new ContextEntity("ConnectionEntity");
                     else
                         context = serviceConfig.ConfigMySql(mysql);
-                    var data = new ControleEnvioConsumoService(context, filtro);
+                    var report = new ControleEnvioConsumoService(context, filtro);
 
-                    return Json(data.ExportJSon(),JsonRequestBehavior.AllowGet);
+                    return Json(report.ExportJSon(),JsonRequestBehavior.AllowGet);
                 }
                 return null;
             }

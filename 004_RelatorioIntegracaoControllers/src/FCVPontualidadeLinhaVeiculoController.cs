@@ -94,10 +94,10 @@ namespace RelatorioIntegracao.Controllers
                     else
                         contexto = new ContextEntity("ConnectionEntity");
 
-                var fcvPorLinhaVeiculoService = new FCVPontualidadeLinhaVeiculoService(contexto, filtros);
-                fcvPorLinhaVeiculoService.setTotalWidth(width ?? 0);
+                var fcvPontualidadeLinhaVeiculoService = new FCVPontualidadeLinhaVeiculoService(contexto, filtros);
+                fcvPontualidadeLinhaVeiculoService.setTotalWidth(width ?? 0);
 
-                var dados = fcvPorLinhaVeiculoService.GetData(false);
+                var dados = fcvPontualidadeLinhaVeiculoService.GetData(false);
 
                 if (dados != null)
                 {

@@ -229,9 +229,9 @@ namespace RelatorioIntegracao.Controllers
                     else
                         contexto = new ContextEntity("ConnectionEntity");
 
-                var fcvPorVeiculoLinhaService = new FCVPorLinhaVeiculoService(contexto, filtros);
+                var fcvPorLinhaVeiculoService = new FCVPorLinhaVeiculoService(contexto, filtros);
 
-                return Json(fcvPorVeiculoLinhaService.LoadLinhas(), JsonRequestBehavior.AllowGet);
+                return Json(fcvPorLinhaVeiculoService.LoadLinhas(), JsonRequestBehavior.AllowGet);
             }
             catch (Exception ex)
             {
