@@ -65,9 +65,7 @@ namespace RelatorioIntegracao.Controllers
                     filtro.AddFiltro("empresas", Empresas, string.Empty, "lista");
 
                 var reportFilter = new ControleAbastecimentoService(filtro);
-                var result = reportFilter.GetFilter();
-
-                return (result);
+                return reportFilter.GetFilter();
             }
             catch (Exception ex)
             {

@@ -79,8 +79,7 @@ namespace RelatorioIntegracao.Controllers
                         filtroObj.AddFiltro("empresas", Empresas, string.Empty, "lista");
 
                     var service = new FCVMultilinhasService(filtroObj);
-                    var result = service.GetFilter();
-                    return result;
+                    return service.GetFilter();
                 }
             }
             catch (Exception ex)

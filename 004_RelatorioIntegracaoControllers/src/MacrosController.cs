@@ -7,7 +7,6 @@ using Dashboard.Dominio.Servicos.Relatorios;
 using Dashboard.Dominio.ViewModel;
 using Infraestrutura.ElmahLog;
 using System;
-using System.Collections.Generic;
 using System.Web.Configuration;
 using System.Web.Mvc;
 
@@ -22,8 +21,6 @@ namespace RelatorioIntegracao.Controllers
 
             try
             {
-                service = null;
-
                 var contextconfigService = new ContextConfigService();
 
                 var usarMySql = !string.IsNullOrEmpty( mysql.Replace( ",", "" ) );
@@ -74,7 +71,7 @@ namespace RelatorioIntegracao.Controllers
                 filtro.AddFiltro( "data", "", "", "hoje" );
 
                 var macros = GetMacros( mysql, firebird, filtro );
-                var retorno = (IBaseViewModel)macros.GetParams();
+                var retorno = macros.GetParams();
                 Util.SetRequisicaoInterna = requisicaointerna.Trim().ToLower().Equals("1");
 
                 retorno.id = id;
@@ -88,7 +85,7 @@ namespace RelatorioIntegracao.Controllers
                 retorno.ViewAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "Macros/ExportPdf";
                 retorno.ServerAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna];
 
-                var dados = (Dictionary<string, object>)retorno.dados;
+                var dados = retorno.dados;
                 dados.Add( "ViewAddressVeiculos", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "Macros/LoadVeiculos" );
                 dados.Add( "ViewAddressMacro", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "Macros/LoadMacros" );
                 dados.Add( "ViewAddressFiltrosMacro", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "Macros/LoadFiltrosMacros" );
@@ -193,7 +190,7 @@ namespace RelatorioIntegracao.Controllers
                     return new JsonResult() { JsonRequestBehavior = JsonRequestBehavior.AllowGet };
 
                 var service = GetMacros( mysql, firebird, filtro );
-                var retorno = (IBaseViewModel)service.GetData( withoutPlugin: false );
+                var retorno = service.GetData( withoutPlugin: false );
 
                 retorno.id = id;
                 retorno.width = width;
@@ -204,7 +201,7 @@ namespace RelatorioIntegracao.Controllers
 
                 retorno.ViewAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "Macros/ExportPdf";
                 retorno.ServerAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna];
-                ((Dictionary<string, object>)retorno.dados).Add( "ViewAddressExcel", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "Macros/ExportExcel" );
+                retorno.dados.Add( "ViewAddressExcel", WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "Macros/ExportExcel" );
 
                 return View( "Index", retorno );
             }
@@ -222,9 +219,7 @@ namespace RelatorioIntegracao.Controllers
                 Filtro filtro = new Filtro( System.Web.HttpUtility.HtmlDecode( System.Web.HttpUtility.UrlDecode( filtros ) ) );
 
                 var service = GetMacros( mysql, firebird, filtro );
-                var retorno = service.GeneratePDF();
-
-                return new JsonResult() { Data = retorno, JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+                return new JsonResult() { Data = service.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }
             catch ( Exception ex )
             {
@@ -240,9 +235,7 @@ namespace RelatorioIntegracao.Controllers
                 Filtro filtro = new Filtro( System.Web.HttpUtility.HtmlDecode( System.Web.HttpUtility.UrlDecode( filtros ) ) );
 
                 var service = GetMacros( mysql, firebird, filtro );
-                var retorno = service.GenerateExcel();
-
-                return new JsonResult() { Data = retorno, JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+                return new JsonResult() { Data = service.GenerateExcel(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }
             catch ( Exception ex )
             {

@@ -42,7 +42,7 @@ namespace RelatorioIntegracao.Controllers
 
                     Services service = new OperacionalSinteticoService( new Repository<SetoresRealizados>( context ), new Repository<SetoresAtivos>( context ), filtro );
 
-                    var retorno = (IBaseViewModel)service.GetData( withoutPlugin: false );
+                    var retorno = service.GetData( withoutPlugin: false );
                     retorno.id = id;
                     retorno.width = width;
                     retorno.height = height;
@@ -68,8 +68,7 @@ namespace RelatorioIntegracao.Controllers
                         filtro.AddFiltro( "empresas", Empresas, string.Empty, "lista" );
 
                     var service = new OperacionalSinteticoService( filtro );
-                    var retorno = service.GetFilter();
-                    return retorno;
+                    return service.GetFilter();
                 }
             }
             catch ( Exception ex )

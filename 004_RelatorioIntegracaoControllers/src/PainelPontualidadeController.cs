@@ -90,9 +90,7 @@ namespace RelatorioIntegracao.Controllers
                         objFiltro.AddFiltro("empresas", Empresas, "", "lista");
 
                     Services service = new PainelPontualidadeService(objFiltro);
-                    JsonResult objJson = service.GetFilter();
-
-                    return objJson;
+                    return service.GetFilter();
 
                 }
             }
