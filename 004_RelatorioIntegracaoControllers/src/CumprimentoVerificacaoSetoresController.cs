@@ -81,9 +81,7 @@ namespace RelatorioIntegracao.Controllers
 
                     CumprimentoVerificacaoSetoresService service = new CumprimentoVerificacaoSetoresService(objFiltro);
 
-                    JsonResult model = service.GetFilter();
-
-                    return model;
+                    return service.GetFilter();
                 }
             }
             catch (Exception e)
@@ -96,10 +94,10 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                Filtro m = new Filtro(HttpUtility.HtmlDecode(HttpUtility.UrlDecode(filtros)));
+                Filtro filtro = new Filtro(HttpUtility.HtmlDecode(HttpUtility.UrlDecode(filtros)));
 
                 if (!string.IsNullOrEmpty(Empresas))
-                    m.AddFiltro("empresas", Empresas.Replace("&quot;", "\""), "", "lista");
+                    filtro.AddFiltro("empresas", Empresas.Replace("&quot;", "\""), "", "lista");
 
                 System.Data.Entity.DbContext context;
 
@@ -115,7 +113,7 @@ namespace RelatorioIntegracao.Controllers
                 Services service = new CumprimentoVerificacaoSetoresService(
                     new Repository<Dashboard.Contexto.Models.SetoresRealizados>(context),
                     new Repository<Dashboard.Contexto.Models.Motoristas>(context),
-                    m);
+                    filtro);
 
                 return new JsonResult()
                 {
@@ -134,10 +132,10 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                Filtro m = new Filtro(HttpUtility.HtmlDecode(HttpUtility.UrlDecode(filtros)));
+                Filtro filtro = new Filtro(HttpUtility.HtmlDecode(HttpUtility.UrlDecode(filtros)));
 
                 if (!string.IsNullOrEmpty(Empresas))
-                    m.AddFiltro("empresas", Empresas.Replace("&quot;", "\""), "", "lista");
+                    filtro.AddFiltro("empresas", Empresas.Replace("&quot;", "\""), "", "lista");
 
                 System.Data.Entity.DbContext context;
 
@@ -153,7 +151,7 @@ namespace RelatorioIntegracao.Controllers
                 Services service = new CumprimentoVerificacaoSetoresService(
                     new Repository<Dashboard.Contexto.Models.SetoresRealizados>(context),
                     new Repository<Dashboard.Contexto.Models.Motoristas>(context),
-                    m);
+                    filtro);
 
                 return new JsonResult()
                 {

@@ -78,9 +78,7 @@ namespace RelatorioIntegracao.Controllers
 
                     DemandasDiaSemanaService service = new DemandasDiaSemanaService();
 
-                    JsonResult model = service.GetFilter();
-
-                    return model;
+                    return service.GetFilter();
                 }
             }
             catch (Exception e)
@@ -128,7 +126,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                var f = new Filtro(System.Web.HttpUtility.HtmlDecode(System.Web.HttpUtility.UrlDecode(filtros)));
+                var filtro = new Filtro(System.Web.HttpUtility.HtmlDecode(System.Web.HttpUtility.UrlDecode(filtros)));
 
                 var service = new ContextConfigService();
                 System.Data.Entity.DbContext contexto;
@@ -140,7 +138,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     contexto = new ContextEntity("ConnectionEntity");
 
-                Services servico = new DemandasDiaSemanaService(new Repository<Dashboard.Contexto.Models.Demandas>(contexto), f);
+                Services servico = new DemandasDiaSemanaService(new Repository<Dashboard.Contexto.Models.Demandas>(contexto), filtro);
 
                 return new JsonResult { Data = servico.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }

@@ -30,9 +30,9 @@ namespace RelatorioIntegracao.Controllers
 
                 if (string.IsNullOrEmpty(id))
                 {
-                    var f = new Filtro(filtros);
+                    var filtro = new Filtro(filtros);
 
-                    if (!f.ContemValores()) return new JsonResult {JsonRequestBehavior = JsonRequestBehavior.AllowGet};
+                    if (!filtro.ContemValores()) return new JsonResult {JsonRequestBehavior = JsonRequestBehavior.AllowGet};
 
                     //Realiza a troca de conexão
                     var service = new ContextConfigService();
@@ -45,7 +45,7 @@ namespace RelatorioIntegracao.Controllers
                     else
                         contexto = new ContextEntity();
 
-                    Services servico = new DemandasMensaisService(new Repository<Demandas>(contexto), f);
+                    Services servico = new DemandasMensaisService(new Repository<Demandas>(contexto), filtro);
                     servico.setTotalWidth(width ?? 0);
                     servico.setGraphID(Position);
 
@@ -67,9 +67,8 @@ namespace RelatorioIntegracao.Controllers
                 }
                 else
                 {
-                    var service2 = new DemandasMensaisService();
-                    var var = service2.GetFilter();
-                    return var;
+                    var service = new DemandasMensaisService();
+                    return service.GetFilter();
                 }
             }
             catch (Exception ex)
@@ -91,15 +90,15 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                var f = new Filtro(filtros);
-                if (!f.ContemValores()) return new JsonResult {JsonRequestBehavior = JsonRequestBehavior.AllowGet};
+                var filtro = new Filtro(filtros);
+                if (!filtro.ContemValores()) return new JsonResult {JsonRequestBehavior = JsonRequestBehavior.AllowGet};
 
                 DbContext contexto = new ContextEntity();
 
-                f.AddFiltro("mes", eixoX, string.Empty, "igual");
-                f.AddFiltro("nomeStatus", legenda, string.Empty, "igual");
+                filtro.AddFiltro("mes", eixoX, string.Empty, "igual");
+                filtro.AddFiltro("nomeStatus", legenda, string.Empty, "igual");
 
-                Services servico = new DemandasMensaisService(new Repository<Demandas>(contexto), f);
+                Services servico = new DemandasMensaisService(new Repository<Demandas>(contexto), filtro);
                 IBaseViewModel viewModel = servico.GetDataDetalhamento();
 
                 viewModel.id = id;
@@ -121,7 +120,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                var f = new Filtro(System.Web.HttpUtility.HtmlDecode(System.Web.HttpUtility.UrlDecode(filtros)));
+                var filtro = new Filtro(System.Web.HttpUtility.HtmlDecode(System.Web.HttpUtility.UrlDecode(filtros)));
 
                 var service = new ContextConfigService();
                 System.Data.Entity.DbContext contexto;
@@ -133,7 +132,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     contexto = new ContextEntity();
 
-                Services servico = new DemandasMensaisService(new Repository<Demandas>(contexto), f);
+                Services servico = new DemandasMensaisService(new Repository<Demandas>(contexto), filtro);
 
                 return new JsonResult { Data = servico.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }

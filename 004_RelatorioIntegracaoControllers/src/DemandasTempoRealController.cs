@@ -41,7 +41,7 @@ namespace RelatorioIntegracao.Controllers
                     service.setTotalWidth( width ?? 0 );
                     service.setGraphID( Position );
 
-                    var retorno = (IBaseViewModel)service.GetData( withoutPlugin: false );
+                    var retorno = service.GetData( withoutPlugin: false );
                     retorno.id = id;
                     retorno.width = width;
                     retorno.height = height;
@@ -61,8 +61,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                 {
                     var service = new DemandasTempoRealService();
-                    var retorno = service.GetFilter();
-                    return retorno;
+                    return service.GetFilter();
                 }
 
             }
@@ -86,7 +85,7 @@ namespace RelatorioIntegracao.Controllers
                 filtro.AddFiltro( "nomeStatus", legenda, string.Empty, "igual" );
 
                 var service = new DemandasTempoRealService( new Repository<Demandas>( dbcontext ), filtro );
-                var retorno = (IBaseViewModel)service.GetDataDetalhamento();
+                var retorno = service.GetDataDetalhamento();
 
                 retorno.id = id;
                 retorno.filtros = filtros;
@@ -104,7 +103,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                var f = new Filtro(System.Web.HttpUtility.HtmlDecode(System.Web.HttpUtility.UrlDecode(filtros)));
+                var filtro = new Filtro(System.Web.HttpUtility.HtmlDecode(System.Web.HttpUtility.UrlDecode(filtros)));
 
                 var service = new ContextConfigService();
                 System.Data.Entity.DbContext contexto;
@@ -116,7 +115,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     contexto = new ContextEntity("ConnectionEntity");
 
-                Services servico = new DemandasTempoRealService(new Repository<Demandas>(contexto), f);
+                Services servico = new DemandasTempoRealService(new Repository<Demandas>(contexto), filtro);
 
                 return new JsonResult { Data = servico.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }
