@@ -36,7 +36,7 @@ namespace RelatorioIntegracao.Controllers
                         context = oContextConfigService.ConfigFirebird(firebird);
                     else context = new ContextEntity("ConnectionEntity");
                     Services oServices = new PassageirosPorVeiculoService(new Repository<Dashboard.Contexto.Models.ApcEventos>(context), oFiltro);
-                    model = (IBaseViewModel)oServices.GetData(false);
+                    model = oServices.GetData(false);
                     model.id = id;
                     model.width = width;
                     model.height = height;

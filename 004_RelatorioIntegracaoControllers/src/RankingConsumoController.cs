@@ -87,8 +87,8 @@ namespace RelatorioIntegracao.Controllers
 
                 if (!string.IsNullOrEmpty(Empresas))
                     filtrosIn.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista", "");
-                filtrosIn.AddFiltro("tipo", tipo, (string)null, "igual", "");
-                filtrosIn.AddFiltro("agrupamento", agrupamento, (string)null, "igual", "");
+                filtrosIn.AddFiltro("tipo", tipo, null, "igual", "");
+                filtrosIn.AddFiltro("agrupamento", agrupamento, null, "igual", "");
                 filtrosIn.AddFiltro("data", datainicio, datafim, tipodata, "");
                 filtrosIn.AddFiltro("diaSemana", diaSemana, string.Empty, "lista", "");
 
@@ -170,7 +170,7 @@ namespace RelatorioIntegracao.Controllers
                     model.firebird = firebird;
                     model.mysql = mysql;
                     model.filtros = filtros;
-                    model.ServerAddress = WebConfigurationManager.AppSettings[requisicao]; ;
+                    model.ServerAddress = WebConfigurationManager.AppSettings[requisicao];
                     model.DashboardTitle = titulo;
                     model.FontColor = fontColor;
                     model.BackgroundColor = backgroundColor;
@@ -202,8 +202,8 @@ namespace RelatorioIntegracao.Controllers
 
                 if (!string.IsNullOrEmpty(Empresas))
                     filtrosIn.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista", "");
-                filtrosIn.AddFiltro("tipo", tipo, (string)null, "igual", "");
-                filtrosIn.AddFiltro("agrupamento", agrupamento, (string)null, "igual", "");
+                filtrosIn.AddFiltro("tipo", tipo, null, "igual", "");
+                filtrosIn.AddFiltro("agrupamento", agrupamento, null, "igual", "");
                 filtrosIn.AddFiltro("data", datainicio, datafim, tipodata, "");
                 filtrosIn.AddFiltro("diaSemana", diaSemana, string.Empty, "lista", "");
                 filtrosIn.AddFiltro("subtipo", subtipo, string.Empty, "lista", "");

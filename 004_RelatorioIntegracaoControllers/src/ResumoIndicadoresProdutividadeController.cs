@@ -16,7 +16,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                if ((!string.IsNullOrEmpty(id)))
+                if (!string.IsNullOrEmpty(id))
                 {
                     return new JsonResult { JsonRequestBehavior = JsonRequestBehavior.AllowGet };
                 }
@@ -38,7 +38,7 @@ namespace RelatorioIntegracao.Controllers
                     context = new ContextEntity("ConnectionEntity");
 
                 Dashboard.Dominio.Servicos.Relatorios.ResumoIndicadoresProdutividadeService service = new Dashboard.Dominio.Servicos.Relatorios.ResumoIndicadoresProdutividadeService(context, filter);
-                var dados = (Dashboard.Dominio.Interfaces.IBaseViewModel) service.GetParams();
+                var dados = service.GetParams();
                 Dashboard.Dominio.Components.Util.SetRequisicaoInterna = requisicaointerna.Trim().ToLower().Equals("1");
 
                 dados.id = id;
@@ -109,7 +109,7 @@ namespace RelatorioIntegracao.Controllers
                 Dashboard.Dominio.Servicos.Relatorios.ResumoIndicadoresProdutividadeService service = new Dashboard.Dominio.Servicos.Relatorios.ResumoIndicadoresProdutividadeService(context, filter);
                 service.setTotalWidth(width ?? 0);
 
-                var dados = (Dashboard.Dominio.Interfaces.IBaseViewModel)service.GetData(false);
+                var dados = service.GetData(false);
 
                 if (dados != null)
                 {

@@ -76,8 +76,7 @@ namespace RelatorioIntegracao.Controllers
                         filter.AddFiltro("empresas", Empresas, string.Empty, "lista", "");
 
                     Services relatorioService = new UltimaParadaService(filter);
-                    JsonResult html = relatorioService.GetFilter();
-                    return html;
+                    return relatorioService.GetFilter();
                 }
             }
             catch (Exception err)

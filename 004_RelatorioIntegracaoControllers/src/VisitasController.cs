@@ -43,7 +43,7 @@ namespace RelatorioIntegracao.Controllers
 
                     var service = new VisitaService(new Repository<Visitas>(context), filtro);
 
-                    model = (IBaseViewModel)service.GetData(false);                
+                    model = service.GetData(false);                
 
                     model.id = id;
                     model.width = width;
@@ -65,9 +65,8 @@ namespace RelatorioIntegracao.Controllers
                 if (!string.IsNullOrEmpty(Empresas)) filtro2.AddFiltro("empresas", Empresas, string.Empty, "lista");
 
                 var service2 = new VisitaService(filtro2);
-                var result = service2.GetFilter();
 
-                return result;
+                return service2.GetFilter();
             }
             catch (Exception ex)
             {

@@ -41,7 +41,7 @@ namespace RelatorioIntegracao.Controllers
 
                     var service = new VisitasVeiculoService(new Repository<Visitas>(context), filtro);
 
-                    model = (IBaseViewModel)service.GetData(false);
+                    model = service.GetData(false);
 
                     model.id = id;
                     model.width = width;
@@ -62,9 +62,8 @@ namespace RelatorioIntegracao.Controllers
                 var filtro2 = new Filtro(filtros);
                 if (!string.IsNullOrEmpty(Empresas)) filtro2.AddFiltro("empresas", Empresas, string.Empty, "lista");
                 var service2 = new VisitasVeiculoService(filtro2);
-                var result = service2.GetFilter();
 
-                return result;
+                return service2.GetFilter();
             }
             catch (Exception ex)
             {
