@@ -19,19 +19,15 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                Dashboard.Dominio.Servicos.Relatorios.GCEPTPeriodosService service = null;
-
                 DbContext contexto;
 
-                Dashboard.Dominio.Servicos.Relatorios.ContextConfigService contexConfigServices = new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService();
+                Dashboard.Dominio.Servicos.Relatorios.ContextConfigService contextConfigService = new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService();
 
-                if (!string.IsNullOrEmpty(mysql.Replace(",",""))) { contexto = contexConfigServices.ConfigMySql(mysql); }
-                else if (!string.IsNullOrEmpty(firebird.Replace(",", ""))) { contexto = contexConfigServices.ConfigFirebird(firebird); }
+                if (!string.IsNullOrEmpty(mysql.Replace(",",""))) { contexto = contextConfigService.ConfigMySql(mysql); }
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", ""))) { contexto = contextConfigService.ConfigFirebird(firebird); }
                 else { contexto = new Dashboard.Contexto.Data.ContextEntity("ConnectionEntity"); }
                 
-                service = new Dashboard.Dominio.Servicos.Relatorios.GCEPTPeriodosService(new Dashboard.Dominio.Repository<Dashboard.Contexto.Models.GCEPTPeriodos>(contexto),new Dashboard.Dominio.Repository<Dashboard.Contexto.Models.TelemetriaHrom>(contexto), new Dashboard.Dominio.Repository<Dashboard.Contexto.Models.AlarmesHromTelemetria>(contexto), new Dashboard.Dominio.Repository<Dashboard.Contexto.Models.Motoristas> (contexto), new Dashboard.Dominio.Repository<Dashboard.Contexto.Models.DescricaoAlarmesOperacao>(contexto) , new Dashboard.Dominio.Repository<Dashboard.Contexto.Models.GCEPTCriterioDesempate> (contexto),  filtro);
-
-                return service;
+                return new Dashboard.Dominio.Servicos.Relatorios.GCEPTPeriodosService(new Dashboard.Dominio.Repository<Dashboard.Contexto.Models.GCEPTPeriodos>(contexto),new Dashboard.Dominio.Repository<Dashboard.Contexto.Models.TelemetriaHrom>(contexto), new Dashboard.Dominio.Repository<Dashboard.Contexto.Models.AlarmesHromTelemetria>(contexto), new Dashboard.Dominio.Repository<Dashboard.Contexto.Models.Motoristas> (contexto), new Dashboard.Dominio.Repository<Dashboard.Contexto.Models.DescricaoAlarmesOperacao>(contexto) , new Dashboard.Dominio.Repository<Dashboard.Contexto.Models.GCEPTCriterioDesempate> (contexto),  filtro);
             }
             catch (Exception ex)
             {
@@ -63,7 +59,7 @@ namespace RelatorioIntegracao.Controllers
                     filter.AddFiltro("data", "", "", "hoje");
 
                     Dashboard.Dominio.Servicos.Relatorios.GCEPTPeriodosService service = GetService(mysql, firebird, filter);
-                    IBaseViewModel retorno = (IBaseViewModel)service.GetParams();
+                    IBaseViewModel retorno = service.GetParams();
 
                     Util.SetRequisicaoInterna = requisicaointerna.Trim().ToLower().Equals("1");
 
@@ -119,14 +115,14 @@ namespace RelatorioIntegracao.Controllers
 
                     DbContext contexto;
 
-                    Dashboard.Dominio.Servicos.Relatorios.ContextConfigService contexConfigServices = new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService();
+                    Dashboard.Dominio.Servicos.Relatorios.ContextConfigService contextConfigService = new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService();
 
-                    if (!string.IsNullOrEmpty(mysql.Replace(",", ""))) { contexto = contexConfigServices.ConfigMySql(mysql); }
-                    else if (!string.IsNullOrEmpty(firebird.Replace(",", ""))) { contexto = contexConfigServices.ConfigFirebird(firebird); }
+                    if (!string.IsNullOrEmpty(mysql.Replace(",", ""))) { contexto = contextConfigService.ConfigMySql(mysql); }
+                    else if (!string.IsNullOrEmpty(firebird.Replace(",", ""))) { contexto = contextConfigService.ConfigFirebird(firebird); }
                     else { contexto = new Dashboard.Contexto.Data.ContextEntity("ConnectionEntity"); }
                     Dashboard.Dominio.Servicos.Relatorios.GCEPTPeriodosService service = new Dashboard.Dominio.Servicos.Relatorios.GCEPTPeriodosService(new Dashboard.Dominio.Repository<Dashboard.Contexto.Models.GCEPTPeriodos>(contexto), new Dashboard.Dominio.Repository<Dashboard.Contexto.Models.TelemetriaHrom>(contexto), new Dashboard.Dominio.Repository<Dashboard.Contexto.Models.AlarmesHromTelemetria>(contexto), new Dashboard.Dominio.Repository<Dashboard.Contexto.Models.Motoristas>(contexto), new Dashboard.Dominio.Repository<Dashboard.Contexto.Models.DescricaoAlarmesOperacao>(contexto), new Dashboard.Dominio.Repository<Dashboard.Contexto.Models.GCEPTCriterioDesempate>(contexto), filter);
 
-                    retorno = (IBaseViewModel)service.GetData(false);
+                    retorno = service.GetData(false);
 
                     if (retorno != null)
                     {

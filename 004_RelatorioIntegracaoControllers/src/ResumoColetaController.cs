@@ -32,15 +32,15 @@ namespace RelatorioIntegracao.Controllers
 
                     DbContext contexto;
 
-                    ContextConfigService contexConfigServices = new ContextConfigService();
+                    ContextConfigService contextConfigService = new ContextConfigService();
 
-                    if (!string.IsNullOrEmpty(mysql.Replace(",", ""))) { contexto = contexConfigServices.ConfigMySql(mysql); }
-                    else if (!string.IsNullOrEmpty(firebird.Replace(",", ""))) { contexto = contexConfigServices.ConfigFirebird(firebird); }
+                    if (!string.IsNullOrEmpty(mysql.Replace(",", ""))) { contexto = contextConfigService.ConfigMySql(mysql); }
+                    else if (!string.IsNullOrEmpty(firebird.Replace(",", ""))) { contexto = contextConfigService.ConfigFirebird(firebird); }
                     else { contexto = new Dashboard.Contexto.Data.ContextEntity("ConnectionEntity"); }
 
                     Dashboard.Dominio.Interfaces.Services service = new Dashboard.Dominio.Servicos.Relatorios.ResumoColetaService(contexto, filter);
 
-                    retorno = (IBaseViewModel)service.GetData(false);
+                    retorno = service.GetData(false);
 
                     retorno.id = id;
                     retorno.width = width;
@@ -75,10 +75,10 @@ namespace RelatorioIntegracao.Controllers
 
                 DbContext contexto;
 
-                ContextConfigService contexConfigServices = new ContextConfigService();
+                ContextConfigService contextConfigService = new ContextConfigService();
 
-                if (!string.IsNullOrEmpty(mysql.Replace(",", ""))) { contexto = contexConfigServices.ConfigMySql(mysql); }
-                else if (!string.IsNullOrEmpty(firebird.Replace(",", ""))) { contexto = contexConfigServices.ConfigFirebird(firebird); }
+                if (!string.IsNullOrEmpty(mysql.Replace(",", ""))) { contexto = contextConfigService.ConfigMySql(mysql); }
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", ""))) { contexto = contextConfigService.ConfigFirebird(firebird); }
                 else { contexto = new Dashboard.Contexto.Data.ContextEntity("ConnectionEntity"); }
 
                 Dashboard.Dominio.Interfaces.Services service = new Dashboard.Dominio.Servicos.Relatorios.ResumoColetaService(contexto, filter);
@@ -101,10 +101,10 @@ namespace RelatorioIntegracao.Controllers
 
                 DbContext contexto;
 
-                ContextConfigService contexConfigServices = new ContextConfigService();
+                ContextConfigService contextConfigService = new ContextConfigService();
 
-                if (!string.IsNullOrEmpty(mysql.Replace(",", ""))) { contexto = contexConfigServices.ConfigMySql(mysql); }
-                else if (!string.IsNullOrEmpty(firebird.Replace(",", ""))) { contexto = contexConfigServices.ConfigFirebird(firebird); }
+                if (!string.IsNullOrEmpty(mysql.Replace(",", ""))) { contexto = contextConfigService.ConfigMySql(mysql); }
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", ""))) { contexto = contextConfigService.ConfigFirebird(firebird); }
                 else { contexto = new Dashboard.Contexto.Data.ContextEntity("ConnectionEntity"); }
 
                 Dashboard.Dominio.Interfaces.Services service = new Dashboard.Dominio.Servicos.Relatorios.ResumoColetaService(contexto, filter);

@@ -29,14 +29,14 @@ namespace RelatorioIntegracao.Controllers
 
                 DbContext contexto;
 
-                ContextConfigService contexConfigServices = new ContextConfigService();
+                ContextConfigService contextConfigService = new ContextConfigService();
 
-                if (!string.IsNullOrEmpty(mysql.Replace(",", ""))) { contexto = contexConfigServices.ConfigMySql(mysql); }
-                else if (!string.IsNullOrEmpty(firebird.Replace(",", ""))) { contexto = contexConfigServices.ConfigFirebird(firebird); }
+                if (!string.IsNullOrEmpty(mysql.Replace(",", ""))) { contexto = contextConfigService.ConfigMySql(mysql); }
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", ""))) { contexto = contextConfigService.ConfigFirebird(firebird); }
                 else { contexto = new Dashboard.Contexto.Data.ContextEntity("ConnectionEntity"); }
 
                 ResumoColetaMensalService service = new ResumoColetaMensalService(contexto, filter);
-                IBaseViewModel retorno = (IBaseViewModel)service.GetParams();
+                IBaseViewModel retorno = service.GetParams();
 
                 Util.SetRequisicaoInterna = requisicaointerna.Trim().ToLower().Equals("1");
 
@@ -90,16 +90,16 @@ namespace RelatorioIntegracao.Controllers
 
                 DbContext contexto;
 
-                ContextConfigService contexConfigServices = new ContextConfigService();
+                ContextConfigService contextConfigService = new ContextConfigService();
 
-                if (!string.IsNullOrEmpty(mysql.Replace(",", ""))) { contexto = contexConfigServices.ConfigMySql(mysql); }
-                else if (!string.IsNullOrEmpty(firebird.Replace(",", ""))) { contexto = contexConfigServices.ConfigFirebird(firebird); }
+                if (!string.IsNullOrEmpty(mysql.Replace(",", ""))) { contexto = contextConfigService.ConfigMySql(mysql); }
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", ""))) { contexto = contextConfigService.ConfigFirebird(firebird); }
                 else { contexto = new Dashboard.Contexto.Data.ContextEntity("ConnectionEntity"); }
 
                 ResumoColetaMensalService service = new ResumoColetaMensalService(contexto, filter);
 
                 service.setTotalWidth(width ?? 0);
-                retorno = (IBaseViewModel)service.GetData(false);
+                retorno = service.GetData(false);
 
                 if (retorno != null)
                 {
@@ -145,14 +145,12 @@ namespace RelatorioIntegracao.Controllers
                 filter.AddFiltro("tipofiltro", tipofiltro, string.Empty, "igual");
                 filter.AddFiltro("listafiltro", lista, string.Empty, "lista");
 
-                string filtros = filter.ToString();
-
                 DbContext contexto;
 
-                ContextConfigService contexConfigServices = new ContextConfigService();
+                ContextConfigService contextConfigService = new ContextConfigService();
 
-                if (!string.IsNullOrEmpty(mysql.Replace(",", ""))) { contexto = contexConfigServices.ConfigMySql(mysql); }
-                else if (!string.IsNullOrEmpty(firebird.Replace(",", ""))) { contexto = contexConfigServices.ConfigFirebird(firebird); }
+                if (!string.IsNullOrEmpty(mysql.Replace(",", ""))) { contexto = contextConfigService.ConfigMySql(mysql); }
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", ""))) { contexto = contextConfigService.ConfigFirebird(firebird); }
                 else { contexto = new Dashboard.Contexto.Data.ContextEntity("ConnectionEntity"); }
 
                 ResumoColetaMensalService service = new ResumoColetaMensalService(contexto, filter);
@@ -177,14 +175,12 @@ namespace RelatorioIntegracao.Controllers
                 filter.AddFiltro("tipofiltro", tipofiltro, string.Empty, "igual");
                 filter.AddFiltro("listafiltro", lista, string.Empty, "lista");
 
-                string filtros = filter.ToString();
-
                 DbContext contexto;
 
-                ContextConfigService contexConfigServices = new ContextConfigService();
+                ContextConfigService contextConfigService = new ContextConfigService();
 
-                if (!string.IsNullOrEmpty(mysql.Replace(",", ""))) { contexto = contexConfigServices.ConfigMySql(mysql); }
-                else if (!string.IsNullOrEmpty(firebird.Replace(",", ""))) { contexto = contexConfigServices.ConfigFirebird(firebird); }
+                if (!string.IsNullOrEmpty(mysql.Replace(",", ""))) { contexto = contextConfigService.ConfigMySql(mysql); }
+                else if (!string.IsNullOrEmpty(firebird.Replace(",", ""))) { contexto = contextConfigService.ConfigFirebird(firebird); }
                 else { contexto = new Dashboard.Contexto.Data.ContextEntity("ConnectionEntity"); }
 
                 ResumoColetaMensalService service = new ResumoColetaMensalService(contexto, filter);
