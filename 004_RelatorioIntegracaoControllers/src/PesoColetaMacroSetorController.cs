@@ -70,8 +70,7 @@ namespace RelatorioIntegracao.Controllers
                 if(!string.IsNullOrEmpty(Empresas)) filtro.AddFiltro("empresas", Empresas, string.Empty, "lista");
                 Services service2 = new PesoColetaMacroSetorService(filtro);
 
-                JsonResult var = service2.GetFilter();
-                return var;
+                return service2.GetFilter();
 
             }
             catch (Exception ex)
@@ -86,9 +85,9 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                var f = new Filtro(System.Web.HttpUtility.HtmlDecode(System.Web.HttpUtility.UrlDecode(filtros)));
+                var filtro = new Filtro(System.Web.HttpUtility.HtmlDecode(System.Web.HttpUtility.UrlDecode(filtros)));
 
-                if (!string.IsNullOrEmpty(Empresas)) f.AddFiltro("empresas", Empresas.Replace("&quot;", "\""), string.Empty, "lista");
+                if (!string.IsNullOrEmpty(Empresas)) filtro.AddFiltro("empresas", Empresas.Replace("&quot;", "\""), string.Empty, "lista");
 
                 var service = new ContextConfigService();
                 System.Data.Entity.DbContext contexto;
@@ -100,7 +99,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     contexto = new ContextEntity();
 
-                Services servico = new PesoColetaMacroSetorService(new Repository<SetoresRealizados>(contexto), new Repository<TabelasRepositorio>(contexto), f);
+                Services servico = new PesoColetaMacroSetorService(new Repository<SetoresRealizados>(contexto), new Repository<TabelasRepositorio>(contexto), filtro);
 
                 return new JsonResult { Data = servico.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }

@@ -28,17 +28,17 @@ namespace RelatorioIntegracao.Controllers
                     };
                 }
                 
-                Filtro f = new Filtro(filtros);
+                Filtro filtro = new Filtro(filtros);
                 if (!string.IsNullOrEmpty(Empresas))
                 {
                     Empresas = Empresas.Replace("&quot;", "\"");
-                    f.AddFiltro("empresas", Empresas, string.Empty, "lista", "");
+                    filtro.AddFiltro("empresas", Empresas, string.Empty, "lista", "");
                 }
 
                 ContextConfigService cServ = new ContextConfigService();
                 var context = cServ.ConfigMySql(mysql);
 
-                var sPontosHist = new PontosDeHistoricoService(f, new Repository<ConfiguracaoMineracao>(context));
+                var sPontosHist = new PontosDeHistoricoService(filtro, new Repository<ConfiguracaoMineracao>(context));
 
                 //Buscando os dados para montar os parametros do relatorio
                 IBaseViewModel model = sPontosHist.GetParams();
@@ -84,7 +84,7 @@ namespace RelatorioIntegracao.Controllers
                     filtrosIn.AddFiltro("empresas", Empresas, string.Empty, "lista", "");
                 }
 
-                filtrosIn.AddFiltro("veiculo", veiculo, (string)null, "lista", "");
+                filtrosIn.AddFiltro("veiculo", veiculo, null, "lista", "");
                 filtrosIn.AddFiltro("data", horaInicial, horaFinal, "entre", "");
 
                 //Populando o Filtro interno

@@ -22,9 +22,9 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                Filtro model = new Filtro(filtros);
+                Filtro filtro = new Filtro(filtros);
                 if (!string.IsNullOrEmpty(Empresas))
-                    model.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista", "");
+                    filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista", "");
                 DbContext context;
                 ContextConfigService oContextConfigService = new ContextConfigService();
                 if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
@@ -32,7 +32,7 @@ namespace RelatorioIntegracao.Controllers
                 else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
                     context = oContextConfigService.ConfigFirebird(firebird);
                 else context = new ContextEntity("ConnectionEntity");
-                PontosDeParadaService oServices = new PontosDeParadaService(new Repository<PontosParada>(context), model, context);
+                PontosDeParadaService oServices = new PontosDeParadaService(new Repository<PontosParada>(context), filtro, context);
                 IBaseViewModel mview = oServices.GetParams();
                 Util.SetRequisicaoInterna = requisicaointerna.Trim().ToLower().Equals("1");
                 mview.id = id;
@@ -67,11 +67,11 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                Filtro model = new Filtro();
+                Filtro filtro = new Filtro();
                 if (!string.IsNullOrEmpty(Empresas))
-                    model.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista", "");
-                model.AddFiltro("tipo_veiculo", tipo_veiculo, null, "lista", "");
-                model.AddFiltro("operacoes", operacoes, null, "lista", "");
+                    filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista", "");
+                filtro.AddFiltro("tipo_veiculo", tipo_veiculo, null, "lista", "");
+                filtro.AddFiltro("operacoes", operacoes, null, "lista", "");
                 DbContext context;
                 ContextConfigService oContextConfigService = new ContextConfigService();
                 if (!string.IsNullOrEmpty(mysql.Replace(",", "")))
@@ -79,7 +79,7 @@ namespace RelatorioIntegracao.Controllers
                 else if (!string.IsNullOrEmpty(firebird.Replace(",", "")))
                     context = oContextConfigService.ConfigFirebird(firebird);
                 else context = new ContextEntity("ConnectionEntity");
-                PontosDeParadaService oServices = new PontosDeParadaService(new Repository<PontosParada>(context), model, context);
+                PontosDeParadaService oServices = new PontosDeParadaService(new Repository<PontosParada>(context), filtro, context);
                 return Json(oServices.LoadVeiculos(tipo_veiculo, operacoes), JsonRequestBehavior.AllowGet);
             }
             catch (Exception exception)
@@ -111,7 +111,7 @@ namespace RelatorioIntegracao.Controllers
                 else context = new ContextEntity("ConnectionEntity");
                 PontosDeParadaService oServices = new PontosDeParadaService(new Repository<PontosParada>(context), modelFiltro, context);
                 oServices.setTotalWidth(width ?? 0);
-                model = (IBaseViewModel)oServices.GetData(false);
+                model = oServices.GetData(false);
                 if (model != null)
                 {
                     model.id = id;
@@ -153,7 +153,6 @@ namespace RelatorioIntegracao.Controllers
                 Filtro filtro = new Filtro(HttpUtility.HtmlDecode(HttpUtility.UrlDecode(filtros)));
                 if (!string.IsNullOrEmpty(Empresas))
                     filtro.AddFiltro("empresas", Empresas.Replace("&quot;", "\""), string.Empty, "lista", "");
-                string model = filtro.ToString();
                 filtro.AddFiltro("chegada", datainicio, datafim + " 23:59:59", "entre", "");
                 filtro.AddFiltro("veiculo", veiculos, string.Empty, "selecionar", "");
                 filtro.AddFiltro("referencia", referencias, string.Empty, "selecionar", "");

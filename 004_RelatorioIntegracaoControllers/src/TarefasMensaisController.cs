@@ -32,9 +32,9 @@ namespace RelatorioIntegracao.Controllers
 
                 if (string.IsNullOrEmpty(id))
                 {
-                    var f = new Filtro(filtros);
+                    var filtro = new Filtro(filtros);
 
-                    if(!f.ContemValores())return new JsonResult { JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+                    if(!filtro.ContemValores())return new JsonResult { JsonRequestBehavior = JsonRequestBehavior.AllowGet };
 
                     //Realiza a troca de conexão
 
@@ -48,7 +48,7 @@ namespace RelatorioIntegracao.Controllers
                     else 
                         contexto = new ContextEntity();
                 
-                    Services servico = new TarefasMensaisService(new Repository<Tarefas>(contexto), f);
+                    Services servico = new TarefasMensaisService(new Repository<Tarefas>(contexto), filtro);
                     servico.setTotalWidth(width ?? 0);
                     servico.setGraphID(Position);
 
@@ -70,9 +70,8 @@ namespace RelatorioIntegracao.Controllers
                 }
                 else
                 {
-                    var service2 = new TarefasMensaisService();
-                    var var = service2.GetFilter();
-                    return var;
+                    var service = new TarefasMensaisService();
+                    return service.GetFilter();
                 }
             }
             catch (Exception ex)
@@ -94,15 +93,15 @@ namespace RelatorioIntegracao.Controllers
             try
             {
 
-                var f = new Filtro(filtros);
-                if (!f.ContemValores()) return new JsonResult {JsonRequestBehavior = JsonRequestBehavior.AllowGet};
+                var filtro = new Filtro(filtros);
+                if (!filtro.ContemValores()) return new JsonResult {JsonRequestBehavior = JsonRequestBehavior.AllowGet};
 
                 DbContext contexto = new ContextEntity();
                 
-                f.AddFiltro("mes", eixoX, string.Empty, "igual");
-                f.AddFiltro("nomeStatus", legenda, string.Empty, "igual");
+                filtro.AddFiltro("mes", eixoX, string.Empty, "igual");
+                filtro.AddFiltro("nomeStatus", legenda, string.Empty, "igual");
 
-                Services servico = new TarefasMensaisService(new Repository<Tarefas>(contexto),f);
+                Services servico = new TarefasMensaisService(new Repository<Tarefas>(contexto),filtro);
                 IBaseViewModel viewModel = servico.GetDataDetalhamento();
 
                 viewModel.id = id;
@@ -124,7 +123,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                var f = new Filtro(System.Web.HttpUtility.HtmlDecode(System.Web.HttpUtility.UrlDecode(filtros)));
+                var filtro = new Filtro(System.Web.HttpUtility.HtmlDecode(System.Web.HttpUtility.UrlDecode(filtros)));
 
                 var service = new ContextConfigService();
                 System.Data.Entity.DbContext contexto;
@@ -136,7 +135,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     contexto = new ContextEntity();
 
-                Services servico = new TarefasMensaisService(new Repository<Tarefas>(contexto), f);
+                Services servico = new TarefasMensaisService(new Repository<Tarefas>(contexto), filtro);
 
                 return new JsonResult { Data = servico.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }

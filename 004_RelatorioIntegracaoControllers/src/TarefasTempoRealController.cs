@@ -41,7 +41,7 @@ namespace RelatorioIntegracao.Controllers
                     service.setTotalWidth( width ?? 0 );
                     service.setGraphID( Position );
 
-                    var retorno = (IBaseViewModel)service.GetData( withoutPlugin: false );
+                    var retorno = service.GetData( withoutPlugin: false );
                     retorno.id = id;
                     retorno.width = width;
                     retorno.height = height;
@@ -61,8 +61,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                 {
                     var service = new TarefasTempoRealService();
-                    var retorno = service.GetFilter();
-                    return retorno;
+                    return service.GetFilter();
                 }
             }
             catch ( Exception ex )
@@ -85,7 +84,7 @@ namespace RelatorioIntegracao.Controllers
                 filtro.AddFiltro( "nomeStatus", legenda, string.Empty, "igual" );
 
                 var service = new TarefasTempoRealService( new Repository<Tarefas>( dbcontext ), filtro );
-                var retorno = (IBaseViewModel)service.GetDataDetalhamento();
+                var retorno = service.GetDataDetalhamento();
 
                 retorno.id = id;
                 retorno.filtros = filtros;
@@ -103,7 +102,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                var f = new Filtro(System.Web.HttpUtility.HtmlDecode(System.Web.HttpUtility.UrlDecode(filtros)));
+                var filtro = new Filtro(System.Web.HttpUtility.HtmlDecode(System.Web.HttpUtility.UrlDecode(filtros)));
 
                 var service = new ContextConfigService();
                 System.Data.Entity.DbContext contexto;
@@ -115,7 +114,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     contexto = new ContextEntity("ConnectionEntity");
 
-                Services servico = new TarefasTempoRealService(new Repository<Tarefas>(contexto), f);
+                Services servico = new TarefasTempoRealService(new Repository<Tarefas>(contexto), filtro);
 
                 return new JsonResult { Data = servico.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }

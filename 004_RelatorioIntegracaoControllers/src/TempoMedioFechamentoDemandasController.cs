@@ -111,7 +111,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                var f = new Filtro(System.Web.HttpUtility.HtmlDecode(System.Web.HttpUtility.UrlDecode(filtros)));
+                var filtro = new Filtro(System.Web.HttpUtility.HtmlDecode(System.Web.HttpUtility.UrlDecode(filtros)));
 
                 var service = new ContextConfigService();
                 System.Data.Entity.DbContext contexto;
@@ -123,7 +123,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     contexto = new ContextEntity("ConnectionEntity");
 
-                Services servico = new TempoMedioFechamentoDemandasService(new Repository<Demandas>(contexto), f);
+                Services servico = new TempoMedioFechamentoDemandasService(new Repository<Demandas>(contexto), filtro);
 
                 return new JsonResult { Data = servico.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }

@@ -37,7 +37,7 @@ namespace RelatorioIntegracao.Controllers
                         context = oContextConfigService.ConfigFirebird(firebird);
                     else context = new ContextEntity("ConnectionEntity");
                     Services oServices = new TempoMedioFechamentoTarefasService(new Repository<Tarefas>(context), oFiltro);
-                    model = (IBaseViewModel)oServices.GetData(false);
+                    model = oServices.GetData(false);
                     model.id = id;
                     model.width = width;
                     model.height = height;
@@ -54,8 +54,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                 {
                     TempoMedioFechamentoTarefasService oServices = new TempoMedioFechamentoTarefasService();
-                    JsonResult result = oServices.GetFilter();
-                    return result;
+                    return oServices.GetFilter();
                 }
             }
             catch (Exception exception)
@@ -76,7 +75,7 @@ namespace RelatorioIntegracao.Controllers
                 DbContext context = new ContextEntity("ConnectionEntity");
                 filtro.AddFiltro("codigo_equipe", id, string.Empty, "igual", "");
                 Services oServices = new TempoMedioFechamentoTarefasService(new Repository<Tarefas>(context), filtro);
-                model = (IBaseViewModel)oServices.GetDataDetalhamento();
+                model = oServices.GetDataDetalhamento();
                 model.id = id;
                 model.filtros = filtros;
                 model.ViewAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "TempoMedioFechamentoTarefas/ExportPdf";
@@ -94,7 +93,7 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                var f = new Filtro(System.Web.HttpUtility.HtmlDecode(System.Web.HttpUtility.UrlDecode(filtros)));
+                var filtro = new Filtro(System.Web.HttpUtility.HtmlDecode(System.Web.HttpUtility.UrlDecode(filtros)));
 
                 var service = new ContextConfigService();
                 System.Data.Entity.DbContext contexto;
@@ -106,7 +105,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     contexto = new ContextEntity("ConnectionEntity");
 
-                Services servico = new TempoMedioFechamentoTarefasService(new Repository<Tarefas>(contexto), f);
+                Services servico = new TempoMedioFechamentoTarefasService(new Repository<Tarefas>(contexto), filtro);
 
                 return new JsonResult { Data = servico.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }

@@ -68,8 +68,7 @@ namespace RelatorioIntegracao.Controllers
                 if(!string.IsNullOrEmpty(Empresas)) filtro.AddFiltro("empresas", Empresas, string.Empty, "lista");
                 Services service2 = new TempoProdutivoTotalService(filtro);
 
-                JsonResult var = service2.GetFilter();
-                return var;
+                return service2.GetFilter();
 
             }
             catch (Exception ex)
@@ -84,9 +83,9 @@ namespace RelatorioIntegracao.Controllers
         {
             try
             {
-                var f = new Filtro(System.Web.HttpUtility.HtmlDecode(System.Web.HttpUtility.UrlDecode(filtros)));
+                var filtro = new Filtro(System.Web.HttpUtility.HtmlDecode(System.Web.HttpUtility.UrlDecode(filtros)));
 
-                if (!string.IsNullOrEmpty(Empresas)) f.AddFiltro("empresas", Empresas.Replace("&quot;", "\""), string.Empty, "lista");
+                if (!string.IsNullOrEmpty(Empresas)) filtro.AddFiltro("empresas", Empresas.Replace("&quot;", "\""), string.Empty, "lista");
 
                 var service = new ContextConfigService();
                 System.Data.Entity.DbContext contexto;
@@ -98,7 +97,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     contexto = new ContextEntity();
 
-                Services servico = new TempoProdutivoTotalService(new Repository<SetoresRealizados>(contexto), new Repository<TabelasRepositorio>(contexto), f);
+                Services servico = new TempoProdutivoTotalService(new Repository<SetoresRealizados>(contexto), new Repository<TabelasRepositorio>(contexto), filtro);
 
                 return new JsonResult { Data = servico.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }
