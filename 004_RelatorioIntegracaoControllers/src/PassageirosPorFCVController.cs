@@ -169,7 +169,7 @@ namespace RelatorioIntegracao.Controllers
                 filtro.AddFiltro("fcvs", fcv, string.Empty, "selecionar", "");
                 filtro.AddFiltro("terminais", terminais, string.Empty, "selecionar", "");
                 filtro.AddFiltro("veiculos", veiculos, string.Empty, "selecionar", "");
-                string _filtros = filtro.ToString();
+                string filtros = filtro.ToString();
                 if (!string.IsNullOrEmpty(Empresas))
                 {
                     Empresas = Empresas.Replace("&quot;", "\"");
@@ -196,7 +196,7 @@ namespace RelatorioIntegracao.Controllers
                 param.height = height;
                 param.firebird = firebird;
                 param.mysql = mysql;
-                param.filtros = _filtros;
+                param.filtros = filtros;
                 param.ServerAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna];
                 param.DashboardTitle = titulo;
                 param.FontColor = fontColor;

@@ -189,9 +189,9 @@ namespace RelatorioIntegracao.Controllers
                     context = new ContextEntity("ConnectionEntity");
 
 
-                var servicoConsumo = new Dashboard.Dominio.Servicos.Relatorios.ResumoHodometroService(context, filtro);
+                var service = new Dashboard.Dominio.Servicos.Relatorios.ResumoHodometroService(context, filtro);
 
-                return new JsonResult() { Data = servicoConsumo.GenerateExcel(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+                return new JsonResult() { Data = service.GenerateExcel(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
 
             }
             catch (Exception ex)
@@ -211,7 +211,6 @@ namespace RelatorioIntegracao.Controllers
                     filter.AddFiltro("empresas", System.Web.HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
                 filter.AddFiltro("data", data, string.Empty, "igual");
                 filter.AddFiltro("veiculos", veiculos, string.Empty, "lista");
-                string filtros = filter.ToString();
 
                 System.Data.Entity.DbContext context;
                 Dashboard.Dominio.Servicos.Relatorios.ContextConfigService configDB = new Dashboard.Dominio.Servicos.Relatorios.ContextConfigService();

@@ -18,7 +18,7 @@ namespace RelatorioIntegracao.Controllers
 {
     public class RotasPlanejadasController : Controller
     {
-        public ActionResult Index(string id = "", int? width = (int?)null, int? height = (int?)null, string firebird = "", string mysql = "", string filtros = "", string titulo = "", string fontColor = "", string backgroundColor = "", string Empresas = "", string Position="", string requisicaointerna="")
+        public ActionResult Index(string id = "", int? width = null, int? height = null, string firebird = "", string mysql = "", string filtros = "", string titulo = "", string fontColor = "", string backgroundColor = "", string Empresas = "", string Position="", string requisicaointerna="")
         {
             try
             {
@@ -26,13 +26,13 @@ namespace RelatorioIntegracao.Controllers
                 {
                     return new JsonResult { JsonRequestBehavior = JsonRequestBehavior.AllowGet };
                 }
-                var ConfigVersaoFiltro = new Filtro(filtros);
+                var filtro = new Filtro(filtros);
                 var contextConfig = new ContextConfigService();
                 DbContext context = contextConfig.ConfigFirebird(firebird);
 
 
-                var RotasPlanejadasService = new RotasPlanejadasService(ConfigVersaoFiltro);
-                var viewModel = RotasPlanejadasService.GetParams(context.Database.Connection.ConnectionString, Empresas);
+                var service = new RotasPlanejadasService(filtro);
+                var viewModel = service.GetParams(context.Database.Connection.ConnectionString, Empresas);
                 Util.SetRequisicaoInterna = requisicaointerna.Trim().ToLower().Equals("1");
                 viewModel.id = id;
                 viewModel.width = width;
@@ -80,7 +80,7 @@ namespace RelatorioIntegracao.Controllers
         }
 
 
-        public ActionResult GetData(string id = "", int? width = (int?)null,int? height = (int?)null,string firebird = "",string mysql = "",string titulo = "",string fontColor = "",string backgroundColor = "",string Empresas = "",string Position = "",int page = 0, string setoresrotas = "")
+        public ActionResult GetData(string id = "", int? width = null,int? height = null,string firebird = "",string mysql = "",string titulo = "",string fontColor = "",string backgroundColor = "",string Empresas = "",string Position = "",int page = 0, string setoresrotas = "")
         {
             try
             {

@@ -18,7 +18,7 @@ namespace RelatorioIntegracao.Controllers
 {
     public class SetorAnaliticoPorRotaVeiculoController : Controller
     {
-        public ActionResult Index(string id = "", int? width = (int?)null,int? height = (int?)null,string firebird = "",string mysql = "",string filtros = "",string titulo = "",string fontColor = "",string backgroundColor = "", string Empresas = "",string Position = "", string requisicaointerna = "")
+        public ActionResult Index(string id = "", int? width = null,int? height = null,string firebird = "",string mysql = "",string filtros = "",string titulo = "",string fontColor = "",string backgroundColor = "", string Empresas = "",string Position = "", string requisicaointerna = "")
         {
             try
             {
@@ -63,7 +63,7 @@ namespace RelatorioIntegracao.Controllers
                 return View("../Error/_404");
             }
         }
-        public ActionResult GetData(string id = "", int? width = (int?)null, int? height = (int?)null,string firebird = "",string mysql = "",string titulo = "",string fontColor = "",string backgroundColor = "",string Empresas = "",string Position = "",string tipo = "",string datainicio = "",string datafim = "",string tipodata = "",string horainicio = "",string horafim = "",string diaSemana = "",string agrupamento = "",string requisicao = "",float? variacao = (float?)null,string tpVariacao = "",float? media = (float?)null,string tpMedia = "",string operacoes = "",string setores = "",string veiculos = "")
+        public ActionResult GetData(string id = "", int? width = null, int? height = null,string firebird = "",string mysql = "",string titulo = "",string fontColor = "",string backgroundColor = "",string Empresas = "",string Position = "",string tipo = "",string datainicio = "",string datafim = "",string tipodata = "",string horainicio = "",string horafim = "",string diaSemana = "",string agrupamento = "",string requisicao = "",float? variacao = null,string tpVariacao = "",float? media = null,string tpMedia = "",string operacoes = "",string setores = "",string veiculos = "")
         {
             try
             {
@@ -76,7 +76,7 @@ namespace RelatorioIntegracao.Controllers
                 filtro.AddFiltro("setores", setores, string.Empty, "lista", "");
                 filtro.AddFiltro("veiculos", veiculos, string.Empty, "lista", "");
 
-                var command = filtro.ToString();
+                var filtros = filtro.ToString();
                 DbContext context;
 
                 var contextConfig = new ContextConfigService();
@@ -97,7 +97,7 @@ namespace RelatorioIntegracao.Controllers
                     viewModel.height = height;
                     viewModel.firebird = firebird;
                     viewModel.mysql = mysql;
-                    viewModel.filtros = command;
+                    viewModel.filtros = filtros;
                     viewModel.ServerAddress = WebConfigurationManager.AppSettings[requisicao];
                     viewModel.DashboardTitle = titulo;
                     viewModel.FontColor = fontColor;
@@ -118,7 +118,7 @@ namespace RelatorioIntegracao.Controllers
             }
         }
 
-        public JsonResult ExportExcel(string firebird = "", string mysql = "", string tipo = "", string datainicio = "", string datafim = "", string tipodata = "", string horainicio = "", string horafim = "", string diaSemana = "", string agrupamento = "", string requisicao = "", float? variacao = (float?)null, string tpVariacao = "", float? media = (float?)null, string tpMedia = "", string operacoes = "", string setores = "", string veiculos = "", string Empresas = "")
+        public JsonResult ExportExcel(string firebird = "", string mysql = "", string tipo = "", string datainicio = "", string datafim = "", string tipodata = "", string horainicio = "", string horafim = "", string diaSemana = "", string agrupamento = "", string requisicao = "", float? variacao = null, string tpVariacao = "", float? media = null, string tpMedia = "", string operacoes = "", string setores = "", string veiculos = "", string Empresas = "")
         {
             try
             {

@@ -18,7 +18,7 @@ namespace RelatorioIntegracao.Controllers
 {
     public class TacografoDigitalController : Controller
     {
-        public ActionResult Index(string id = "", int? width = (int?)null, int? height = (int?)null, string firebird = "", string mysql = "", string filtros = "", string titulo = "", string fontColor = "", string backgroundColor = "",string Position="",string requisicaointerna="", string Empresas = "")
+        public ActionResult Index(string id = "", int? width = null, int? height = null, string firebird = "", string mysql = "", string filtros = "", string titulo = "", string fontColor = "", string backgroundColor = "",string Position="",string requisicaointerna="", string Empresas = "")
         {
             try
             {
@@ -70,8 +70,8 @@ namespace RelatorioIntegracao.Controllers
                     else
                         context = new ContextEntity("ConnectionEntity");
 
-                    var filter = new TacografoDigitalService(context, filtro);
-                    return filter.GetFilter();
+                    var service = new TacografoDigitalService(context, filtro);
+                    return service.GetFilter();
                 }
             }
             catch (Exception exception)

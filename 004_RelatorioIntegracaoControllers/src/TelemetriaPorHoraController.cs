@@ -41,13 +41,13 @@ namespace RelatorioIntegracao.Controllers
                 else if (!string.IsNullOrEmpty(firebird.Replace(",", ""))) context = contextConfigService.ConfigFirebird(firebird);
                 else context = new ContextEntity();
 
-                var telemetriaPortHoraService = new Dashboard.Dominio.Servicos.Relatorios.TelemetriaPorHoraService(
+                var telemetriaPorHoraService = new Dashboard.Dominio.Servicos.Relatorios.TelemetriaPorHoraService(
                 new Repository<Contexto.Models.Operacoes>(context),
                 new Repository<Contexto.Models.TelemetriaHro>(context),
                 new Repository<Contexto.Models.ConfiguracoesTelemetria>(context),
                 filtro);
 
-                IBaseViewModel viewModel = telemetriaPortHoraService.GetParams();
+                IBaseViewModel viewModel = telemetriaPorHoraService.GetParams();
 
                 Util.SetRequisicaoInterna = requisicaointerna.Trim().ToLower().Equals("1");
                 viewModel.id = id;

@@ -18,7 +18,7 @@ namespace RelatorioIntegracao.Controllers
 {
     public class TelemetriaPorMinutoController : Controller
     {
-        public ActionResult Index(string id = "", int? width = (int?)null, int? height = (int?)null, string firebird = "", string mysql = "", string filtros = "", string titulo = "", string fontColor = "", string backgroundColor = "", string Empresas = "", string Position="", string requisicaointerna="")
+        public ActionResult Index(string id = "", int? width = null, int? height = null, string firebird = "", string mysql = "", string filtros = "", string titulo = "", string fontColor = "", string backgroundColor = "", string Empresas = "", string Position="", string requisicaointerna="")
         {
             try
             {
@@ -26,19 +26,19 @@ namespace RelatorioIntegracao.Controllers
                 {
                     return new JsonResult { JsonRequestBehavior = JsonRequestBehavior.AllowGet };
                 }
-                var ConfigVersaoFiltro = new Filtro(filtros);
+                var filtro = new Filtro(filtros);
                 
                 if(!String.IsNullOrEmpty(Empresas)){
                     Empresas = Empresas.Replace("&quot;", "\"");   
-                    ConfigVersaoFiltro.AddFiltro("empresas", Empresas, String.Empty , "lista");
+                    filtro.AddFiltro("empresas", Empresas, String.Empty , "lista");
                 }
 
                 DbContext context;
                 var contextConfig = new ContextConfigService();
                 context = contextConfig.ConfigFirebird(firebird);
                 
-                var TelemetriaPorMinutoService = new TelemetriaPorMinutoService(ConfigVersaoFiltro);
-                var viewModel = TelemetriaPorMinutoService.GetParams();
+                var service = new TelemetriaPorMinutoService(filtro);
+                var viewModel = service.GetParams();
                 Util.SetRequisicaoInterna = requisicaointerna.Trim().ToLower().Equals("1");
                 viewModel.id = id;
                 viewModel.width = width;
@@ -73,9 +73,9 @@ namespace RelatorioIntegracao.Controllers
                 var filtro = new Filtro();
                 if(!String.IsNullOrEmpty(Empresas)) filtro.AddFiltro("empresas", HttpUtility.HtmlDecode(Empresas), string.Empty, "lista");
                 filtro.AddFiltro("tipo", tipo, null, "igual");
-                var TelemetriaPorMinutoService = new TelemetriaPorMinutoService(filtro);                
+                var service = new TelemetriaPorMinutoService(filtro);                
 
-                return Json(TelemetriaPorMinutoService.LoadSubTipo(), JsonRequestBehavior.AllowGet);
+                return Json(service.LoadSubTipo(), JsonRequestBehavior.AllowGet);
             }
             catch (Exception exception)
             {
@@ -84,7 +84,7 @@ namespace RelatorioIntegracao.Controllers
             }
         }
 
-        public ActionResult GetData(string id = "", int? width = (int?)null,int? height = (int?)null,string firebird = "",string mysql = "",string titulo = "",string fontColor = "",string backgroundColor = "",string Empresas = "",string Position = "",int page = 0, string horaInicial = "", string horaFinal = "",string operacao ="", string tipo="",string subTipo="",string operacaoPagina="",string tipo_relatorio="",bool excessos_penalizados=false){
+        public ActionResult GetData(string id = "", int? width = null,int? height = null,string firebird = "",string mysql = "",string titulo = "",string fontColor = "",string backgroundColor = "",string Empresas = "",string Position = "",int page = 0, string horaInicial = "", string horaFinal = "",string operacao ="", string tipo="",string subTipo="",string operacaoPagina="",string tipo_relatorio="",bool excessos_penalizados=false){
             try
             {
                 IBaseViewModel viewModel;
@@ -103,7 +103,7 @@ namespace RelatorioIntegracao.Controllers
                 else
                     filtro.AddFiltro("status", "T", null, "lista");
                 filtro.AddFiltro("data", horaInicial, horaFinal, "entre");
-                var command = filtro.ToString();
+                var filtros = filtro.ToString();
                 
                 var service = new TelemetriaPorMinutoService(filtro);
                 service.setTotalWidth(width ?? 0);
@@ -116,7 +116,7 @@ namespace RelatorioIntegracao.Controllers
                     viewModel.height = height;
                     viewModel.firebird = firebird;
                     viewModel.mysql = mysql;
-                    viewModel.filtros = command;
+                    viewModel.filtros = filtros;
                     viewModel.ServerAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna];
                     viewModel.DashboardTitle = titulo;
                     viewModel.FontColor = fontColor;
@@ -146,8 +146,8 @@ namespace RelatorioIntegracao.Controllers
             {
                 var filtro = new Filtro(HttpUtility.HtmlDecode(HttpUtility.UrlDecode(filtros)));
                 if(!String.IsNullOrEmpty(Empresas)) filtro.AddFiltro("empresas", Empresas.Replace("&quot;", ""), String.Empty , "lista");
-                var TelemetriaPorMinutoService = new TelemetriaPorMinutoService(filtro);
-                return new JsonResult { Data = TelemetriaPorMinutoService.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+                var service = new TelemetriaPorMinutoService(filtro);
+                return new JsonResult { Data = service.GeneratePDF(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }
             catch (Exception exception)
             {
@@ -162,8 +162,8 @@ namespace RelatorioIntegracao.Controllers
             {
                 var filtro = new Filtro(HttpUtility.HtmlDecode(HttpUtility.UrlDecode(filtros)));
                 if(!String.IsNullOrEmpty(Empresas)) filtro.AddFiltro("empresas", Empresas.Replace("&quot;", ""), String.Empty , "lista");
-                var TelemetriaPorMinutoService = new TelemetriaPorMinutoService(filtro);
-                return new JsonResult { Data = TelemetriaPorMinutoService.GenerateExcel(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+                var service = new TelemetriaPorMinutoService(filtro);
+                return new JsonResult { Data = service.GenerateExcel(), JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }
             catch (Exception exception)
             {

@@ -26,7 +26,7 @@ namespace RelatorioIntegracao.Controllers
 
                 if (string.IsNullOrEmpty(id))
                 {
-                    IBaseViewModel detalhadoMembroEquipe;
+                    IBaseViewModel historicoPorMembro;
                     var filter = new Filtro(filtros);
                     if (!filter.ContemValores())
                         return new JsonResult()
@@ -46,19 +46,19 @@ namespace RelatorioIntegracao.Controllers
                         context = new ContextEntity("ConnectionEntity");
                     Services responseService = new HistoricoPorMembroService(new Repository<TfsProjetos>(context), filter);
                     responseService.setTotalWidth(width ?? 0);
-                    detalhadoMembroEquipe = responseService.GetData(false);
+                    historicoPorMembro = responseService.GetData(false);
 
-                    detalhadoMembroEquipe.id = id;
-                    detalhadoMembroEquipe.width = width;
-                    detalhadoMembroEquipe.height = height;
-                    detalhadoMembroEquipe.firebird = firebird;
-                    detalhadoMembroEquipe.mysql = mysql;
-                    detalhadoMembroEquipe.filtros = filtros;
-                    detalhadoMembroEquipe.ViewAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "TfsHistoricoPorMembro/ExportPdf";
-                    detalhadoMembroEquipe.ServerAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna];
+                    historicoPorMembro.id = id;
+                    historicoPorMembro.width = width;
+                    historicoPorMembro.height = height;
+                    historicoPorMembro.firebird = firebird;
+                    historicoPorMembro.mysql = mysql;
+                    historicoPorMembro.filtros = filtros;
+                    historicoPorMembro.ViewAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "TfsHistoricoPorMembro/ExportPdf";
+                    historicoPorMembro.ServerAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna];
 
 
-                    return View("Index", detalhadoMembroEquipe);
+                    return View("Index", historicoPorMembro);
                 }
 
                 return new HistoricoPorMembroService().GetFilter();

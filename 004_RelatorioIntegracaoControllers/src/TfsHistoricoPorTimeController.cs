@@ -26,7 +26,7 @@ namespace RelatorioIntegracao.Controllers
 
                 if (string.IsNullOrEmpty(id))
                 {
-                    IBaseViewModel detalhadoMembroEquipe;
+                    IBaseViewModel historicoPorTime;
                     var filter = new Filtro(filtros);
                     if (!filter.ContemValores())
                         return new JsonResult()
@@ -46,19 +46,19 @@ namespace RelatorioIntegracao.Controllers
                         context = new ContextEntity("ConnectionEntity");
                     Services responseService = new HistoricoPorTimeService(new Repository<TfsProjetos>(context), filter);
                     responseService.setTotalWidth(width ?? 0);
-                    detalhadoMembroEquipe = responseService.GetData(false);
+                    historicoPorTime = responseService.GetData(false);
 
-                    detalhadoMembroEquipe.id = id;
-                    detalhadoMembroEquipe.width = width;
-                    detalhadoMembroEquipe.height = height;
-                    detalhadoMembroEquipe.firebird = firebird;
-                    detalhadoMembroEquipe.mysql = mysql;
-                    detalhadoMembroEquipe.filtros = filtros;
-                    detalhadoMembroEquipe.ViewAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "TfsHistoricoPorTime/ExportPdf";
-                    detalhadoMembroEquipe.ServerAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna];
+                    historicoPorTime.id = id;
+                    historicoPorTime.width = width;
+                    historicoPorTime.height = height;
+                    historicoPorTime.firebird = firebird;
+                    historicoPorTime.mysql = mysql;
+                    historicoPorTime.filtros = filtros;
+                    historicoPorTime.ViewAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "TfsHistoricoPorTime/ExportPdf";
+                    historicoPorTime.ServerAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna];
 
 
-                    return View("Index", detalhadoMembroEquipe);
+                    return View("Index", historicoPorTime);
                 }
 
                 return new HistoricoPorTimeService().GetFilter();

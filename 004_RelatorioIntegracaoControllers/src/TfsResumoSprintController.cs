@@ -26,7 +26,7 @@ namespace RelatorioIntegracao.Controllers
 
                 if (string.IsNullOrEmpty(id))
                 {
-                    IBaseViewModel detalhadoMembroEquipe;
+                    IBaseViewModel resumoSprint;
                     var filter = new Filtro(filtros);
                     if (!filter.ContemValores())
                         return new JsonResult()
@@ -47,19 +47,19 @@ namespace RelatorioIntegracao.Controllers
                     Services responseService = new ResumoSprintService(new Repository<TfsSprint>(context), filter);
                     
                     responseService.setTotalWidth(width ?? 0);
-                    detalhadoMembroEquipe = responseService.GetData(false);
+                    resumoSprint = responseService.GetData(false);
 
-                    detalhadoMembroEquipe.id = id;
-                    detalhadoMembroEquipe.width = width;
-                    detalhadoMembroEquipe.height = height;
-                    detalhadoMembroEquipe.firebird = firebird;
-                    detalhadoMembroEquipe.mysql = mysql;
-                    detalhadoMembroEquipe.filtros = filtros;
-                    detalhadoMembroEquipe.ViewAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "TfsResumoSprint/ExportPdf";
-                    detalhadoMembroEquipe.ServerAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna];
+                    resumoSprint.id = id;
+                    resumoSprint.width = width;
+                    resumoSprint.height = height;
+                    resumoSprint.firebird = firebird;
+                    resumoSprint.mysql = mysql;
+                    resumoSprint.filtros = filtros;
+                    resumoSprint.ViewAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna] + "TfsResumoSprint/ExportPdf";
+                    resumoSprint.ServerAddress = WebConfigurationManager.AppSettings[Util.GetRequisicaoInterna];
 
 
-                    return View("Index", detalhadoMembroEquipe);
+                    return View("Index", resumoSprint);
                 }
 
                 return new ResumoSprintService().GetFilter();
